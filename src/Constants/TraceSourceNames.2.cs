@@ -1,0 +1,6 @@
+namespace FTM.Research.Constants
+{
+	public class TraceSourceNames : UI.Common.Constants.TraceSourceNames
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace FTM.Research.Constants
+{
+	public class UIExtensionSiteNames : UI.Common.Constants.UIExtensionSiteNames
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace FTM.Research.Constants
+{
+	public class WorkspaceNames : UI.Common.Constants.WorkspaceNames
+	{
+	}
+}

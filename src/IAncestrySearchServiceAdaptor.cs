@@ -1,0 +1,47 @@
+namespace FTM.Research
+{
+    [System.Runtime.InteropServices.ComVisible(true)]
+    [System.Runtime.InteropServices.InterfaceType(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)]
+    public interface IAncestrySearchServiceAdaptor : ISearchServiceAdaptor
+    {
+        void SelectRecord(string moniker);
+        string GetSearchData();
+        void SendSearchData(string jsonString, string filterCriteria);
+        string GetLocalization();
+        string GetRequestData();
+        string GetResult();
+        void SendGidForResultsDetail(string gid, string featuresGid, bool isPublic, string recordType, bool veiledFlag);
+        void GoToRecordPage(string gid, string featuresGid, bool isPublic, string recordType);
+        string GetCategoryTitleByName(string categoryName);
+        string GetCategories();        
+        string GetCategoriesWithCounts(string queryTerms, string filterCriteria);
+        void NewSearch();
+        string GetCategorySearchFormMetadata(string categoryId);
+        void SetInitialCategorySet(string categorySet);
+        string GetInitialCategorySet();
+        string GetPlaceSuggestions(string uncompletedString);
+        string GetPerson();
+        void GoToAllResults();
+        string GetImageSourceByGid(string imageGid);
+        void GetImageUrlsByIds(string imageGidListJson);
+        void PrintPage();
+        void Share(string network);
+        string GetCollectionProvider(string collectionId);
+        string GetHintsResults();
+        string GetSearchNameHints();
+        void GetMoreResultsPossibleMatches();
+        string GetPageTitle();
+        void ViewImage(string recordGid, string collectionId, string imageId);
+        void ViewImageSimple(string recordGid, string collectionId, string imageId, string attachedTo);
+        void GoBackFromIV();
+        string GetImageRects();
+        void GetFullSizeImage(string collecitonId, string imageId);
+        void GetFullSizePersonImage(string jsonMP);
+        void GetFullSizeCollectionImage(string imageGid);
+        string GetSessionStorageItem(string key);
+        void SetSessionStorageItem(string key, string value);
+        string GetLocalStorageItem(string key);
+        void SetLocalStorageItem(string key, string value);
+        void Browse(string url);
+    }
+}

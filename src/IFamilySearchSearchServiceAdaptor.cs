@@ -1,0 +1,21 @@
+namespace FTM.Research
+{
+    [System.Runtime.InteropServices.ComVisible(true)]
+    [System.Runtime.InteropServices.InterfaceType(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)]
+    public interface IFamilySearchSearchServiceAdaptor : ISearchServiceAdaptor
+    {
+        string FsGetInitialData();
+        void FsSendSearchData(string searchRequestData);
+        string FsGetResultsRequest();
+        string FsGetResultsResponse();
+        void FsSendIdForResultsDetail(string gid);
+        void NewSearch();
+        string GetPlaceSuggestions(string uncompletedString);
+        string FsGetHintsRequest();
+        string FsGetHintsResponse();
+        string FsGetHintsTitle();
+        string FsGetSearchNameHints();
+        string FsGetSessionStorageItem(string key);
+        void FsSetSessionStorageItem(string key, string value);
+    }
+}

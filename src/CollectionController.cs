@@ -12,6 +12,7 @@ using FTM.Shared;
 using FTM.UI.Common;
 using IConnectionManager = FTM.Connectivity.IConnectionManager;
 using FTM.Research.Properties;
+using Settings = FTM.Research.Properties.Settings;
 
 namespace FTM.Research
 {

@@ -2370,7 +2370,7 @@ namespace FTM.Research
                             RestResponse response = request.GetRestResponse();
                             ct.ThrowIfCancellationRequested();
                             string result = "{}";
-                            HashSet<Sync.ATM3.Model.Gid> filteredCitationList = new HashSet<Sync.ATM3.Model.Gid>();
+                            HashSet<global::Sync.ATM3.Model.Gid> filteredCitationList = new HashSet<global::Sync.ATM3.Model.Gid>();
                             if (response != null)
                             {
                                 result = response.Content;

@@ -31,7 +31,6 @@ using FTM.Shared;
 using FTM.Shared.Controls.ResearchService;
 using FTM.Shared.JavaScriptObjects;
 using FTM.Shared.Services;
-using FTM.Shared.Utils;
 using Gx.Common;
 using Gx.Conclusion;
 using Gx.Fs;

@@ -9,7 +9,6 @@ namespace FTM.Research
         void SendSearchData(string jsonString, string filterCriteria);
         string GetLocalization();
         string GetRequestData();
-        string GetResult();
         void SendGidForResultsDetail(string gid, string featuresGid, bool isPublic, string recordType, bool veiledFlag);
         void GoToRecordPage(string gid, string featuresGid, bool isPublic, string recordType);
         string GetCategoryTitleByName(string categoryName);

@@ -5,14 +5,12 @@ namespace FTM.Research
     public interface IFamilySearchSearchServiceAdaptor : ISearchServiceAdaptor
     {
         string FsGetInitialData();
-        void FsSendSearchData(string searchRequestData);
+        void FsSendSearchData(string searchRequestData, string searchType);
         string FsGetResultsRequest();
-        string FsGetResultsResponse();
         void FsSendIdForResultsDetail(string gid);
         void NewSearch();
-        string GetPlaceSuggestions(string uncompletedString);
+        string FsGetPlaceSuggestions(string uncompletedString);
         string FsGetHintsRequest();
-        string FsGetHintsResponse();
         string FsGetHintsTitle();
         string FsGetSearchNameHints();
         string FsGetSessionStorageItem(string key);

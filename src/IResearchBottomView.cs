@@ -5,7 +5,7 @@
  */
 using System.Windows.Forms;
 
-using FTM.UI.Common.ProgramSettingsInfoChanged;
+using static FTM.UI.Common.ProgramSettingsInfoChanged;
 using FTM.Connectivity;
 using FTM.Shared;
 using FTM.Shared.Controls;
@@ -20,7 +20,7 @@ namespace FTM.Research
 
         ActiveBottomView ActiveBottomView { get; }
 
-        void UpdateTabsTitlesAsync();
+        System.Threading.Tasks.Task UpdateTabsTitlesAsync();
         void ReceiveFocus();
         void PreferencesChanged(SettingsChanged info);
         void ShowMediaLoading(bool show);

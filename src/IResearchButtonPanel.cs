@@ -4,7 +4,7 @@
  */
 using System.Windows.Forms;
 
-using FTM.UI.Common.ProgramSettingsInfoChanged;
+using static FTM.UI.Common.ProgramSettingsInfoChanged;
 using FTM.Connectivity;
 using FTM.Shared;
 using FTM.Shared.Controls;

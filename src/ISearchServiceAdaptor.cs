@@ -7,7 +7,8 @@ namespace FTM.Research
     [System.Runtime.InteropServices.InterfaceType(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)]
     public interface ISearchServiceAdaptor
     {
-        void DocumentComplete(WebBrowser browser, bool navigated);
+        void DocumentComplete(FTM.Shared.IMyWebBrowser browser, bool navigated);
+        void Navigating(Uri uri);
         void NavigateToInitialState();
         bool CurrentStateIsInitialState();
         Uri GetCurrentPageExternalLocation();

@@ -29,6 +29,8 @@ namespace FTM.Research
             _contacts = new List<IContactWrapper>(contacts.Select((x, i) => new ContactWrapper(i, x)));
         }
 
+        public void SetContact(IContact contact) => SetContacts(new[] { contact });
+
         public int Count => _contacts.Count;
 
         public IContactWrapper GetContact(int id)

@@ -31,7 +31,7 @@ namespace FTM.Research
     using FTM.Data.NextDB.Managers;
     using FTM.Shared;
     using FTM.Shared.Controls;
-    using Sync.JALTALOR;
+    using global::Sync.JALTALOR;
     #region Class Definition
     /// <summary>
     /// Presenter whose state persists across wizard pages: the matcher, filter dialog and progress

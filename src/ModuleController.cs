@@ -25,7 +25,6 @@ using FTM.Data.NextDB.Managers;
 using FTM.Research.Services;
 using FTM.Shared;
 using FTM.Shared.Services;
-using FTM.Shared.Utils;
 using FTM.UI.Common;
 using FTM.UI.Common.Services;
 using FTM.UI.ExDuplicates;

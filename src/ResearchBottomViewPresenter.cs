@@ -42,10 +42,7 @@ using FTM.Shared.Extensions;
 using FTM.Shared.Helpers;
 using FTM.Shared.ManagedLogger;
 using FTM.Shared.Services;
-using FTM.Shared.Utils;
 using FTM.UI.Commands.Commands.HintsFamilySearch;
-using FTM.Research.UserControls;
-using FTM.Research.Cleaners;
 using FTM.UI.Common;
 using FTM.UI.CustomMessageBoxes;
 using System.Threading.Tasks;
@@ -60,6 +57,7 @@ using Sync.SMK;
 
 using WebMergeWizard = FTM.Research.WebMergeWizard;
 using Match = FTM.Research.BusinessEntities.Match;
+using SearchProvider = FTM.Research.BusinessEntities.SearchProvider;
 using RecordServiceProvider = FTM.Data.DataServiceExtensions.RecordServiceProvider;
 using FTM.UI.Common.Services;
 

@@ -20,6 +20,7 @@ using FTM.Shared.Services;
 using Microsoft.Practices.CompositeUI.SmartParts;
 using Microsoft.Practices.ObjectBuilder;
 using FTM.UI.Common;
+using ConnectionState = FTM.Connectivity.ConnectionState;
 
 namespace FTM.Research
 {

@@ -23,7 +23,6 @@ using InstallerLib.Registration;
 using FTM.Data;
 using FTM.Research.Views;
 using FTM.Research.Views.MergeFSHistoricalRecords;
-using FTM.Research.Views.MergeGedcomXRecords;
 using FTM.Shared;
 using FTM.Shared.Controls.WPFUtils;
 using FTM.Shared.Models;

@@ -14,6 +14,7 @@ using FTM.Shared;
 using FTM.Shared.Interfaces;
 using TaldaTor.Shared.Interfaces;
 using FTM.Research.BusinessEntities;
+using FTM.Research.Constants;
 using System.Windows.Forms;
 using FTM.UI.Common;
 using FTM.Connectivity;

@@ -48,6 +48,8 @@ using SyncTask = FTM.Data.SyncTask;
 using FTM.UI.CustomMessageBoxes;
 using FTM.Data;
 using FTM.UI.Helper;
+using Match = FTM.Research.BusinessEntities.Match;
+using SearchProvider = FTM.Research.BusinessEntities.SearchProvider;
 
 namespace FTM.Research
 {

@@ -22,12 +22,11 @@ using Microsoft.Practices.ObjectBuilder;
 using TaldaTor.Shared.Interfaces;
 using TaldaTor.Shared.Data;
 using System.IO;
-using WebMergeManager;
 using FTM.Shared.Controls;
-using FTM.Research.Interface;
 using FTM.Research.Properties;
 using FTM.Research.Views;
 using FTM.Shared;
+using Settings = FTM.Research.Properties.Settings;
 
 namespace FTM.Research {
 	[ToolboxItem(false)]

@@ -5,7 +5,7 @@
  * either enum, throws instead of being passed on.
  */
 using TaldaTor.Shared.Translators;
-using FTM.Research.BusinessEntities.Match;
+using static FTM.Research.BusinessEntities.Match;
 
 namespace FTM.Research.EntityTranslators
 {

@@ -8,6 +8,7 @@ using TaldaTor.Shared.Data;
 
 namespace FTM.Research.EntityTranslators
 {
+    using Media = TaldaTor.Shared.Data.Media;
     /// <summary>
     /// Translator that maps between the SVC and BSN namespaces for Media objects.
     /// </summary>

@@ -14,6 +14,7 @@ using TaldaTor.Shared.Interfaces;
 
 namespace FTM.Research.EntityTranslators
 {
+    using Media = TaldaTor.Shared.Data.Media;
     /// <summary>
     /// Translator that maps between the SVC and BSN namespaces for Record objects.
     /// </summary>

@@ -14,6 +14,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using WebServiceProxies;
 using WebServiceProxies.SearchAsyncService.Ancestry;
+using Hint = FTM.Services.Research.Hint;
 
 namespace FTM.Research.Services
 {

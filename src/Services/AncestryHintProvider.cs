@@ -185,7 +185,7 @@ namespace FTM.Research.Services
                        && (false == Settings.Default.AutoSearchExcludeMemberTrees || b.Type != AtmModel.HintType.Person))
                 .Select(b => new Match(
                         b.hint.Tgid.V,
-                        b.Type == AtmModel.HintType.Record ? Match.MatchType.Hint : Match.MatchType.TreeHint,
+                        b.Type == AtmModel.HintType.Record ? Match.MatchType.Record : Match.MatchType.Tree,
                         1,
                         b.hint.Sc ?? 0,
                         2592000,

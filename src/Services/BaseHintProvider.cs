@@ -148,8 +148,8 @@ namespace FTM.Research.Services
         {
             switch (resetType)
             {
-                case ResetType.Reset:
-                case ResetType.ForceReset:
+                case ResetType.ClearAndNotify:
+                case ResetType.ClearAndNotifyOnlySelf:
                 {
                     var key = GenerateHintKey(person);
                     if (!string.IsNullOrEmpty(key))

@@ -95,7 +95,7 @@ namespace FTM.Research.Services
         /// The stored response is the content encoded as a JSON string (see ParseResult), so it is
         /// first decoded back to raw text before Convert parses it.
         /// </summary>
-        protected override Hint ConvertResponse(string response, PersonID personId, bool ignoredOnly = false)
+        protected override FTM.Services.Research.Hint ConvertResponse(string response, PersonID personId, bool ignoredOnly = false)
         {
             return Convert(JsonConvert.DeserializeObject<string>(response));
         }

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using AugmentationFramework;
 using FTM.Data;
 using FTM.Research.BusinessEntities;
-using FTM.Research.Services.DataObservers;
 using FTM.Research.Services.DocumentObservers;
 using FTM.Research.Services.Internal;
 using FTM.Research.Services.ResourceManagers;
@@ -20,6 +19,7 @@ using Newtonsoft.Json;
 using Sync.ATM3.FMP.Model;
 using WebServiceProxies.SearchAsyncService.Findmypast;
 using Hint = FTM.Research.BusinessEntities.Hint;
+using Match = FTM.Research.BusinessEntities.Match;
 
 namespace FTM.Research.Services {
 	/// <summary>
@@ -130,7 +130,7 @@ namespace FTM.Research.Services {
 				: null;
 		}
 
-		private WebResult ParseResult(Tuple<bool, Sync.ATM3.RestResponse> restResult) {
+		private WebResult ParseResult(Tuple<bool, global::Sync.ATM3.RestResponse> restResult) {
 			var response = restResult.Item2;
 			if (restResult.Item1 && response != null && response.StatusCode == System.Net.HttpStatusCode.OK && !string.IsNullOrWhiteSpace(response.Content)) {
 				try {

@@ -50,7 +50,7 @@ namespace FTM.Research.Views
             get
             {
                 var resultNote = new MergeNote();
-                resultNote.Flag = this.ResultFlag;
+                resultNote.Flag = (MergeFlag)this.ResultFlag;
                 resultNote.HostNote = this._mergeNote.HostNote;
                 resultNote.ImportNote = this._mergeNote.ImportNote;
 

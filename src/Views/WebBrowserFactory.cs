@@ -6,6 +6,7 @@
 using System;
 using FTM.Shared;
 using FTM.UI.Common;
+using FTM.Research.Views.SearchView;
 
 namespace FTM.Research.Views
 {

@@ -71,7 +71,6 @@ namespace FTM.Shared.Search.Views { class __NsPlaceholder { } }
 namespace FTM.Shared.Services { class __NsPlaceholder { } }
 namespace FTM.Shared.TaskThread { class __NsPlaceholder { } }
 namespace FTM.Shared.UI.Extra { class __NsPlaceholder { } }
-namespace FTM.Shared.Utils { class __NsPlaceholder { } }
 namespace FTM.Shared.ViewModels { class __NsPlaceholder { } }
 namespace FTM.Shared.Views { class __NsPlaceholder { } }
 namespace FTM.Shared.Views.Constants { class __NsPlaceholder { } }
@@ -81,7 +80,6 @@ namespace FTM.UI { class __NsPlaceholder { } }
 namespace FTM.UI.App { class __NsPlaceholder { } }
 namespace FTM.UI.Commands.Commands.HintsFamilySearch { class __NsPlaceholder { } }
 namespace FTM.UI.Common { class __NsPlaceholder { } }
-namespace FTM.UI.Common.ProgramSettingsInfoChanged { class __NsPlaceholder { } }
 namespace FTM.UI.Common.Services { class __NsPlaceholder { } }
 namespace FTM.UI.CustomMessageBoxes { class __NsPlaceholder { } }
 namespace FTM.UI.Dialog { class __NsPlaceholder { } }
@@ -138,7 +136,6 @@ namespace Sync.ATM3.FMP.Model { class __NsPlaceholder { } }
 namespace Sync.ATM3.FTMSMKEventStat.Model { class __NsPlaceholder { } }
 namespace Sync.ATM3.JSON { class __NsPlaceholder { } }
 namespace Sync.ATM3.Model { class __NsPlaceholder { } }
-namespace Sync.ATM3.Model.Person { class __NsPlaceholder { } }
 namespace Sync.JALTALOR { class __NsPlaceholder { } }
 namespace Sync.SMK { class __NsPlaceholder { } }
 namespace TaldaTor { class __NsPlaceholder { } }

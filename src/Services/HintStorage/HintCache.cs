@@ -163,6 +163,8 @@ namespace FTM.Research.Services.HintStorage
             }
         }
 
+        public TimeSpan? GetCacheDuration(string key) => (_cache as EnterpriseLibraryCache<string>)?.GetBackingStore() is SqliteStorageHintBackStore store ? store.GetCacheDuration(key) : null;
+
         public void FlushHints()
         {
             if (!IsCacheReady)

@@ -119,7 +119,6 @@ namespace FTM.Research.Services.HintStorage
                 DateTimeKind = DateTimeKind.Utc,
                 DateTimeFormat = SQLiteDateFormats.UnixEpoch,
                 CacheSize = 8192,
-                SingleThreadMode = true
             };
             return new SQLiteConnection(builder.ConnectionString);
         }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using FTM.Research.Services.HintStorage;
-using FTM.Research.Views.MostLikelyRecord;
 using FTM.Research.Views.SearchView;
 using FTM.Shared.Interfaces.Models;
 using TaldaTor.Shared.Interfaces;

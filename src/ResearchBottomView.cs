@@ -1,0 +1,216 @@
+/*
+ * Lower pane of the research screen. A tool strip holds the three tabs (facts, media, notes), the
+ * person the record is compared with, and the buttons bound to the clipping, page archive,
+ * ignore, match and merge commands; below it the presenter's facts, media or notes view is shown.
+ * Switching tabs while clipping is on moves the clipping to text or images to suit the tab.
+ */
+using System;
+using System.ComponentModel;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using FTM.Connectivity;
+using FTM.Research.Properties;
+using FTM.Shared;
+using static FTM.UI.Common.ProgramSettingsInfoChanged;
+using Microsoft.Practices.CompositeUI.SmartParts;
+using Microsoft.Practices.ObjectBuilder;
+
+namespace FTM.Research
+{
+    [ToolboxItem(false)]
+    [SmartPart]
+    internal class ResearchBottomView : UserControl, IResearchBottomView
+    {
+        private ResearchBottomViewPresenter _presenter;
+        private readonly ToolStrip _toolStrip;
+        private readonly ToolStripButton _factsTab;
+        private readonly ToolStripButton _mediaTab;
+        private readonly ToolStripButton _notesTab;
+        private readonly ToolStripDropDownButton _personButton;
+        private readonly ToolStripButton _clipButton;
+        private readonly ToolStripButton _archiveButton;
+        private readonly ToolStripButton _ignoreButton;
+        private readonly ToolStripButton _matchButton;
+        private readonly ToolStripButton _mergeButton;
+        private readonly Panel _content;
+        private long? _mediaCount;
+        private bool _mediaLoading;
+
+        public ResearchBottomView()
+        {
+            _factsTab = new ToolStripButton("Facts");
+            _mediaTab = new ToolStripButton("Media");
+            _notesTab = new ToolStripButton(GlobalStrings.Notes);
+            _factsTab.Click += (s, e) => { DisplayFactsView(); _presenter.TabPressed(); };
+            _mediaTab.Click += (s, e) => { DisplayMediaView(); _presenter.TabPressed(); };
+            _notesTab.Click += (s, e) => { DisplayNotesView(); _presenter.TabPressed(); };
+
+            _personButton = new ToolStripDropDownButton();
+            _personButton.DropDownOpening += (s, e) => FillPersonMenu();
+
+            _clipButton = new ToolStripButton("Clip") { Alignment = ToolStripItemAlignment.Right };
+            _archiveButton = new ToolStripButton("Page archive") { Alignment = ToolStripItemAlignment.Right };
+            _ignoreButton = new ToolStripButton(GlobalStrings.IgnoredRecords) { Alignment = ToolStripItemAlignment.Right };
+            _matchButton = new ToolStripButton(Resources.MatchRecord) { Alignment = ToolStripItemAlignment.Right, ToolTipText = Resources.MatchRecordToolTip };
+            _mergeButton = new ToolStripButton(GlobalStrings.Merge) { Alignment = ToolStripItemAlignment.Right };
+
+            _toolStrip = new ToolStrip { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden };
+            _toolStrip.Items.AddRange(new ToolStripItem[]
+            {
+                _factsTab, _mediaTab, _notesTab, new ToolStripSeparator(), _personButton,
+                _mergeButton, _matchButton, _ignoreButton, _archiveButton, _clipButton,
+            });
+
+            _content = new Panel { Dock = DockStyle.Fill };
+            Controls.Add(_content);
+            Controls.Add(_toolStrip);
+        }
+
+        [CreateNew]
+        public ResearchBottomViewPresenter Presenter
+        {
+            set
+            {
+                _presenter = value;
+                _presenter.View = this;
+            }
+        }
+
+        public ActiveBottomView ActiveBottomView { get; private set; } = ActiveBottomView.None;
+
+        /// <summary>
+        /// Kept for the pane; commands follow the connection through their own status.
+        /// </summary>
+        public ConnectionState ConnectionState { private get; set; }
+
+        /// <summary>
+        /// Binds the buttons to their commands, which the presenter handles.
+        /// </summary>
+        public void OnInit()
+        {
+            var commands = _presenter.WorkItem.Commands;
+            commands["ToggleScreenScrape"].AddInvoker(_clipButton, "Click");
+            commands["ViewPageArchive"].AddInvoker(_archiveButton, "Click");
+            commands["ToggleIgnoreRecord"].AddInvoker(_ignoreButton, "Click");
+            commands["WebMatch"].AddInvoker(_matchButton, "Click");
+            commands["WebMerge"].AddInvoker(_mergeButton, "Click");
+            _personButton.Text = _presenter.Person?.ToString() ?? string.Empty;
+        }
+
+        public void DisplayFactsView()
+        {
+            Display(_presenter.FactsView, ActiveBottomView.Facts);
+        }
+
+        public void DisplayMediaView()
+        {
+            _presenter.MediaView?.BeforeViewBroughtUp();
+            Display(_presenter.MediaView, ActiveBottomView.Media);
+        }
+
+        public void DisplayNotesView()
+        {
+            Display(_presenter.NotesView, ActiveBottomView.Notes);
+        }
+
+        public async Task UpdateTabsTitlesAsync()
+        {
+            _personButton.Text = _presenter.Person?.ToString() ?? string.Empty;
+            var count = await _presenter.GetCachedMediaFilesCountTask();
+            if (count.HasValue)
+            {
+                _mediaCount = count;
+                UpdateMediaTitle();
+            }
+        }
+
+        public void ReceiveFocus()
+        {
+            _toolStrip.Focus();
+        }
+
+        public void PreferencesChanged(SettingsChanged info)
+        {
+            _ = UpdateTabsTitlesAsync();
+        }
+
+        public void ShowMediaLoading(bool show)
+        {
+            _mediaLoading = show;
+            UpdateMediaTitle();
+        }
+
+        public void SetCurrentRecordIsMatched(bool isMatched)
+        {
+            _matchButton.Text = isMatched ? Resources.UnmatchRecord : Resources.MatchRecord;
+            _matchButton.ToolTipText = isMatched ? Resources.UnmatchRecordToolTip : Resources.MatchRecordToolTip;
+            _matchButton.Image = isMatched ? Resources.UnmatchRecordImage : Resources.MatchRecordImage;
+        }
+
+        public void SetCurrentRecordCanMerged(bool canMerged)
+        {
+            _mergeButton.Enabled = _mergeButton.Enabled && canMerged;
+        }
+
+        public void SetCurrentRecordCanMatched(bool canMatched)
+        {
+            _matchButton.Enabled = _matchButton.Enabled && canMatched;
+        }
+
+        private void Display(Control view, ActiveBottomView which)
+        {
+            _content.Controls.Clear();
+            if (view != null)
+            {
+                view.Dock = DockStyle.Fill;
+                _content.Controls.Add(view);
+            }
+
+            ActiveBottomView = which;
+            _factsTab.Checked = which == ActiveBottomView.Facts;
+            _mediaTab.Checked = which == ActiveBottomView.Media;
+            _notesTab.Checked = which == ActiveBottomView.Notes;
+
+            // Images are clipped on the media tab, text on the other two.
+            if (_presenter.WorkItem?.State["ScreenScrapeEnabled"] is bool clipping && clipping)
+            {
+                if (which == ActiveBottomView.Media)
+                    _presenter.EnableMediaScrape(true);
+                else
+                    _presenter.EnableTextScrape(true);
+            }
+        }
+
+        private void UpdateMediaTitle()
+        {
+            var title = "Media";
+            if (_mediaCount.HasValue)
+                title += $" ({_mediaCount.Value})";
+            if (_mediaLoading)
+                title += " ...";
+            _mediaTab.Text = title;
+        }
+
+        /// <summary>
+        /// Another person can be picked through the find-person dialog, from the recently used
+        /// people, or the current one edited.
+        /// </summary>
+        private void FillPersonMenu()
+        {
+            _personButton.DropDownItems.Clear();
+            _personButton.DropDownItems.Add("Select other person...", null, (s, e) => _presenter.SelectOtherPerson());
+            _personButton.DropDownItems.Add("Edit person...", null, (s, e) => _presenter.EditPerson());
+
+            var mru = _presenter.PersonMru;
+            if (mru == null || mru.Count == 0)
+                return;
+
+            _personButton.DropDownItems.Add(new ToolStripSeparator());
+            foreach (var person in mru)
+            {
+                var p = person;
+                _personButton.DropDownItems.Add(p.ToString(), null, (s, e) => _presenter.SelectPersonFromMru(p));
+            }
+        }
+    }
+}

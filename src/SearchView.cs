@@ -1,0 +1,399 @@
+/*
+ * Web pane of the research screen. It holds the embedded browser, made by WebBrowserFactory for
+ * the engine the program settings ask for, and an address bar with back, refresh, new search,
+ * open-outside, print and text-size buttons. Browser events go to the presenter: navigation
+ * start, navigated and document completed (which drive the provider adaptors and the load-wait
+ * indicator), text selected with the mouse while clipping, and clicked images while image
+ * clipping is on. Calls from other threads are moved onto the UI thread.
+ */
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+using FTM.Connectivity;
+using FTM.Research.Properties;
+using FTM.Research.Views;
+using FTM.Research.Views.SearchView;
+using FTM.Shared;
+using static FTM.UI.Common.ProgramSettingsInfoChanged;
+using Microsoft.Practices.CompositeUI.SmartParts;
+using Microsoft.Practices.ObjectBuilder;
+
+namespace FTM.Research
+{
+    [ToolboxItem(false)]
+    [SmartPart]
+    public class SearchView : UserControl, ISearchView
+    {
+        private static readonly string[] TextSizes = { "Largest", "Larger", "Medium", "Smaller", "Smallest" };
+
+        private SearchViewPresenter _presenter;
+        private IMyWebBrowser _browser;
+        private readonly Panel _browserPanel;
+        private readonly ToolStrip _addressBar;
+        private readonly ToolStripTextBox _address;
+        private readonly ToolStripDropDownButton _textSize;
+        private readonly ToolStripLabel _waitLabel;
+        private readonly Label _errorLabel;
+        private bool _imageScrapeEnabled;
+
+        public SearchView()
+        {
+            _address = new ToolStripTextBox { AutoSize = false, Width = 400 };
+            _address.KeyDown += (s, e) =>
+            {
+                if (e.KeyCode == Keys.Enter && !string.IsNullOrWhiteSpace(_address.Text))
+                    _presenter.Navigate(ToAbsoluteUri(_address.Text));
+            };
+
+            _textSize = new ToolStripDropDownButton("Text size");
+            for (int i = 0; i < TextSizes.Length; i++)
+            {
+                int index = i;
+                _textSize.DropDownItems.Add(TextSizes[i], null, (s, e) =>
+                {
+                    Properties.Settings.Default.BrowserFontSize = index;
+                    SetTextSizeToolStripMenuItem(index);
+                });
+            }
+
+            _waitLabel = new ToolStripLabel("Loading...") { Visible = false, Alignment = ToolStripItemAlignment.Right };
+
+            _addressBar = new ToolStrip { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden };
+            _addressBar.Items.Add("Back", null, (s, e) => _browser?.GoBack());
+            _addressBar.Items.Add("Refresh", null, (s, e) => _browser?.Refresh(WebBrowserRefreshOption.Normal));
+            _addressBar.Items.Add("New search", null, (s, e) => NewSearch());
+            _addressBar.Items.Add(_address);
+            _addressBar.Items.Add("Go", null, (s, e) =>
+            {
+                if (!string.IsNullOrWhiteSpace(_address.Text))
+                    _presenter.Navigate(ToAbsoluteUri(_address.Text));
+            });
+            _addressBar.Items.Add("Open in browser", null, (s, e) => _presenter.OpenExternalLocationInBrowser());
+            _addressBar.Items.Add(GlobalStrings.Print, null, (s, e) => PrintSearchResults());
+            _addressBar.Items.Add(_textSize);
+            _addressBar.Items.Add(_waitLabel);
+
+            _errorLabel = new Label
+            {
+                Dock = DockStyle.Top,
+                ForeColor = Color.DarkRed,
+                AutoSize = false,
+                Height = 24,
+                Visible = false,
+            };
+
+            _browserPanel = new Panel { Dock = DockStyle.Fill };
+            Controls.Add(_browserPanel);
+            Controls.Add(_errorLabel);
+            Controls.Add(_addressBar);
+
+            CheckUsageAvailabilityOfUsingBrowserType();
+            SetTextSizeToolStripMenuItem(Properties.Settings.Default.BrowserFontSize);
+        }
+
+        [CreateNew]
+        public SearchViewPresenter Presenter
+        {
+            set
+            {
+                _presenter = value;
+                _presenter.View = this;
+            }
+        }
+
+        #region IBrowserView
+
+        public IMyWebBrowser Browser => _browser;
+
+        /// <summary>
+        /// Navigation typed by the user needs a connection, so the address bar follows it.
+        /// </summary>
+        public ConnectionState ConnectionState
+        {
+            set { RunOnUi(() => _addressBar.Enabled = value != ConnectionState.Disconnected); }
+        }
+
+        public void Navigate(string url)
+        {
+            RunOnUi(() =>
+            {
+                _errorLabel.Visible = false;
+                _address.Text = url;
+                _browser?.Navigate(url);
+            });
+        }
+
+        /// <summary>
+        /// Shows or hides the loading indicator.
+        /// </summary>
+        public void Wait(bool wait)
+        {
+            RunOnUi(() =>
+            {
+                _waitLabel.Visible = wait;
+                UseWaitCursor = wait;
+            });
+        }
+
+        #endregion
+
+        #region ISearchView
+
+        public bool NeedsToRefreshWebBrowser { get; set; }
+
+        public bool AddressBarVisible
+        {
+            get { return _addressBar.Visible; }
+            set { _addressBar.Visible = value; }
+        }
+
+        public WebBrowserReadyState? WebReadyState => (_browser as WebBrowser)?.ReadyState;
+
+        public void NewSearch()
+        {
+            _presenter.OnNewSearch();
+        }
+
+        public void SelectWebPageText(string text)
+        {
+            _presenter.SelectWebPageText(text);
+        }
+
+        public void DeselectWebPageText()
+        {
+            _presenter.DeselectWebPageText();
+        }
+
+        public void EnableImageScrape(bool p)
+        {
+            _imageScrapeEnabled = p;
+        }
+
+        public void Error(bool enabled)
+        {
+            RunOnUi(() =>
+            {
+                _errorLabel.Text = string.Format(Resources.CannotNavigateTo, _address.Text);
+                _errorLabel.Visible = enabled;
+                if (enabled)
+                    Wait(false);
+            });
+        }
+
+        public void PopupInstructions(WebSearchHelpDialog.HelpPageEnum helpPage)
+        {
+            RunOnUi(() =>
+            {
+                using (var dialog = new WebSearchHelpDialog { HelpPage = helpPage })
+                {
+                    dialog.ShowDialog(this);
+                }
+            });
+        }
+
+        public void ReceiveFocus()
+        {
+            if (NeedsToRefreshWebBrowser && _browser?.Url != null)
+            {
+                NeedsToRefreshWebBrowser = false;
+                _browser.Refresh(WebBrowserRefreshOption.Completely);
+            }
+            (_browser as Control)?.Focus();
+        }
+
+        public void PrintSearchResults()
+        {
+            RunOnUi(() =>
+            {
+                if (_browser is WebBrowser webBrowser)
+                    webBrowser.ShowPrintDialog();
+                else
+                    _browser?.InvokeScript("print");
+            });
+        }
+
+        public void ShowMessage(string title, string msg)
+        {
+            RunOnUi(() => MessageBox.Show(this, msg, title));
+        }
+
+        public void Register()
+        {
+            _presenter.Register();
+        }
+
+        /// <summary>
+        /// Makes a new browser when the engine chosen in the settings is not the one in use. The
+        /// new browser takes over the scripting object and the page of the old one.
+        /// </summary>
+        public void CheckUsageAvailabilityOfUsingBrowserType()
+        {
+            var wanted = FTM.Shared.Settings.Default.UseChromium ? WebBrowserType.EdgeWinForm : WebBrowserType.IE;
+            if (_browser != null && WebBrowserFactory.LastCreatedBrowserType == wanted)
+                return;
+
+            var old = _browser;
+            var browser = WebBrowserFactory.CreateWebBrowserOrDefault(wanted);
+            if (browser == null || ReferenceEquals(browser, old))
+                return;
+
+            if (old != null)
+            {
+                browser.ObjectForScripting = old.ObjectForScripting;
+                Unhook(old);
+                var oldControl = old as Control;
+                if (oldControl != null)
+                {
+                    _browserPanel.Controls.Remove(oldControl);
+                    oldControl.Dispose();
+                }
+            }
+
+            _browser = browser;
+            Hook(browser);
+            if (browser is Control control)
+            {
+                control.Dock = DockStyle.Fill;
+                _browserPanel.Controls.Add(control);
+            }
+
+            if (old?.Url != null)
+                browser.Navigate(old.Url.AbsoluteUri);
+        }
+
+        public void PreferencesChanged(SettingsChanged info)
+        {
+            SetTextSizeToolStripMenuItem(Properties.Settings.Default.BrowserFontSize);
+        }
+
+        public void SetTextSizeToolStripMenuItem(int currItem)
+        {
+            for (int i = 0; i < _textSize.DropDownItems.Count; i++)
+                ((ToolStripMenuItem)_textSize.DropDownItems[i]).Checked = i == currItem;
+        }
+
+        /// <summary>
+        /// Data for the page is about to be prepared: any old error goes and the wait shows.
+        /// </summary>
+        public void OnPrepareData()
+        {
+            Error(false);
+            Wait(true);
+        }
+
+        #endregion
+
+        #region Browser events
+
+        private void Hook(IMyWebBrowser browser)
+        {
+            if (browser is WebBrowser webBrowser)
+            {
+                webBrowser.Navigating += WebBrowser_Navigating;
+                webBrowser.Navigated += WebBrowser_Navigated;
+                webBrowser.DocumentCompleted += WebBrowser_DocumentCompleted;
+            }
+        }
+
+        private void Unhook(IMyWebBrowser browser)
+        {
+            if (browser is WebBrowser webBrowser)
+            {
+                webBrowser.Navigating -= WebBrowser_Navigating;
+                webBrowser.Navigated -= WebBrowser_Navigated;
+                webBrowser.DocumentCompleted -= WebBrowser_DocumentCompleted;
+            }
+        }
+
+        private void WebBrowser_Navigating(object sender, WebBrowserNavigatingEventArgs e)
+        {
+            if (_presenter == null)
+                return;
+
+            if (!_presenter.CanNavigate)
+            {
+                e.Cancel = true;
+                return;
+            }
+
+            _presenter.BrowserStartNavigating();
+            _presenter.Navigating(e.Url);
+            if (_presenter.ShowMainWait)
+                Wait(true);
+        }
+
+        private void WebBrowser_Navigated(object sender, WebBrowserNavigatedEventArgs e)
+        {
+            if (_presenter == null)
+                return;
+
+            _address.Text = e.Url?.ToString();
+            if (e.Url != null)
+                _presenter.WebBrowserNavigatedToUrl(e.Url);
+            _presenter.DocumentComplete(_browser, true);
+        }
+
+        /// <summary>
+        /// After the page has loaded, mouse-up and click on the page are watched for clipping.
+        /// Unless the provider's adaptor ends the wait itself, it ends here.
+        /// </summary>
+        private void WebBrowser_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
+        {
+            if (_presenter == null)
+                return;
+
+            var document = (sender as WebBrowser)?.Document;
+            if (document != null)
+            {
+                document.MouseUp -= Document_MouseUp;
+                document.MouseUp += Document_MouseUp;
+                document.Click -= Document_Click;
+                document.Click += Document_Click;
+            }
+
+            _presenter.DocumentComplete(_browser);
+            if (!_presenter.ServiceAdaptorWillCompletePageLoad())
+                _presenter.CompletePageLoad();
+        }
+
+        private void Document_MouseUp(object sender, HtmlElementEventArgs e)
+        {
+            var selected = (sender as HtmlDocument)?.InvokeScript("eval",
+                new object[] { "document.selection ? document.selection.createRange().text : window.getSelection().toString()" }) as string;
+            if (string.IsNullOrEmpty(selected))
+                DeselectWebPageText();
+            else
+                SelectWebPageText(selected);
+        }
+
+        private void Document_Click(object sender, HtmlElementEventArgs e)
+        {
+            if (!_imageScrapeEnabled)
+                return;
+
+            var element = (sender as HtmlDocument)?.GetElementFromPoint(e.ClientMousePosition);
+            if (element != null && string.Equals(element.TagName, "IMG", StringComparison.OrdinalIgnoreCase))
+            {
+                e.ReturnValue = false;
+                _presenter.OnImageClick(element);
+            }
+        }
+
+        #endregion
+
+        private static string ToAbsoluteUri(string text)
+        {
+            Uri uri;
+            return Uri.TryCreate(text, UriKind.Absolute, out uri) ? uri.AbsoluteUri : "http://" + text.Trim();
+        }
+
+        private void RunOnUi(Action action)
+        {
+            if (InvokeRequired)
+                BeginInvoke(action);
+            else
+                action();
+        }
+    }
+}

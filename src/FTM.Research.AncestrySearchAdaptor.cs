@@ -1956,7 +1956,7 @@ namespace FTM.Research
 
         private void AddImagePreviewToCache(string imageId, Uri imageUri)
         {
-            _thumbnailsCache?.AddToCache(imageId, imageUri);
+            _thumbnailsCache?.AddToCache(imageId, imageUri.AbsoluteUri);
         }
 
         /// <summary>

@@ -665,7 +665,7 @@ namespace FTM.Research
         {
             // Drops the first four characters of the configured host; a host shorter than four
             // characters makes Substring throw.
-            return LocationConfiguration.LocationProvider.Current.AncestryURL.Host.Substring(4);
+            return TaldaTor.Shared.LocationConfiguration.LocationProvider.Current.AncestryURL.Host.Substring(4);
         }
 
         /// <summary>

@@ -1,10 +1,12 @@
 /*
  * Web pane of the research screen. It holds the embedded browser, made by WebBrowserFactory for
  * the engine the program settings ask for, and an address bar with back, refresh, new search,
- * open-outside, print and text-size buttons. Browser events go to the presenter: navigation
+ * open-outside, print and text-size buttons. Navigation steps go to the presenter: navigation
  * start, navigated and document completed (which drive the provider adaptors and the load-wait
  * indicator), text selected with the mouse while clipping, and clicked images while image
- * clipping is on. Calls from other threads are moved onto the UI thread.
+ * clipping is on. A WebBrowser reports the steps through its events; for a browser without such
+ * events, which loads a page as it is sent there, the view reports them itself around each call.
+ * Calls from other threads are moved onto the UI thread.
  */
 using System;
 using System.ComponentModel;
@@ -60,8 +62,8 @@ namespace FTM.Research
             _waitLabel = new ToolStripLabel("Loading...") { Visible = false, Alignment = ToolStripItemAlignment.Right };
 
             _addressBar = new ToolStrip { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden };
-            _addressBar.Items.Add("Back", null, (s, e) => _browser?.GoBack());
-            _addressBar.Items.Add("Refresh", null, (s, e) => _browser?.Refresh(WebBrowserRefreshOption.Normal));
+            _addressBar.Items.Add("Back", null, (s, e) => Drive(null, b => b.GoBack()));
+            _addressBar.Items.Add("Refresh", null, (s, e) => Drive(_browser?.Url, b => b.Refresh(WebBrowserRefreshOption.Normal)));
             _addressBar.Items.Add("New search", null, (s, e) => NewSearch());
             _addressBar.Items.Add(_address);
             _addressBar.Items.Add("Go", null, (s, e) =>
@@ -120,7 +122,8 @@ namespace FTM.Research
             {
                 _errorLabel.Visible = false;
                 _address.Text = url;
-                _browser?.Navigate(url);
+                Uri target;
+                Drive(Uri.TryCreate(url, UriKind.Absolute, out target) ? target : null, b => b.Navigate(url));
             });
         }
 
@@ -259,7 +262,7 @@ namespace FTM.Research
             }
 
             if (old?.Url != null)
-                browser.Navigate(old.Url.AbsoluteUri);
+                Drive(old.Url, b => b.Navigate(old.Url.AbsoluteUri));
         }
 
         public void PreferencesChanged(SettingsChanged info)
@@ -308,41 +311,19 @@ namespace FTM.Research
 
         private void WebBrowser_Navigating(object sender, WebBrowserNavigatingEventArgs e)
         {
-            if (_presenter == null)
-                return;
-
-            if (!_presenter.CanNavigate)
-            {
-                e.Cancel = true;
-                return;
-            }
-
-            _presenter.BrowserStartNavigating();
-            _presenter.Navigating(e.Url);
-            if (_presenter.ShowMainWait)
-                Wait(true);
+            e.Cancel = !BrowserNavigating(e.Url);
         }
 
         private void WebBrowser_Navigated(object sender, WebBrowserNavigatedEventArgs e)
         {
-            if (_presenter == null)
-                return;
-
-            _address.Text = e.Url?.ToString();
-            if (e.Url != null)
-                _presenter.WebBrowserNavigatedToUrl(e.Url);
-            _presenter.DocumentComplete(_browser, true);
+            BrowserNavigated(e.Url);
         }
 
         /// <summary>
         /// After the page has loaded, mouse-up and click on the page are watched for clipping.
-        /// Unless the provider's adaptor ends the wait itself, it ends here.
         /// </summary>
         private void WebBrowser_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
         {
-            if (_presenter == null)
-                return;
-
             var document = (sender as WebBrowser)?.Document;
             if (document != null)
             {
@@ -351,6 +332,72 @@ namespace FTM.Research
                 document.Click -= Document_Click;
                 document.Click += Document_Click;
             }
+
+            BrowserDocumentCompleted();
+        }
+
+        /// <summary>
+        /// Runs a browser call. A WebBrowser reports the navigation through its events; for any
+        /// other browser the steps are reported here, before and after the call.
+        /// </summary>
+        private void Drive(Uri target, Action<IMyWebBrowser> call)
+        {
+            var browser = _browser;
+            if (browser == null)
+                return;
+
+            if (browser is WebBrowser)
+            {
+                call(browser);
+                return;
+            }
+
+            if (!BrowserNavigating(target))
+                return;
+
+            call(browser);
+            if (browser.Url != null)
+                BrowserNavigated(browser.Url);
+            BrowserDocumentCompleted();
+        }
+
+        /// <summary>
+        /// Returns false when the presenter does not allow navigating now.
+        /// </summary>
+        private bool BrowserNavigating(Uri url)
+        {
+            if (_presenter == null)
+                return true;
+
+            if (!_presenter.CanNavigate)
+                return false;
+
+            _presenter.BrowserStartNavigating();
+            if (url != null)
+                _presenter.Navigating(url);
+            if (_presenter.ShowMainWait)
+                Wait(true);
+            return true;
+        }
+
+        private void BrowserNavigated(Uri url)
+        {
+            if (_presenter == null)
+                return;
+
+            _address.Text = url?.ToString();
+            if (url != null)
+                _presenter.WebBrowserNavigatedToUrl(url);
+            _presenter.DocumentComplete(_browser, true);
+        }
+
+        /// <summary>
+        /// Unless the provider's adaptor ends the wait itself, it ends here.
+        /// </summary>
+        private void BrowserDocumentCompleted()
+        {
+            if (_presenter == null)
+                return;
 
             _presenter.DocumentComplete(_browser);
             if (!_presenter.ServiceAdaptorWillCompletePageLoad())

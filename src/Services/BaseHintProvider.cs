@@ -233,21 +233,48 @@ namespace FTM.Research.Services
                 return cacheResult.Result;
             }
 
+            if (TryResolveHintFromCachedRelatives(person, hintKey, out WebResult result))
+            {
+                AddToCache(hintKey, result.Result, result.Response, result.TimeToCache);
+                return ignoredOnly ? ConvertResponse(result.Response, person.ID, true) : result.Result;
+            }
+
             if (_connectionManager.ConnectionState != ConnectionState.Online)
             {
                 return null;
             }
 
-            WebResult result = await GetWebResultTaskByHintPriority(person, hintPriority, hintKey, hintRequestSource);
+            result = await GetWebResultTaskByHintPriority(person, hintPriority, hintKey, hintRequestSource);
 
             if (!result.HasWebError)
             {
-                bool timeToCache = ((result.Result?.TreeCount + result.Result?.RecordCount) ?? 0) == 0;
-                Cache.AddToCache(hintKey, result.Response, timeToCache ? TimeSpan.FromDays(30) : result.TimeToCache);
+                AddToCache(hintKey, result.Result, result.Response, result.TimeToCache);
+                foreach (var relativeHint in ResolveRelativeHintsFromWebResult(person, result) ?? new Dictionary<string, WebResult>())
+                {
+                    AddToCache(relativeHint.Key, relativeHint.Value.Result, relativeHint.Value.Response, relativeHint.Value.TimeToCache);
+                }
             }
 
             return ignoredOnly ? ConvertResponse(result.Response, person.ID, true) : result.Result;
         }
+
+        protected static readonly TimeSpan DefaultCacheDuration = TimeSpan.FromDays(30);
+
+        protected void AddToCache(string key, Hint hint, string response, TimeSpan timeToCache)
+        {
+            bool isEmpty = ((hint?.TreeCount + hint?.RecordCount) ?? 0) == 0;
+            Cache.AddToCache(key, response, isEmpty ? GetEmptyResultCacheTimeout(timeToCache) : timeToCache);
+        }
+
+        protected virtual TimeSpan GetEmptyResultCacheTimeout(TimeSpan timeToCache) => DefaultCacheDuration;
+
+        protected virtual bool TryResolveHintFromCachedRelatives(IPerson person, string hintKey, out WebResult result)
+        {
+            result = default(WebResult);
+            return false;
+        }
+
+        protected virtual IReadOnlyDictionary<string, WebResult> ResolveRelativeHintsFromWebResult(IPerson person, WebResult result) => null;
 
         private Task<WebResult> GetWebResultTaskByHintPriority(IPerson person, HintPriority hintPriority, string hintKey, HintRequestSource hintRequestSource)
         {

@@ -48,6 +48,7 @@ namespace FTM.Research.Services
     using WebServiceProxies;
     using WebServiceProxies.FamilySearch;
     using WebServiceProxies.SearchAsyncService.FamilySearch;
+    using Hint = FTM.Services.Research.Hint;
 
     /// <summary>
     /// Tree-match hints go through the base class queue and cache, and historical-record hints are
@@ -183,7 +184,7 @@ namespace FTM.Research.Services
         /// match this person become the hint. The result is cached for the shortest remaining
         /// duration among the source feeds, capped at 30 days, so it never outlives its sources.
         /// </summary>
-        protected bool TryResolveHintFromCachedRelatives(IPerson person, string hintKey, out WebResult result)
+        protected override bool TryResolveHintFromCachedRelatives(IPerson person, string hintKey, out WebResult result)
         {
             var globalCacheDuration = TimeSpan.FromDays(30);
             var foundPersons = new List<Person>();
@@ -293,7 +294,7 @@ namespace FTM.Research.Services
         /// It returns null when nothing is derived, including for error results and resolved
         /// results.
         /// </summary>
-        protected IReadOnlyDictionary<string, WebResult> ResolveRelativeHintsFromWebResult(IPerson person, WebResult result)
+        protected override IReadOnlyDictionary<string, WebResult> ResolveRelativeHintsFromWebResult(IPerson person, WebResult result)
         {
             IDictionary<string, WebResult> relatedHints = null;
             // Only a real service feed triggers derivation. Resolved or failed results do not.
@@ -502,7 +503,7 @@ namespace FTM.Research.Services
         /// TryResolveHintFromCachedRelatives, so the string is unwrapped before Convert decides
         /// between an id list and a feed.
         /// </summary>
-        protected override FTM.Services.Research.Hint ConvertResponse(string response, PersonID personId, bool ignoredOnly = false)
+        protected override Hint ConvertResponse(string response, PersonID personId, bool ignoredOnly = false)
         {
             var serviceResult = JsonConvert.DeserializeObject<string>(response);
             return Convert(personId, serviceResult);
@@ -737,7 +738,7 @@ namespace FTM.Research.Services
         /// cancellation. The inflated hint is then re-cached under the same key for the key's
         /// remaining duration or DefaultCacheDuration, with the feed stored as a JSON string.
         /// </summary>
-        public override async Task<FTM.Services.Research.Hint> GetHintAsync(IPerson person,
+        public override async Task<Hint> GetHintAsync(IPerson person,
             HintPriority hintPriority,
             HintRequestSource hintRequestSource,
             bool ignoredOnly = false, bool countOnly = false)
@@ -821,6 +822,6 @@ namespace FTM.Research.Services
         /// <summary>
         /// Ignores the proposed duration and always uses the five-minute empty-result timeout.
         /// </summary>
-        protected TimeSpan GetEmptyResultCacheTimeout(TimeSpan timeToCache) => FSEmptyResponseTimeToCache;
+        protected override TimeSpan GetEmptyResultCacheTimeout(TimeSpan timeToCache) => FSEmptyResponseTimeToCache;
     }
 }

@@ -12,7 +12,8 @@ namespace FTM.Research.Services
     [DebuggerDisplay("Provider={_providerName} Requests={RequestCount} Tasks={TaskCount} TotalRequest={AllRequestCount}")]
     public sealed class HintQueue : IDisposable
     {
-        private const int MaxRunningTasks = 10;
+        public int MaxRunningTasks { get; set; } = 10;
+        public TimeSpan OneTaskPreDelay { get; set; } = TimeSpan.FromSeconds(1);
         private readonly ManualResetEvent _hasWork = new ManualResetEvent(false);
         private readonly FTM.Shared.LimitedConcurrencyLevelTaskScheduler _inputTaskScheduler = new FTM.Shared.LimitedConcurrencyLevelTaskScheduler(1, true);
         private readonly object _lockModify = new object();
@@ -190,7 +191,7 @@ namespace FTM.Research.Services
 
         private async Task<BaseHintProvider.WebResult> GetHintFromWebFuncAsyncWithDelay(BaseHintProvider.HintWebRequest request, CancellationToken cancellationToken)
         {
-            await Task.Delay(TimeSpan.FromSeconds(1), cancellationToken);
+            await Task.Delay(OneTaskPreDelay, cancellationToken);
             cancellationToken.ThrowIfCancellationRequested();
 
             return await GetHintFromWebFuncAsync(request, cancellationToken);
@@ -531,6 +532,32 @@ namespace FTM.Research.Services
 
             RemoveRequest(taskKey);
             RemoveTask(taskKey);
+        }
+
+        public void MarkTaskAsCached(string taskKey, BaseHintProvider.WebResult result)
+        {
+            lock (_lockModify)
+            {
+                if (_runningTasks != null && _runningTasks.TryGetValue(taskKey, out var value))
+                {
+                    try
+                    {
+                        value.cancellationTokenSource?.Cancel();
+                    }
+                    catch
+                    {
+                        // ignored
+                    }
+                }
+
+                foreach (var taskCompletionSource in GetRequestsByKey(taskKey).SelectMany(x => x.TaskCompletionSources).ToList())
+                {
+                    taskCompletionSource.TrySetResult(result);
+                }
+
+                RemoveRequest(taskKey);
+                RemoveTask(taskKey);
+            }
         }
 
         private void RemoveTask(string taskKey)

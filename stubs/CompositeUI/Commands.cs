@@ -1,5 +1,4 @@
-// Stand-in for the Composite UI Application Block's commands (Microsoft.Practices.CompositeUI.Commands and the WinForms
-// ToolStripItem adapter), written from src's calls: named commands with handlers, a status and invokers.
+// Stand-in for the Composite UI Application Block's commands (Microsoft.Practices.CompositeUI.Commands and the WinForms ToolStripItem adapter), written from src's calls: named commands with handlers, a status and invokers.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,7 +41,10 @@ namespace Microsoft.Practices.CompositeUI.Commands
             }
         }
 
-        public void Execute() => ExecuteAction?.Invoke(this, EventArgs.Empty);
+        public void Execute() => Execute(this, EventArgs.Empty);
+
+        /// <summary>Runs the handlers with the given arguments.</summary>
+        protected void Execute(object sender, EventArgs e) => ExecuteAction?.Invoke(sender, e);
 
         /// <summary>Raising the invoker's event (a ToolStripItem's Click) executes the command; the status drives the item.</summary>
         public void AddInvoker(object invoker, string eventName)

@@ -1,5 +1,4 @@
-// Stand-in for the Enterprise Library caching and logging parts (Microsoft.Practices.EnterpriseLibrary.*), written from src's calls:
-// cache managers from the "cachingConfiguration" section with their backing stores, cache items and expirations, and Logger.
+// Stand-in for the Enterprise Library caching and logging parts (Microsoft.Practices.EnterpriseLibrary.*), written from src's calls: cache managers from the "cachingConfiguration" section with their backing stores, cache items and expirations, and Logger.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -64,9 +63,6 @@ namespace Microsoft.Practices.EnterpriseLibrary.Caching
 
     public interface ICacheManager
     {
-        int Count { get; }
-        object this[string key] { get; }
-        void Add(string key, object value);
         void Add(string key, object value, CacheItemPriority scavengingPriority, ICacheItemRefreshAction refreshAction, params ICacheItemExpiration[] expirations);
         bool Contains(string key);
         object GetData(string key);
@@ -79,20 +75,17 @@ namespace Microsoft.Practices.EnterpriseLibrary.Caching
     {
         readonly Hashtable _items;
 
-        public CacheManager(IBackingStore backingStore)
+        readonly string _name;
+
+        internal CacheManager(string name, IBackingStore backingStore)
         {
+            _name = name;
             BackingStore = backingStore;
             _items = backingStore.Load();
         }
 
         /// <summary>The store the items are written to.</summary>
         public IBackingStore BackingStore { get; }
-
-        public int Count { get { lock (_items) return _items.Count; } }
-
-        public object this[string key] => GetData(key);
-
-        public void Add(string key, object value) => Add(key, value, CacheItemPriority.Normal, null);
 
         public void Add(string key, object value, CacheItemPriority scavengingPriority, ICacheItemRefreshAction refreshAction, params ICacheItemExpiration[] expirations)
         {
@@ -146,7 +139,12 @@ namespace Microsoft.Practices.EnterpriseLibrary.Caching
             }
         }
 
-        public void Dispose() => BackingStore.Dispose();
+        /// <summary>Disposes the store; the factory makes a new manager when the name is asked for again.</summary>
+        public void Dispose()
+        {
+            CacheFactory.Forget(_name, this);
+            BackingStore.Dispose();
+        }
     }
 
     /// <summary>Makes the cache managers named in the application's "cachingConfiguration" section (one per name).</summary>
@@ -162,10 +160,16 @@ namespace Microsoft.Practices.EnterpriseLibrary.Caching
                 {
                     var settings = ConfigurationManager.GetSection(CacheManagerSettings.SectionName) as CacheManagerSettings
                         ?? throw new ConfigurationErrorsException($"The configuration section {CacheManagerSettings.SectionName} is missing.");
-                    _managers[cacheManagerName] = manager = new CacheManager(settings.CreateBackingStore(cacheManagerName));
+                    _managers[cacheManagerName] = manager = new CacheManager(cacheManagerName, settings.CreateBackingStore(cacheManagerName));
                 }
                 return manager;
             }
+        }
+
+        internal static void Forget(string name, CacheManager manager)
+        {
+            lock (_managers)
+                if (_managers.TryGetValue(name, out var m) && m == manager) _managers.Remove(name);
         }
     }
 }

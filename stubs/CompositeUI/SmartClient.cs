@@ -1,5 +1,4 @@
-// Stand-in for the Smart Client library (Microsoft.Practices.SmartClient.Library and .Commands), written from src's calls:
-// module base, work-item controllers, controlled work items, presenters, the work-item activation service.
+// Stand-in for the Smart Client library (Microsoft.Practices.SmartClient.Library and .Commands), written from src's calls: module base, work-item controllers, controlled work items, presenters, the work-item activation service.
 using System;
 using System.Configuration;
 using Microsoft.Practices.CompositeUI;
@@ -126,5 +125,13 @@ namespace Microsoft.Practices.SmartClient.Library.Commands
     {
         public NavigationHandlerAttribute(string commandName, Type resourceType) : base(commandName) { ResourceType = resourceType; }
         public Type ResourceType { get; }
+    }
+
+    /// <summary>The commands work items create: besides Execute() they can pass arguments to the handlers.</summary>
+    public class MyCommand : Command
+    {
+        public MyCommand(string name) : base(name) { }
+
+        public void Execute(EventArgs e) => Execute(this, e);
     }
 }

@@ -1,5 +1,4 @@
-// Stand-in for the Composite UI Application Block's UI extension sites (Microsoft.Practices.CompositeUI.UIElements), written
-// from src's calls: a site registered under a name (a tool strip, menu or item collection) takes the ToolStripItems added to it.
+// Stand-in for the Composite UI Application Block's UI extension sites (Microsoft.Practices.CompositeUI.UIElements), written from src's calls: a site registered under a name (a tool strip, menu or item collection) takes the ToolStripItems added to it.
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;

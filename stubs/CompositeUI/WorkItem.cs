@@ -1,5 +1,4 @@
-// Stand-in for the Composite UI Application Block's core (Microsoft.Practices.CompositeUI), written from src's calls: the WorkItem
-// with its collections, and the builder that injects [ServiceDependency]/[CreateNew] and wires event topics and commands.
+// Stand-in for the Composite UI Application Block's core (Microsoft.Practices.CompositeUI), written from src's calls: the WorkItem with its collections, and the builder that injects [ServiceDependency]/[CreateNew] and wires event topics and commands.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,6 +13,7 @@ using Microsoft.Practices.CompositeUI.SmartParts;
 using Microsoft.Practices.CompositeUI.UIElements;
 using Microsoft.Practices.ObjectBuilder;
 using Microsoft.Practices.SmartClient.Library;
+using Microsoft.Practices.SmartClient.Library.Commands;
 
 namespace Microsoft.Practices.CompositeUI
 {
@@ -41,7 +41,7 @@ namespace Microsoft.Practices.CompositeUI
             SmartParts = new ManagedObjectCollection<object>(this, w => w.SmartParts, false, null);
             WorkItems = new ManagedObjectCollection<WorkItem>(this, w => w.WorkItems, false, null);
             Workspaces = new ManagedObjectCollection<IWorkspace>(this, w => w.Workspaces, true, null);
-            Commands = new ManagedObjectCollection<Command>(this, w => w.Commands, true, id => new Command(id));
+            Commands = new ManagedObjectCollection<Command>(this, w => w.Commands, true, id => new MyCommand(id));
             _eventTopics = new ManagedObjectCollection<EventTopic>(this, w => w._eventTopics, false, id => new MyEventTopic(id));
             _uiExtensionSites = new UIExtensionSiteCollection(this);
             Services.Add(typeof(WorkItem), this);
@@ -109,7 +109,6 @@ namespace Microsoft.Practices.CompositeUI
             get { lock (_values) return _values.TryGetValue(key, out var v) ? v : null; }
             set { lock (_values) _values[key] = value; }
         }
-
     }
 
     /// <summary>Objects of a work item by id; adding builds them up (injection, topics, commands), removing unwires them.</summary>
@@ -125,8 +124,6 @@ namespace Microsoft.Practices.CompositeUI
         {
             _owner = owner; _same = same; _searchUp = searchUp; _create = create;
         }
-
-        public int Count { get { lock (_items) return _items.Count; } }
 
         /// <summary>Gets the item (searching parents where the collection does); commands and topics are created when missing.</summary>
         public TItem this[string id]
@@ -150,7 +147,7 @@ namespace Microsoft.Practices.CompositeUI
 
         public void Add(TItem item, string id)
         {
-            id = id ?? Guid.NewGuid().ToString();
+            id = CheckFree(id);
             if (item is WorkItem wi) wi.SetParent(_owner);
             Builder.BuildUp(item, item is WorkItem w ? w : _owner, id);
             AddCore(item, id);
@@ -159,9 +156,17 @@ namespace Microsoft.Practices.CompositeUI
 
         internal void AddCore(TItem item, string id)
         {
-            id = id ?? Guid.NewGuid().ToString();
-            lock (_items) { _items.RemoveAll(p => p.Key == id); _items.Add(new KeyValuePair<string, TItem>(id, item)); }
+            lock (_items) _items.Add(new KeyValuePair<string, TItem>(id, item));
         }
+
+        /// <summary>A new id when none is given; an id already used in this collection is refused.</summary>
+        internal string CheckFree(string id)
+        {
+            if (id != null && HasLocal(id)) throw new ArgumentException($"An object with the id {id} is already in the collection.", nameof(id));
+            return id ?? Guid.NewGuid().ToString();
+        }
+
+        internal bool HasLocal(string id) { lock (_items) return _items.Any(p => p.Key == id); }
 
         public TTypeToBuild AddNew<TTypeToBuild>() where TTypeToBuild : TItem => (TTypeToBuild)AddNew(typeof(TTypeToBuild), null);
 
@@ -177,7 +182,7 @@ namespace Microsoft.Practices.CompositeUI
                 Add((TItem)(object)wi, id);
                 return (TItem)(object)wi;
             }
-            id = id ?? Guid.NewGuid().ToString();
+            id = CheckFree(id);
             var item = (TItem)Builder.Build(typeToBuild, _owner, id);
             AddCore(item, id);
             return item;
@@ -343,7 +348,12 @@ namespace Microsoft.Practices.CompositeUI
                 foreach (CommandHandlerAttribute a in m.GetCustomAttributes(typeof(CommandHandlerAttribute), true))
                 {
                     var command = workItem.Commands[a.CommandName];
-                    var handler = (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), obj, m);
+                    // Invoked by reflection so that handlers taking a derived EventArgs (MyCommand.Execute(e)) bind too.
+                    EventHandler handler = (sender, e) =>
+                    {
+                        try { m.Invoke(obj, new[] { sender, e }); }
+                        catch (TargetInvocationException ex) when (ex.InnerException != null) { ExceptionDispatchInfo.Capture(ex.InnerException).Throw(); }
+                    };
                     command.ExecuteAction += handler;
                     undo.Add(() => command.ExecuteAction -= handler);
                 }
@@ -360,7 +370,7 @@ namespace Microsoft.Practices.CompositeUI
             {
                 if (child is IWorkspace workspace)
                 {
-                    if (!string.IsNullOrEmpty(child.Name) && !workItem.Workspaces.ContainsObject(workspace))
+                    if (!string.IsNullOrEmpty(child.Name) && !workItem.Workspaces.HasLocal(child.Name))
                         workItem.Workspaces.AddCore(workspace, child.Name);
                 }
                 else if (child.GetType().IsDefined(typeof(SmartPartAttribute), true))

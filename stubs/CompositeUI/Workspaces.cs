@@ -1,5 +1,4 @@
-// Stand-in for the Composite UI Application Block's smart parts and workspaces (Microsoft.Practices.CompositeUI.SmartParts,
-// Microsoft.Practices.CompositeUI.WinForms), written from src's calls: IWorkspace and the DeckWorkspace control.
+// Stand-in for the Composite UI Application Block's smart parts and workspaces (Microsoft.Practices.CompositeUI.SmartParts, Microsoft.Practices.CompositeUI.WinForms), written from src's calls: IWorkspace and the DeckWorkspace control.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -17,14 +16,6 @@ namespace Microsoft.Practices.CompositeUI.SmartParts
     {
         string Title { get; set; }
         string Description { get; set; }
-    }
-
-    public class SmartPartInfo : ISmartPartInfo
-    {
-        public SmartPartInfo() { }
-        public SmartPartInfo(string title, string description) { Title = title; Description = description; }
-        public string Title { get; set; }
-        public string Description { get; set; }
     }
 
     public class WorkspaceEventArgs : EventArgs

@@ -25,7 +25,7 @@ namespace FTM.Data.Commands
 		}
 	}
 
-	/// <summary>The stack of open command scopes and the history of finished ones.</summary>
+	/// <summary>The stack of open command scopes and the history of the last finished ones.</summary>
 	public static class CommandBoundary
 	{
 		static readonly List<DataCommand> _open = new List<DataCommand>();
@@ -34,7 +34,7 @@ namespace FTM.Data.Commands
 		internal static void Pop(DataCommand c)
 		{
 			lock (_open) _open.Remove(c);
-			if (!c.IsCancelled) lock (History) History.Add(c);
+			if (!c.IsCancelled) lock (History) { History.Add(c); if (History.Count > 100) History.RemoveAt(0); }
 		}
 		/// <summary>The innermost open command of the type, or null.</summary>
 		public static T FindLastOfInStack<T>() where T : DataCommand { lock (_open) return _open.OfType<T>().LastOrDefault(); }
@@ -46,7 +46,7 @@ namespace FTM.Data.Commands
 		public static T Create<T>(params object[] args) where T : DataCommand, new()
 		{
 			var c = new T { Arguments = args };
-			c.Title = typeof(T).Name + (args.Length > 0 ? " " + string.Join(" ", args) : "");
+			c.Title = CommandDescription.DefaultCommandOwnerTitleScope.CurrentTitle ?? typeof(T).Name + (args.Length > 0 ? " " + string.Join(" ", args) : "");
 			CommandBoundary.Push(c);
 			return c;
 		}

@@ -289,7 +289,7 @@ namespace FTM.Data.DB
 		[JsonIgnore] public int NameFactId => PreferredOf((int)FactTypeID.Name);
 		[JsonIgnore] public int SexFactId => PreferredOf((int)FactTypeID.Sex);
 		[JsonIgnore] public int MarriageFactId => Relationships.SelectMany(r => r.Facts).Where(f => f.FactTypeId == (int)FactTypeID.Marriage).OrderByDescending(f => f.IsPreferred).Select(f => f.ID).FirstOrDefault();
-		[JsonIgnore] public IList<IDbFact> Facts => Db.FactsOf(this);
+		[JsonIgnore] public IList<IDbFact> Facts => new DbFactList(this);
 		[JsonIgnore] public IList<IDbRelationship> Relationships => Db.Relationships.Values.Where(r => r.Person1ID == ID || r.Person2ID == ID).Cast<IDbRelationship>().ToList();
 		[JsonIgnore] public IList<IDbChildRelationship> ChildRelationships => Db.ChildRelationships.Values.Where(c => c.PersonId == ID).Cast<IDbChildRelationship>().ToList();
 		[JsonIgnore] public IList<IDbWebLink> WebLinks => Db.WebLinks.Values.Where(w => w.IsOwnedBy(this)).Cast<IDbWebLink>().ToList();
@@ -299,6 +299,19 @@ namespace FTM.Data.DB
 		public void Remove(IDbFact fact) => Db.RemoveRow(fact);
 		public void Remove() => Db.RemoveRow(this);
 		public override string ToString() => Db?.Facts.TryGetValue(NameFactId, out var n) == true ? System.Text.RegularExpressions.Regex.Replace(n.Text ?? "", "[/\\s]+", " ").Trim() : base.ToString();
+	}
+
+	/// <summary>The facts of a person or relationship: adding a fact gives it to that owner, removing one deletes it.</summary>
+	public class DbFactList : System.Collections.ObjectModel.Collection<IDbFact>
+	{
+		readonly DbObject _owner;
+		internal DbFactList(DbObject owner) : base(owner.Db.FactsOf(owner)) { _owner = owner; }
+		protected override void InsertItem(int index, IDbFact item)
+		{
+			if (item is DbFact f && !f.IsOwnedBy(_owner)) { f.OwnerTableId = _owner.TableId; f.OwnerId = _owner.ID; f.Save(); }
+			if (!Items.Contains(item)) base.InsertItem(index, item);
+		}
+		protected override void RemoveItem(int index) { _owner.Db.RemoveRow(this[index]); base.RemoveItem(index); }
 	}
 
 	public class DbFact : DbOwnedObject, IDbFact
@@ -339,7 +352,7 @@ namespace FTM.Data.DB
 		public bool Private { get; set; }
 		public int Order1 { get; set; }
 		public int Order2 { get; set; }
-		[JsonIgnore] public IList<IDbFact> Facts => Db.FactsOf(this);
+		[JsonIgnore] public IList<IDbFact> Facts => new DbFactList(this);
 		[JsonIgnore] public IList<IDbChildRelationship> ChildRelationships => Db.ChildRelationships.Values.Where(c => c.RelationshipId == ID).Cast<IDbChildRelationship>().ToList();
 		public void SetFactPreferred(IDbFact fact) => Db.SetPreferred(this, fact);
 		public IDbFact GetFactPreferred(int factTypeId) => Db.FactsOf(this).FirstOrDefault(f => f.FactTypeId == factTypeId && f.IsPreferred);

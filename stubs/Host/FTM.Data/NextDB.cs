@@ -1,5 +1,6 @@
 // Stand-in for the host's FTM.Data.NextDB library: the open tree database, kept in memory (saved as a JSON tree file), and its managers.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -64,6 +65,12 @@ namespace FTM.Data.NextDB
 		void Close();
 		void IndexTables();
 		IFtmFileDatabase IDatabaseManager();
+	}
+
+	static class TableExtensions
+	{
+		/// <summary>Removes a row of a table (tables are concurrent: background readers may enumerate them while rows change).</summary>
+		internal static bool Remove<TV>(this ConcurrentDictionary<int, TV> table, int id) => table.TryRemove(id, out _);
 	}
 
 	/// <summary>Where the tree keeps the untouched originals of edited media files (a folder beside its media).</summary>
@@ -142,30 +149,30 @@ namespace FTM.Data.NextDB
 	/// <summary>All rows of one tree, as written to the tree file.</summary>
 	public class DbTablesData
 	{
-		internal static readonly JsonSerializerSettings Json = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore, DefaultValueHandling = DefaultValueHandling.Include };
+		internal static readonly JsonSerializerSettings Json = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore, DefaultValueHandling = DefaultValueHandling.Ignore };
 		public int NextId { get; set; } = 1;
 		public string MediaDirectory { get; set; }
 		public int HomePersonId { get; set; }
-		public Dictionary<int, DbPerson> Persons { get; set; } = new Dictionary<int, DbPerson>();
-		public Dictionary<int, DbFact> Facts { get; set; } = new Dictionary<int, DbFact>();
-		public Dictionary<int, DbFactType> FactTypes { get; set; } = new Dictionary<int, DbFactType>();
-		public Dictionary<int, DbRelationship> Relationships { get; set; } = new Dictionary<int, DbRelationship>();
-		public Dictionary<int, DbChildRelationship> ChildRelationships { get; set; } = new Dictionary<int, DbChildRelationship>();
-		public Dictionary<int, DbRepository> Repositories { get; set; } = new Dictionary<int, DbRepository>();
-		public Dictionary<int, DbMasterSource> MasterSources { get; set; } = new Dictionary<int, DbMasterSource>();
-		public Dictionary<int, DbSource> Citations { get; set; } = new Dictionary<int, DbSource>();
-		public Dictionary<int, DbSourceLink> SourceLinks { get; set; } = new Dictionary<int, DbSourceLink>();
-		public Dictionary<int, DbNote> Notes { get; set; } = new Dictionary<int, DbNote>();
-		public Dictionary<int, DbPlace> Places { get; set; } = new Dictionary<int, DbPlace>();
-		public Dictionary<int, DbTag> Tags { get; set; } = new Dictionary<int, DbTag>();
+		public ConcurrentDictionary<int, DbPerson> Persons { get; set; } = new ConcurrentDictionary<int, DbPerson>();
+		public ConcurrentDictionary<int, DbFact> Facts { get; set; } = new ConcurrentDictionary<int, DbFact>();
+		public ConcurrentDictionary<int, DbFactType> FactTypes { get; set; } = new ConcurrentDictionary<int, DbFactType>();
+		public ConcurrentDictionary<int, DbRelationship> Relationships { get; set; } = new ConcurrentDictionary<int, DbRelationship>();
+		public ConcurrentDictionary<int, DbChildRelationship> ChildRelationships { get; set; } = new ConcurrentDictionary<int, DbChildRelationship>();
+		public ConcurrentDictionary<int, DbRepository> Repositories { get; set; } = new ConcurrentDictionary<int, DbRepository>();
+		public ConcurrentDictionary<int, DbMasterSource> MasterSources { get; set; } = new ConcurrentDictionary<int, DbMasterSource>();
+		public ConcurrentDictionary<int, DbSource> Citations { get; set; } = new ConcurrentDictionary<int, DbSource>();
+		public ConcurrentDictionary<int, DbSourceLink> SourceLinks { get; set; } = new ConcurrentDictionary<int, DbSourceLink>();
+		public ConcurrentDictionary<int, DbNote> Notes { get; set; } = new ConcurrentDictionary<int, DbNote>();
+		public ConcurrentDictionary<int, DbPlace> Places { get; set; } = new ConcurrentDictionary<int, DbPlace>();
+		public ConcurrentDictionary<int, DbTag> Tags { get; set; } = new ConcurrentDictionary<int, DbTag>();
 		public List<DbTagLink> TagLinks { get; set; } = new List<DbTagLink>();
-		public Dictionary<int, DbTask> Tasks { get; set; } = new Dictionary<int, DbTask>();
-		public Dictionary<int, DbMediaFile> MediaFiles { get; set; } = new Dictionary<int, DbMediaFile>();
-		public Dictionary<int, DbMediaFileOriginal> MediaFileOriginals { get; set; } = new Dictionary<int, DbMediaFileOriginal>();
+		public ConcurrentDictionary<int, DbTask> Tasks { get; set; } = new ConcurrentDictionary<int, DbTask>();
+		public ConcurrentDictionary<int, DbMediaFile> MediaFiles { get; set; } = new ConcurrentDictionary<int, DbMediaFile>();
+		public ConcurrentDictionary<int, DbMediaFileOriginal> MediaFileOriginals { get; set; } = new ConcurrentDictionary<int, DbMediaFileOriginal>();
 		public List<DbMediaLink> MediaLinks { get; set; } = new List<DbMediaLink>();
-		public Dictionary<int, DbWebLink> WebLinks { get; set; } = new Dictionary<int, DbWebLink>();
-		public Dictionary<int, DbStickyNote> StickyNotes { get; set; } = new Dictionary<int, DbStickyNote>();
-		public Dictionary<int, DbContactDetail> ContactDetails { get; set; } = new Dictionary<int, DbContactDetail>();
+		public ConcurrentDictionary<int, DbWebLink> WebLinks { get; set; } = new ConcurrentDictionary<int, DbWebLink>();
+		public ConcurrentDictionary<int, DbStickyNote> StickyNotes { get; set; } = new ConcurrentDictionary<int, DbStickyNote>();
+		public ConcurrentDictionary<int, DbContactDetail> ContactDetails { get; set; } = new ConcurrentDictionary<int, DbContactDetail>();
 		public Dictionary<string, string> Settings { get; set; } = new Dictionary<string, string>();
 		/// <summary>FamilySearch match states per person: id -> (record id -> status).</summary>
 		public Dictionary<int, Dictionary<string, DataObjectProvider.SearchServiceMatchStatusType>> FamilySearchMatches { get; set; } = new Dictionary<int, Dictionary<string, DataObjectProvider.SearchServiceMatchStatusType>>();
@@ -213,15 +220,16 @@ namespace FTM.Data.NextDB
 			DbPersonExternalManager = new DbPersonExternalManager();
 		}
 
-		/// <summary>A new tree has the built-in fact types (ids below 1000); FactClass 256 marks person facts, 512 couple facts.</summary>
+		/// <summary>A new tree has the built-in fact types (ids below 1000) with their default flags; FactClass 256 marks person facts, 512 couple facts.</summary>
 		void SeedFactTypes()
 		{
-			var couple = new[] { FactTypeID.Marriage, FactTypeID.FamilyEvent, FactTypeID.Anniversary, FactTypeID.SealingToSpouse, FactTypeID.SecondarySpouseEvent };
 			foreach (var name in Enum.GetNames(typeof(FactTypeID)))
 			{
 				var id = (FactTypeID)Enum.Parse(typeof(FactTypeID), name);
 				if (id == FactTypeID.None || (int)id >= 1000 || T.FactTypes.ContainsKey((int)id) || name.ToUpperInvariant() == name) continue;
-				T.FactTypes[(int)id] = new DbFactType { ID = (int)id, Db = this, Name = name, ShortName = name, Abbreviation = name.Substring(0, Math.Min(4, name.Length)), Tag = name.ToUpperInvariant(), FactClass = couple.Contains(id) ? 512 : 256 };
+				T.FactTypes[(int)id] = new DbFactType { ID = (int)id, Db = this, Name = name, ShortName = name, Abbreviation = name.Substring(0, Math.Min(4, name.Length)), Tag = name.ToUpperInvariant(),
+					Info = (int)FactTypeData.GetDefault(id).Info };
+				T.FactTypes[(int)id].FactClass = (T.FactTypes[(int)id].Info & 512) != 0 ? 512 : 256;
 			}
 		}
 
@@ -259,17 +267,22 @@ namespace FTM.Data.NextDB
 		public DbPersonExternalManager DbPersonExternalManager { get; }
 
 		// ---- tables (shortcuts used by the rows) ----
-		internal Dictionary<int, DbPerson> Persons => T.Persons;
-		internal Dictionary<int, DbFact> Facts => T.Facts;
-		internal Dictionary<int, DbRelationship> Relationships => T.Relationships;
-		internal Dictionary<int, DbChildRelationship> ChildRelationships => T.ChildRelationships;
-		internal Dictionary<int, DbRepository> Repositories => T.Repositories;
-		internal Dictionary<int, DbMasterSource> MasterSources => T.MasterSources;
-		internal Dictionary<int, DbSource> Citations => T.Citations;
-		internal Dictionary<int, DbSourceLink> SourceLinks => T.SourceLinks;
-		internal Dictionary<int, DbPlace> Places => T.Places;
-		internal Dictionary<int, DbWebLink> WebLinks => T.WebLinks;
+		internal ConcurrentDictionary<int, DbPerson> Persons => T.Persons;
+		internal ConcurrentDictionary<int, DbFact> Facts => T.Facts;
+		internal ConcurrentDictionary<int, DbRelationship> Relationships => T.Relationships;
+		internal ConcurrentDictionary<int, DbChildRelationship> ChildRelationships => T.ChildRelationships;
+		internal ConcurrentDictionary<int, DbRepository> Repositories => T.Repositories;
+		internal ConcurrentDictionary<int, DbMasterSource> MasterSources => T.MasterSources;
+		internal ConcurrentDictionary<int, DbSource> Citations => T.Citations;
+		internal ConcurrentDictionary<int, DbSourceLink> SourceLinks => T.SourceLinks;
+		internal ConcurrentDictionary<int, DbPlace> Places => T.Places;
+		internal ConcurrentDictionary<int, DbWebLink> WebLinks => T.WebLinks;
 		internal List<DbMediaLink> MediaLinks => T.MediaLinks;
+
+		// Link lists are replaced, never changed in place, so readers on other threads can enumerate the one they got.
+		readonly object _linkLock = new object();
+		internal void EditMediaLinks(Action<List<DbMediaLink>> edit) { lock (_linkLock) { var l = new List<DbMediaLink>(T.MediaLinks); edit(l); T.MediaLinks = l; } }
+		internal void EditTagLinks(Action<List<DbTagLink>> edit) { lock (_linkLock) { var l = new List<DbTagLink>(T.TagLinks); edit(l); T.TagLinks = l; } }
 
 		IEnumerable<DbObject> AllRows() => T.Persons.Values.Cast<DbObject>().Concat(T.Facts.Values).Concat(T.FactTypes.Values).Concat(T.Relationships.Values)
 			.Concat(T.ChildRelationships.Values).Concat(T.Repositories.Values).Concat(T.MasterSources.Values).Concat(T.Citations.Values).Concat(T.SourceLinks.Values)
@@ -280,7 +293,7 @@ namespace FTM.Data.NextDB
 		public event EventHandler Changed;
 		internal void Touch() { _file.Dirty = true; Changed?.Invoke(this, EventArgs.Empty); }
 
-		internal T2 Add<T2>(Dictionary<int, T2> table, T2 row) where T2 : DbObject
+		internal T2 Add<T2>(ConcurrentDictionary<int, T2> table, T2 row) where T2 : DbObject
 		{
 			row.Db = this;
 			if (row.ID <= 0 || table.ContainsKey(row.ID)) row.ID = T.NextId++;
@@ -319,7 +332,7 @@ namespace FTM.Data.NextDB
 				default: return null;
 			}
 		}
-		static T2 Get<T2>(Dictionary<int, T2> t, int id) where T2 : class => t.TryGetValue(id, out var r) ? r : null;
+		static T2 Get<T2>(ConcurrentDictionary<int, T2> t, int id) where T2 : class => t.TryGetValue(id, out var r) ? r : null;
 
 		internal IList<IDbFact> FactsOf(IDbDataObject owner) => T.Facts.Values.Where(f => f.IsOwnedBy(owner)).OrderBy(f => f.ID).Cast<IDbFact>().ToList();
 		internal IList<IDbNote> NotesOf(IDbDataObject owner) => T.Notes.Values.Where(n => n.IsOwnedBy(owner)).Cast<IDbNote>().ToList();
@@ -337,7 +350,7 @@ namespace FTM.Data.NextDB
 		internal void LinkMedia(IDbDataObject owner, IDbMediaFile media, int order)
 		{
 			if (owner == null || media == null || T.MediaLinks.Any(l => l.MediaFileId == media.ID && l.TableId == owner.TableId && l.ObjectId == owner.ID)) return;
-			T.MediaLinks.Add(new DbMediaLink { MediaFileId = media.ID, TableId = owner.TableId, ObjectId = owner.ID, Order = order < 0 ? T.MediaLinks.Count : order });
+			EditMediaLinks(l => l.Add(new DbMediaLink { MediaFileId = media.ID, TableId = owner.TableId, ObjectId = owner.ID, Order = order < 0 ? l.Count : order }));
 			Touch();
 		}
 
@@ -381,14 +394,14 @@ namespace FTM.Data.NextDB
 				case DbRepository _: T.Repositories.Remove(id); break;
 				case DbMediaFile _:
 					T.MediaFiles.Remove(id);
-					T.MediaLinks.RemoveAll(l => l.MediaFileId == id);
+					EditMediaLinks(links => links.RemoveAll(l => l.MediaFileId == id));
 					break;
 				case DbNote _: T.Notes.Remove(id); break;
 				case DbPlace _:
 					T.Places.Remove(id);
 					foreach (var f in T.Facts.Values.Where(f => f.PlaceID == id)) f.PlaceID = 0;
 					break;
-				case DbTag _: T.Tags.Remove(id); T.TagLinks.RemoveAll(l => l.TagId == id); break;
+				case DbTag _: T.Tags.Remove(id); EditTagLinks(links => links.RemoveAll(l => l.TagId == id)); break;
 				case DbTask _: T.Tasks.Remove(id); break;
 				case DbWebLink _: T.WebLinks.Remove(id); break;
 				case DbStickyNote _: T.StickyNotes.Remove(id); break;
@@ -398,9 +411,9 @@ namespace FTM.Data.NextDB
 				foreach (var n in T.Notes.Values.Where(n => n.OwnerTableId == table && n.OwnerId == id).ToList()) T.Notes.Remove(n.ID);
 				foreach (var t in T.Tasks.Values.Where(t => t.OwnerTableId == table && t.OwnerId == id).ToList()) T.Tasks.Remove(t.ID);
 				foreach (var w in T.WebLinks.Values.Where(w => w.OwnerTableId == table && w.OwnerId == id).ToList()) T.WebLinks.Remove(w.ID);
-				T.MediaLinks.RemoveAll(l => l.TableId == table && l.ObjectId == id);
+				EditMediaLinks(links => links.RemoveAll(l => l.TableId == table && l.ObjectId == id));
 				foreach (var l in T.SourceLinks.Values.Where(l => l.OwnerTableId == table && l.OwnerId == id).ToList()) T.SourceLinks.Remove(l.ID);
-				T.TagLinks.RemoveAll(l => l.TableId == table && l.ObjectId == id);
+				EditTagLinks(links => links.RemoveAll(l => l.TableId == table && l.ObjectId == id));
 			}
 			Touch();
 		}
@@ -431,7 +444,6 @@ namespace FTM.Data.NextDB
 				{
 					object now = p.GetValue(_db.T), then = p.GetValue(restored);
 					if (now is System.Collections.IDictionary d) { d.Clear(); foreach (System.Collections.DictionaryEntry e in (System.Collections.IDictionary)then) d.Add(e.Key, e.Value); }
-					else if (now is System.Collections.IList l) { l.Clear(); foreach (var e in (System.Collections.IList)then) l.Add(e); }
 					else p.SetValue(_db.T, then);
 				}
 				foreach (var o in _db.AllRows()) o.Db = _db;
@@ -470,8 +482,8 @@ namespace FTM.Data.NextDB.Managers
 	public class DbManager<TI, TC> where TC : DbObject, TI where TI : class, IDbDataObject
 	{
 		internal readonly FtmDatabase Db;
-		internal readonly Dictionary<int, TC> Table;
-		internal DbManager(FtmDatabase db, Dictionary<int, TC> table) { Db = db; Table = table; }
+		internal readonly ConcurrentDictionary<int, TC> Table;
+		internal DbManager(FtmDatabase db, ConcurrentDictionary<int, TC> table) { Db = db; Table = table; }
 		public TI Get(int id) => Table.TryGetValue(id, out var r) ? r : null;
 		public IList<TI> GetAll() => Table.Values.OrderBy(r => r.ID).Cast<TI>().ToList();
 		public IList<int> GetAllIDs() => Table.Keys.OrderBy(k => k).ToList();
@@ -490,7 +502,7 @@ namespace FTM.Data.NextDB.Managers
 
 	public class DbPersonManager : DbManager<IDbPerson, DbPerson>, IDbPersonManager, IExtendedDbPersonManager
 	{
-		internal DbPersonManager(FtmDatabase db, Dictionary<int, DbPerson> t) : base(db, t) { }
+		internal DbPersonManager(FtmDatabase db, ConcurrentDictionary<int, DbPerson> t) : base(db, t) { }
 		public IDbPerson CreatePerson(int id, Guid guid) => New(new DbPerson { ID = id, Guid = guid == Guid.Empty ? Guid.NewGuid() : guid });
 
 		static (string given, string family) SplitName(string text)
@@ -549,7 +561,7 @@ namespace FTM.Data.NextDB.Managers
 
 	public class DbFactManager : DbManager<IDbFact, DbFact>
 	{
-		internal DbFactManager(FtmDatabase db, Dictionary<int, DbFact> t) : base(db, t) { }
+		internal DbFactManager(FtmDatabase db, ConcurrentDictionary<int, DbFact> t) : base(db, t) { }
 		/// <summary>The owner's facts, only the given fact types when some are given.</summary>
 		public IDbFact[] GetFacts(IDbDataObject owner, params int[] factTypes) =>
 			Db.FactsOf(owner).Where(f => factTypes == null || factTypes.Length == 0 || factTypes.Contains(f.FactTypeId)).ToArray();
@@ -563,14 +575,14 @@ namespace FTM.Data.NextDB.Managers
 
 	public class DbFactTypeManager : DbManager<IDbFactType, DbFactType>
 	{
-		internal DbFactTypeManager(FtmDatabase db, Dictionary<int, DbFactType> t) : base(db, t) { }
+		internal DbFactTypeManager(FtmDatabase db, ConcurrentDictionary<int, DbFactType> t) : base(db, t) { }
 		/// <summary>A new custom fact type (ids from 1000 up).</summary>
 		public IDbFactType CreateFactType() => New(new DbFactType { ID = Math.Max(1000, Table.Keys.DefaultIfEmpty(0).Max() + 1) });
 	}
 
 	public class DbRelationshipManager : DbManager<IDbRelationship, DbRelationship>
 	{
-		internal DbRelationshipManager(FtmDatabase db, Dictionary<int, DbRelationship> t) : base(db, t) { }
+		internal DbRelationshipManager(FtmDatabase db, ConcurrentDictionary<int, DbRelationship> t) : base(db, t) { }
 		public IDbRelationship CreateRelationship(IDbPerson person1, IDbPerson person2)
 		{
 			var r = New(new DbRelationship { Person1ID = person1?.ID ?? 0, Person2ID = person2?.ID ?? 0 });
@@ -581,7 +593,7 @@ namespace FTM.Data.NextDB.Managers
 
 	public class DbChildRelationshipManager : DbManager<IDbChildRelationship, DbChildRelationship>
 	{
-		internal DbChildRelationshipManager(FtmDatabase db, Dictionary<int, DbChildRelationship> t) : base(db, t) { }
+		internal DbChildRelationshipManager(FtmDatabase db, ConcurrentDictionary<int, DbChildRelationship> t) : base(db, t) { }
 		public IDbChildRelationship CreateChildRelationship(IDbPerson child, IDbRelationship relationship)
 		{
 			var c = New(new DbChildRelationship { PersonId = child.ID, RelationshipId = relationship.ID, Preferred = !Db.ChildRelationships.Values.Any(x => x.PersonId == child.ID) });
@@ -592,7 +604,7 @@ namespace FTM.Data.NextDB.Managers
 
 	public class DbNoteManager : DbManager<IDbNote, DbNote>
 	{
-		internal DbNoteManager(FtmDatabase db, Dictionary<int, DbNote> t) : base(db, t) { }
+		internal DbNoteManager(FtmDatabase db, ConcurrentDictionary<int, DbNote> t) : base(db, t) { }
 		public IList<IDbNote> GetNotes(IDbDataObject owner) => Db.NotesOf(owner);
 		public IDbNote CreateNote(IDbDataObject owner, int category) => New(new DbNote { OwnerTableId = owner?.TableId ?? 0, OwnerId = owner?.ID ?? 0, Category = category });
 		/// <summary>A new note like the given one (category, privacy), not yet linked.</summary>
@@ -601,7 +613,7 @@ namespace FTM.Data.NextDB.Managers
 
 	public class DbTaskManager : DbManager<IDbTask, DbTask>
 	{
-		internal DbTaskManager(FtmDatabase db, Dictionary<int, DbTask> t) : base(db, t) { }
+		internal DbTaskManager(FtmDatabase db, ConcurrentDictionary<int, DbTask> t) : base(db, t) { }
 		public IList<IDbTask> GetTasks(IDbDataObject owner) => Table.Values.Where(t => t.IsOwnedBy(owner)).Cast<IDbTask>().ToList();
 		public List<IDbTask> GetUnlinkedTasks() => Table.Values.Where(t => t.OwnerId <= 0).Cast<IDbTask>().ToList();
 		public IDbTask CreateTask(IDbDataObject owner) => New(new DbTask { OwnerTableId = owner?.TableId ?? 0, OwnerId = owner?.ID ?? 0, CreateDate = DateTime.Now });
@@ -610,19 +622,19 @@ namespace FTM.Data.NextDB.Managers
 
 	public class DbRepositoryManager : DbManager<IDbRepository, DbRepository>
 	{
-		internal DbRepositoryManager(FtmDatabase db, Dictionary<int, DbRepository> t) : base(db, t) { }
+		internal DbRepositoryManager(FtmDatabase db, ConcurrentDictionary<int, DbRepository> t) : base(db, t) { }
 		public IDbRepository CreateRepository(string name) => New(new DbRepository { Name = name });
 	}
 
 	public class DbMasterSourceManager : DbManager<IDbMasterSource, DbMasterSource>
 	{
-		internal DbMasterSourceManager(FtmDatabase db, Dictionary<int, DbMasterSource> t) : base(db, t) { }
+		internal DbMasterSourceManager(FtmDatabase db, ConcurrentDictionary<int, DbMasterSource> t) : base(db, t) { }
 		public IDbMasterSource CreateMasterSource(string title) => New(new DbMasterSource { Title = title });
 	}
 
 	public class DbCitationManager : DbManager<IDbSource, DbSource>
 	{
-		internal DbCitationManager(FtmDatabase db, Dictionary<int, DbSource> t) : base(db, t) { }
+		internal DbCitationManager(FtmDatabase db, ConcurrentDictionary<int, DbSource> t) : base(db, t) { }
 		public IDbSource CreateSource() => New(new DbSource());
 		public IDbSource CreateSource(IDbFact fact) { var s = CreateSource(); Db.LinkCitation(s, fact); return s; }
 	}
@@ -637,14 +649,14 @@ namespace FTM.Data.NextDB.Managers
 
 	public class DbPlaceManager : DbManager<IDbPlace, DbPlace>
 	{
-		internal DbPlaceManager(FtmDatabase db, Dictionary<int, DbPlace> t) : base(db, t) { }
+		internal DbPlaceManager(FtmDatabase db, ConcurrentDictionary<int, DbPlace> t) : base(db, t) { }
 		public IDbPlace Find(string name) => Table.Values.FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
 		public IDbPlace CreatePlace(string name) => New(new DbPlace { Name = name });
 	}
 
 	public class DbTagManager : DbManager<IDbTag, DbTag>
 	{
-		internal DbTagManager(FtmDatabase db, Dictionary<int, DbTag> t) : base(db, t) { }
+		internal DbTagManager(FtmDatabase db, ConcurrentDictionary<int, DbTag> t) : base(db, t) { }
 		public IList<IDbTag> GetAllTags(int linkTableId) => Table.Values.Where(t => t.LinkTableId == linkTableId).Cast<IDbTag>().ToList();
 		public IList<IDbTag> GetTags(IDbDataObject o) => o == null ? new List<IDbTag>() : Db.T.TagLinks.Where(l => l.TableId == o.TableId && l.ObjectId == o.ID)
 			.Select(l => Get(l.TagId)).Where(t => t != null).ToList();
@@ -659,7 +671,7 @@ namespace FTM.Data.NextDB.Managers
 		public void AttachTag(IDbDataObject o, IDbTag tag)
 		{
 			if (o == null || tag == null || IsIdPresentAmongAssociatedObjects(tag, o.TableId, o.ID)) return;
-			_db.T.TagLinks.Add(new DbTagLink { TagId = tag.ID, TableId = o.TableId, ObjectId = o.ID });
+			_db.EditTagLinks(l => l.Add(new DbTagLink { TagId = tag.ID, TableId = o.TableId, ObjectId = o.ID }));
 			_db.Touch();
 		}
 		public bool IsIdPresentAmongAssociatedObjects(IDbTag tag, int tableId, int id) => _db.T.TagLinks.Any(l => l.TagId == tag.ID && l.TableId == tableId && l.ObjectId == id);
@@ -667,7 +679,7 @@ namespace FTM.Data.NextDB.Managers
 
 	public class DbMediaFileManager : DbManager<IDbMediaFile, DbMediaFile>
 	{
-		internal DbMediaFileManager(FtmDatabase db, Dictionary<int, DbMediaFile> t) : base(db, t) { }
+		internal DbMediaFileManager(FtmDatabase db, ConcurrentDictionary<int, DbMediaFile> t) : base(db, t) { }
 		public IList<IDbMediaFile> GetMediaFiles(IDbDataObject o) => Db.MediaOf(o);
 		public IDbMediaFile CreateMediaFile() => New(new DbMediaFile());
 		public IDbMediaFile CreateMediaFile(IDbDataObject owner, int order) { var m = CreateMediaFile(); Db.LinkMedia(owner, m, order); return m; }
@@ -685,7 +697,7 @@ namespace FTM.Data.NextDB.Managers
 
 	public class DbMediaFileOriginalManager : DbManager<IDbMediaFileOriginal, DbMediaFileOriginal>
 	{
-		internal DbMediaFileOriginalManager(FtmDatabase db, Dictionary<int, DbMediaFileOriginal> t) : base(db, t) { }
+		internal DbMediaFileOriginalManager(FtmDatabase db, ConcurrentDictionary<int, DbMediaFileOriginal> t) : base(db, t) { }
 		public IDbMediaFileOriginal GetByMediaFileId(int mediaFileId) => Table.Values.FirstOrDefault(o => o.MediaFileId == mediaFileId);
 		public IDbMediaFileOriginal Insert(int mediaFileId, string fileHash) => New(new DbMediaFileOriginal { MediaFileId = mediaFileId, FileHash = fileHash });
 	}
@@ -699,14 +711,14 @@ namespace FTM.Data.NextDB.Managers
 
 	public class DbStickyNoteManager : DbManager<DbStickyNote, DbStickyNote>
 	{
-		internal DbStickyNoteManager(FtmDatabase db, Dictionary<int, DbStickyNote> t) : base(db, t) { }
+		internal DbStickyNoteManager(FtmDatabase db, ConcurrentDictionary<int, DbStickyNote> t) : base(db, t) { }
 		public IList<DbStickyNote> GetAllNotesForPerson(long personId) => Table.Values.Where(s => s.PersonID == personId).ToList();
 		public DbStickyNote CreateStickyNote(long personId, string text) => New(new DbStickyNote { PersonID = personId, Text = text, Created = DateTime.Now });
 	}
 
 	public class DbContactDetailManager : DbManager<DbContactDetail, DbContactDetail>
 	{
-		internal DbContactDetailManager(FtmDatabase db, Dictionary<int, DbContactDetail> t) : base(db, t) { }
+		internal DbContactDetailManager(FtmDatabase db, ConcurrentDictionary<int, DbContactDetail> t) : base(db, t) { }
 		public IList<DbContactDetail> GetContactDetailsByMatchedPersonId(long personId) => Table.Values.Where(c => c.PersonID == personId).ToList();
 	}
 

@@ -305,7 +305,12 @@ namespace FTM.Data
 		public IFactType Type => _dm.FactType(Row.FactTypeId) ?? (IFactType)_dm.FactTypes.Get((FactTypeID)Row.FactTypeId);
 		public IDate Date { get => Row.Date.DecodeDate(); set { Row.Date = value?.ToString(); Row.Save(); } }
 		public IPlace Place { get => Row.PlaceID > 0 ? _dm.Place(Row.PlaceID) : null; set { Row.PlaceID = _dm.PlaceIdFor(value); Row.Save(); } }
-		public string Text { get => Row.Text; set { Row.Text = value; Row.Save(); } }
+		/// <summary>The fact's text; for a name fact the name as it reads ("Given Family"), the row keeping "Given /Family/".</summary>
+		public string Text
+		{
+			get => Row.FactTypeId == (int)FactTypeID.Name ? new NameAuthority().ParseName(Row.Text).ToString() : Row.Text;
+			set { Row.Text = Row.FactTypeId == (int)FactTypeID.Name ? DataManager.EncodeName(new NameAuthority().ParseName(value)) : value; Row.Save(); }
+		}
 		public bool IsPrivate { get => Row.Private; set { Row.Private = value; Row.Save(); } }
 		public bool IsPreferred => Row.IsPreferred;
 		public object Owner => Row.OwnerTableId == DbTables.Person ? _dm.Person(Row.OwnerId) : Row.OwnerTableId == DbTables.Relationship ? (object)_dm.Relationship(Row.OwnerId) : null;
@@ -491,7 +496,7 @@ namespace FTM.Data
 			row.Nature = (int)nature; row.Save();
 			return _dm.Relationship(row.ID);
 		}
-		public override IRelationship Create(RelationshipData data) => Create(data?.Primary, data?.Secondary, data?.Nature ?? RelationshipNature.Unknown);
+		public override IRelationship Create(RelationshipData data) => Create(data?.Primary, data?.Secondary, RelationshipNature.Spouse);
 		IDbPerson RowOf(IPerson p) => p != null && _dm.Db.Persons.TryGetValue((int)p.ID, out var r) ? r : null;
 		public override IRelationship Attach(IRelationship item)
 		{
@@ -568,7 +573,7 @@ namespace FTM.Data
 			if (data == null) return null;
 			if (data.ID > FactTypeID.None && Get(data.ID) != null) return Get(data.ID);
 			var row = (DbFactType)_dm.Db.DbFactTypeManager.CreateFactType();
-			row.Name = data.Name; row.ShortName = data.Label ?? data.Name; row.Info = (int)data.Info; row.FactClass = 256; row.Save();
+			row.Name = data.Name; row.ShortName = data.Label ?? data.Name; row.Info = (int)data.Info; row.FactClass = ((int)data.Info & 512) != 0 ? 512 : 256; row.Save();
 			return _dm.FactType(row.ID);
 		}
 		public override IFactType Attach(IFactType item) => item == null || Contains(item) ? item : Create(new FactTypeData(item));
@@ -726,7 +731,7 @@ namespace FTM.Data
 		{
 			if (item == null) return;
 			if (_owner == null) { if (_dm.Db.T.MediaFiles.TryGetValue((int)item.ID, out var r)) _dm.Db.RemoveRow(r); return; }
-			_dm.Db.MediaLinks.RemoveAll(l => l.MediaFileId == (int)item.ID && l.TableId == _owner.RowObject.TableId && l.ObjectId == _owner.RowObject.ID);
+			_dm.Db.EditMediaLinks(links => links.RemoveAll(l => l.MediaFileId == (int)item.ID && l.TableId == _owner.RowObject.TableId && l.ObjectId == _owner.RowObject.ID));
 			_dm.Db.Touch();
 		}
 		public override void Delete(IMedia item) { if (item != null && _dm.Db.T.MediaFiles.TryGetValue((int)item.ID, out var r)) _dm.Db.RemoveRow(r); }

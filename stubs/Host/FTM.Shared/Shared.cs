@@ -462,3 +462,15 @@ namespace FTM.Shared
         public static Bitmap warning => Get(nameof(warning));
     }
 }
+
+namespace FTM.Shared
+{
+    /// <summary>The classic (IE) browser control behind IMyWebBrowser.</summary>
+    public class MyWebBrowser : System.Windows.Forms.WebBrowser, IMyWebBrowser
+    {
+        public Uri Url2 => Url;
+        public void ShowContextMenu(int x, int y) { }
+        public void ClearHistory() { }
+        public object InvokeScript(string scriptName, params object[] args) => Document?.InvokeScript(scriptName, args);
+    }
+}

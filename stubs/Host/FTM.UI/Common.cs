@@ -59,7 +59,9 @@ namespace FTM.UI.Common
         public CollectionView()
         {
             SuspendLayout();
-            splitContainer1 = new SplitContainer { Name = "splitContainer1", Dock = DockStyle.Fill, Orientation = Orientation.Vertical };
+            Size = new Size(1000, 700);
+            // The left panel (location index) can be closed completely: splitter distance 0.
+            splitContainer1 = new SplitContainer { Name = "splitContainer1", Dock = DockStyle.Fill, Orientation = Orientation.Vertical, Panel1MinSize = 0 };
             splitContainer2 = new SplitContainer { Name = "splitContainer2", Dock = DockStyle.Fill, Orientation = Orientation.Vertical };
             splitContainer3 = new SplitContainer { Name = "splitContainer3", Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
             deckWorkspaceLeft = new DeckWorkspace { Name = "DeckWorkspaceLeft", Dock = DockStyle.Fill };

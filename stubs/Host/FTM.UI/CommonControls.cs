@@ -196,11 +196,13 @@ namespace FTM.UI.Common
         public static PublishBehavior Current => _current;
         public object Owner { get; }
         public WorkItem WorkItem { get; }
+        public object State { get; }
 
-        public PublishBehavior(object owner, WorkItem workItem)
+        public PublishBehavior(object owner, WorkItem workItem, object state = null)
         {
             Owner = owner;
             WorkItem = workItem;
+            State = state;
             _outer = _current;
             _current = this;
         }

@@ -271,3 +271,72 @@ namespace WebServiceProxies.SearchService
         }
     }
 }
+
+namespace WebServiceProxies.SearchService
+{
+    using System.Text;
+    using WebServiceProxies.SearchService.ClientSearchServiceAPI3;
+
+    /// <summary>
+    /// Writes the local search pages the browser shows for each provider page ("Ancestry_AncestrySearchApp.html", ...) into
+    /// a temp folder and tells which provider a URL belongs to. The pages are plain placeholders: the provider apps' own
+    /// page scripts don't ship.
+    /// </summary>
+    public class SearchHTMLCreator
+    {
+        private const string BlankPng = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==";
+
+        public static SearchHTMLCreator Instance { get; } = new SearchHTMLCreator();
+
+        public string TempHTMLPageFolderPath()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "ResearchSearchPages");
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        public string MakeHTMLPageAncestry(AncestrySearchPageID pageId) => MakePage(SearchProviderID.Ancestry, pageId.ToString());
+        public string MakeHTMLPageFamilySearch(FamilySearchSearchPageID pageId) => MakePage(SearchProviderID.FamilySearch, pageId.ToString());
+        public string MakeHTMLPageFindMyPast(FindMyPastSearchPageID pageId) => MakePage(SearchProviderID.Findmypast, pageId.ToString());
+
+        /// <summary>An image of the Ancestry pages (a blank placeholder written on first use).</summary>
+        public string GetAncestryPageImage(string imageName)
+        {
+            var path = Path.Combine(TempHTMLPageFolderPath(), "images", imageName);
+            if (!File.Exists(path))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllBytes(path, Convert.FromBase64String(BlankPng));
+            }
+            return path;
+        }
+
+        /// <summary>(true, provider) for one of this program's local pages or a provider's web site; (false, _) otherwise.</summary>
+        public Tuple<bool, SearchProviderID> MapLocationToProviderID(Uri url)
+        {
+            if (url == null) return Tuple.Create(false, default(SearchProviderID));
+            if (url.IsFile)
+            {
+                var name = Path.GetFileName(url.LocalPath);
+                foreach (SearchProviderID id in Enum.GetValues(typeof(SearchProviderID)))
+                    if (name.StartsWith(id + "_", StringComparison.OrdinalIgnoreCase) && url.LocalPath.StartsWith(TempHTMLPageFolderPath(), StringComparison.OrdinalIgnoreCase))
+                        return Tuple.Create(true, id);
+                return Tuple.Create(false, default(SearchProviderID));
+            }
+            var host = url.Host.ToLowerInvariant();
+            if (host.Contains("ancestry.")) return Tuple.Create(true, SearchProviderID.Ancestry);
+            if (host.Contains("familysearch.")) return Tuple.Create(true, SearchProviderID.FamilySearch);
+            if (host.Contains("findmypast.")) return Tuple.Create(true, SearchProviderID.Findmypast);
+            return Tuple.Create(false, default(SearchProviderID));
+        }
+
+        private string MakePage(SearchProviderID provider, string page)
+        {
+            var path = Path.Combine(TempHTMLPageFolderPath(), provider + "_" + page + ".html");
+            if (!File.Exists(path))
+                File.WriteAllText(path, "<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>" + provider + " " + page +
+                    "</title></head><body data-provider=\"" + provider + "\" data-page=\"" + page + "\"></body></html>", Encoding.UTF8);
+            return path;
+        }
+    }
+}

@@ -19,7 +19,7 @@ namespace TaldaTor.Shared.Data {
 			Notes = new NoteManager(this);
 			ID = data.ID;
 			if (data.Name != null)
-				Facts.Attach(new NameFact(this, new FactData(FactTypeData.GetDefault(FactTypeID.Name), data.Name as IText ?? new Text(data.Name.ToString()))));
+				Facts.Attach(new NameFact(this, new FactData(FactTypeData.GetDefault(FactTypeID.Name), data.Name)));
 			Sex = data.Sex;
 		}
 
@@ -79,9 +79,8 @@ namespace TaldaTor.Shared.Data {
 	}
 
 	public class Child : IChild {
-		public Child(IPerson person, IRelationship relationship) { Person = person; Relationship = relationship; }
+		public Child(IPerson person) { Person = person; }
 		public IPerson Person { get; }
-		public IRelationship Relationship { get; }
 	}
 
 	/// <summary>A couple (or single parent) and their children.</summary>
@@ -90,7 +89,7 @@ namespace TaldaTor.Shared.Data {
 
 		public Relationship(RelationshipID id, IPerson primary, IPerson secondary, IList<IChild> children) {
 			ID = id; _primary = primary; _secondary = secondary; Nature = RelationshipNature.Spouse;
-			if (children != null) _children.AddRange(children.Select(c => (IChild) new Child(c.Person, this)));
+			if (children != null) _children.AddRange(children.Select(c => (IChild) new Child(c.Person)));
 			Facts = new FactManager(this);
 			Citations = new CitationManager(this);
 			Media = new MediaManager(this);
@@ -115,7 +114,7 @@ namespace TaldaTor.Shared.Data {
 		public IChild AddChild(IPerson child) {
 			var existing = _children.Find(c => c.Person == child);
 			if (existing != null) return existing;
-			var result = new Child(child, this);
+			var result = new Child(child);
 			_children.Add(result);
 			if (child is Person p && !p.ParentCouples.Contains(this)) p.ParentCouples.Add(this);
 			return result;
@@ -157,8 +156,9 @@ namespace TaldaTor.Shared.Data {
 			Date = data.Date;
 			Place = data.Place;
 			IsPrivate = data.IsPrivate;
-			_name = data.Text as IPersonName;
-			Text = data.Text?.Text;
+			// a name is copied (not shared with the fact or name it came from); any other text is kept as is
+			_name = data.Text is IPersonName n ? new PersonName(n.GivenName, n.FamilyName, n.NameSuffix) : null;
+			_text = data.Text?.Text;
 		}
 
 		/// <summary>A new fact of the data's type: a NameFact for the name types.</summary>
@@ -203,7 +203,6 @@ namespace TaldaTor.Shared.Data {
 		public string Name { get; set; }
 		public string Label { get; set; }
 		public FactTypeInfo Info { get; set; }
-		public int FactClass => (int) Info;
 		public override string ToString() => Label ?? Name;
 	}
 

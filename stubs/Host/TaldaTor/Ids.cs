@@ -10,12 +10,11 @@ namespace TaldaTor.Shared.Interfaces {
 		public static IdValue Parse(string s) => int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out var n) ? new IdValue(n, null) : new IdValue(0, string.IsNullOrEmpty(s) ? null : s);
 		public bool IsValid => Text != null || Number > 0;
 		public bool Equals(IdValue o) => Number == o.Number && Text == o.Text;
-		public int CompareTo(IdValue o) => Text == null && o.Text == null ? Number.CompareTo(o.Number) : string.CompareOrdinal(ToString(), o.ToString());
 		public override int GetHashCode() => Text?.GetHashCode() ?? Number;
 		public override string ToString() => Text ?? Number.ToString(CultureInfo.InvariantCulture);
 	}
 
-	[Serializable] public struct PersonID : IEquatable<PersonID>, IComparable<PersonID> {
+	[Serializable] public struct PersonID : IEquatable<PersonID> {
 		readonly IdValue _v; PersonID(IdValue v) { _v = v; }
 		public static readonly PersonID None = default(PersonID);
 		public bool IsValid => _v.IsValid;
@@ -24,163 +23,129 @@ namespace TaldaTor.Shared.Interfaces {
 		public static implicit operator PersonID(long n) => new PersonID(new IdValue((int) n, null));
 		public static implicit operator PersonID(Guid g) => new PersonID(IdValue.Parse(g.ToString()));
 		public static explicit operator int(PersonID id) => id._v.Number;
-		public static explicit operator long(PersonID id) => id._v.Number;
 		public static bool operator ==(PersonID a, PersonID b) => a._v.Equals(b._v);
 		public static bool operator !=(PersonID a, PersonID b) => !a._v.Equals(b._v);
 		public bool Equals(PersonID o) => _v.Equals(o._v);
-		public int CompareTo(PersonID o) => _v.CompareTo(o._v);
 		public override bool Equals(object o) => o is PersonID x && Equals(x);
 		public override int GetHashCode() => _v.GetHashCode();
 		public override string ToString() => _v.ToString();
 	}
 
-	[Serializable] public struct RelationshipID : IEquatable<RelationshipID>, IComparable<RelationshipID> {
+	[Serializable] public struct RelationshipID : IEquatable<RelationshipID> {
 		readonly IdValue _v; RelationshipID(IdValue v) { _v = v; }
 		public static readonly RelationshipID None = default(RelationshipID);
 		public bool IsValid => _v.IsValid;
 		public static implicit operator RelationshipID(int n) => new RelationshipID(new IdValue(n, null));
 		public static implicit operator RelationshipID(string s) => new RelationshipID(IdValue.Parse(s));
-		public static implicit operator RelationshipID(long n) => new RelationshipID(new IdValue((int) n, null));
-		public static implicit operator RelationshipID(Guid g) => new RelationshipID(IdValue.Parse(g.ToString()));
 		public static explicit operator int(RelationshipID id) => id._v.Number;
-		public static explicit operator long(RelationshipID id) => id._v.Number;
 		public static bool operator ==(RelationshipID a, RelationshipID b) => a._v.Equals(b._v);
 		public static bool operator !=(RelationshipID a, RelationshipID b) => !a._v.Equals(b._v);
 		public bool Equals(RelationshipID o) => _v.Equals(o._v);
-		public int CompareTo(RelationshipID o) => _v.CompareTo(o._v);
 		public override bool Equals(object o) => o is RelationshipID x && Equals(x);
 		public override int GetHashCode() => _v.GetHashCode();
 		public override string ToString() => _v.ToString();
 	}
 
-	[Serializable] public struct FactID : IEquatable<FactID>, IComparable<FactID> {
+	[Serializable] public struct FactID : IEquatable<FactID> {
 		readonly IdValue _v; FactID(IdValue v) { _v = v; }
 		public static readonly FactID None = default(FactID);
 		public bool IsValid => _v.IsValid;
 		public static implicit operator FactID(int n) => new FactID(new IdValue(n, null));
 		public static implicit operator FactID(string s) => new FactID(IdValue.Parse(s));
-		public static implicit operator FactID(long n) => new FactID(new IdValue((int) n, null));
-		public static implicit operator FactID(Guid g) => new FactID(IdValue.Parse(g.ToString()));
 		public static explicit operator int(FactID id) => id._v.Number;
-		public static explicit operator long(FactID id) => id._v.Number;
 		public static bool operator ==(FactID a, FactID b) => a._v.Equals(b._v);
 		public static bool operator !=(FactID a, FactID b) => !a._v.Equals(b._v);
 		public bool Equals(FactID o) => _v.Equals(o._v);
-		public int CompareTo(FactID o) => _v.CompareTo(o._v);
 		public override bool Equals(object o) => o is FactID x && Equals(x);
 		public override int GetHashCode() => _v.GetHashCode();
 		public override string ToString() => _v.ToString();
 	}
 
-	[Serializable] public struct SourceID : IEquatable<SourceID>, IComparable<SourceID> {
+	[Serializable] public struct SourceID : IEquatable<SourceID> {
 		readonly IdValue _v; SourceID(IdValue v) { _v = v; }
 		public static readonly SourceID None = default(SourceID);
 		public bool IsValid => _v.IsValid;
 		public static implicit operator SourceID(int n) => new SourceID(new IdValue(n, null));
 		public static implicit operator SourceID(string s) => new SourceID(IdValue.Parse(s));
-		public static implicit operator SourceID(long n) => new SourceID(new IdValue((int) n, null));
-		public static implicit operator SourceID(Guid g) => new SourceID(IdValue.Parse(g.ToString()));
 		public static explicit operator int(SourceID id) => id._v.Number;
-		public static explicit operator long(SourceID id) => id._v.Number;
 		public static bool operator ==(SourceID a, SourceID b) => a._v.Equals(b._v);
 		public static bool operator !=(SourceID a, SourceID b) => !a._v.Equals(b._v);
 		public bool Equals(SourceID o) => _v.Equals(o._v);
-		public int CompareTo(SourceID o) => _v.CompareTo(o._v);
 		public override bool Equals(object o) => o is SourceID x && Equals(x);
 		public override int GetHashCode() => _v.GetHashCode();
 		public override string ToString() => _v.ToString();
 	}
 
-	[Serializable] public struct MasterSourceID : IEquatable<MasterSourceID>, IComparable<MasterSourceID> {
+	[Serializable] public struct MasterSourceID : IEquatable<MasterSourceID> {
 		readonly IdValue _v; MasterSourceID(IdValue v) { _v = v; }
 		public static readonly MasterSourceID None = default(MasterSourceID);
 		public bool IsValid => _v.IsValid;
 		public static implicit operator MasterSourceID(int n) => new MasterSourceID(new IdValue(n, null));
 		public static implicit operator MasterSourceID(string s) => new MasterSourceID(IdValue.Parse(s));
-		public static implicit operator MasterSourceID(long n) => new MasterSourceID(new IdValue((int) n, null));
-		public static implicit operator MasterSourceID(Guid g) => new MasterSourceID(IdValue.Parse(g.ToString()));
 		public static explicit operator int(MasterSourceID id) => id._v.Number;
-		public static explicit operator long(MasterSourceID id) => id._v.Number;
 		public static bool operator ==(MasterSourceID a, MasterSourceID b) => a._v.Equals(b._v);
 		public static bool operator !=(MasterSourceID a, MasterSourceID b) => !a._v.Equals(b._v);
 		public bool Equals(MasterSourceID o) => _v.Equals(o._v);
-		public int CompareTo(MasterSourceID o) => _v.CompareTo(o._v);
 		public override bool Equals(object o) => o is MasterSourceID x && Equals(x);
 		public override int GetHashCode() => _v.GetHashCode();
 		public override string ToString() => _v.ToString();
 	}
 
-	[Serializable] public struct RepositoryID : IEquatable<RepositoryID>, IComparable<RepositoryID> {
+	[Serializable] public struct RepositoryID : IEquatable<RepositoryID> {
 		readonly IdValue _v; RepositoryID(IdValue v) { _v = v; }
 		public static readonly RepositoryID None = default(RepositoryID);
 		public bool IsValid => _v.IsValid;
 		public static implicit operator RepositoryID(int n) => new RepositoryID(new IdValue(n, null));
 		public static implicit operator RepositoryID(string s) => new RepositoryID(IdValue.Parse(s));
-		public static implicit operator RepositoryID(long n) => new RepositoryID(new IdValue((int) n, null));
-		public static implicit operator RepositoryID(Guid g) => new RepositoryID(IdValue.Parse(g.ToString()));
 		public static explicit operator int(RepositoryID id) => id._v.Number;
-		public static explicit operator long(RepositoryID id) => id._v.Number;
 		public static bool operator ==(RepositoryID a, RepositoryID b) => a._v.Equals(b._v);
 		public static bool operator !=(RepositoryID a, RepositoryID b) => !a._v.Equals(b._v);
 		public bool Equals(RepositoryID o) => _v.Equals(o._v);
-		public int CompareTo(RepositoryID o) => _v.CompareTo(o._v);
 		public override bool Equals(object o) => o is RepositoryID x && Equals(x);
 		public override int GetHashCode() => _v.GetHashCode();
 		public override string ToString() => _v.ToString();
 	}
 
-	[Serializable] public struct MediaID : IEquatable<MediaID>, IComparable<MediaID> {
+	[Serializable] public struct MediaID : IEquatable<MediaID> {
 		readonly IdValue _v; MediaID(IdValue v) { _v = v; }
 		public static readonly MediaID None = default(MediaID);
 		public bool IsValid => _v.IsValid;
 		public static implicit operator MediaID(int n) => new MediaID(new IdValue(n, null));
 		public static implicit operator MediaID(string s) => new MediaID(IdValue.Parse(s));
-		public static implicit operator MediaID(long n) => new MediaID(new IdValue((int) n, null));
-		public static implicit operator MediaID(Guid g) => new MediaID(IdValue.Parse(g.ToString()));
 		public static explicit operator int(MediaID id) => id._v.Number;
-		public static explicit operator long(MediaID id) => id._v.Number;
 		public static bool operator ==(MediaID a, MediaID b) => a._v.Equals(b._v);
 		public static bool operator !=(MediaID a, MediaID b) => !a._v.Equals(b._v);
 		public bool Equals(MediaID o) => _v.Equals(o._v);
-		public int CompareTo(MediaID o) => _v.CompareTo(o._v);
 		public override bool Equals(object o) => o is MediaID x && Equals(x);
 		public override int GetHashCode() => _v.GetHashCode();
 		public override string ToString() => _v.ToString();
 	}
 
-	[Serializable] public struct NoteID : IEquatable<NoteID>, IComparable<NoteID> {
+	[Serializable] public struct NoteID : IEquatable<NoteID> {
 		readonly IdValue _v; NoteID(IdValue v) { _v = v; }
 		public static readonly NoteID None = default(NoteID);
 		public bool IsValid => _v.IsValid;
 		public static implicit operator NoteID(int n) => new NoteID(new IdValue(n, null));
 		public static implicit operator NoteID(string s) => new NoteID(IdValue.Parse(s));
-		public static implicit operator NoteID(long n) => new NoteID(new IdValue((int) n, null));
-		public static implicit operator NoteID(Guid g) => new NoteID(IdValue.Parse(g.ToString()));
 		public static explicit operator int(NoteID id) => id._v.Number;
-		public static explicit operator long(NoteID id) => id._v.Number;
 		public static bool operator ==(NoteID a, NoteID b) => a._v.Equals(b._v);
 		public static bool operator !=(NoteID a, NoteID b) => !a._v.Equals(b._v);
 		public bool Equals(NoteID o) => _v.Equals(o._v);
-		public int CompareTo(NoteID o) => _v.CompareTo(o._v);
 		public override bool Equals(object o) => o is NoteID x && Equals(x);
 		public override int GetHashCode() => _v.GetHashCode();
 		public override string ToString() => _v.ToString();
 	}
 
-	[Serializable] public struct PlaceID : IEquatable<PlaceID>, IComparable<PlaceID> {
+	[Serializable] public struct PlaceID : IEquatable<PlaceID> {
 		readonly IdValue _v; PlaceID(IdValue v) { _v = v; }
 		public static readonly PlaceID None = default(PlaceID);
 		public bool IsValid => _v.IsValid;
 		public static implicit operator PlaceID(int n) => new PlaceID(new IdValue(n, null));
 		public static implicit operator PlaceID(string s) => new PlaceID(IdValue.Parse(s));
-		public static implicit operator PlaceID(long n) => new PlaceID(new IdValue((int) n, null));
-		public static implicit operator PlaceID(Guid g) => new PlaceID(IdValue.Parse(g.ToString()));
 		public static explicit operator int(PlaceID id) => id._v.Number;
-		public static explicit operator long(PlaceID id) => id._v.Number;
 		public static bool operator ==(PlaceID a, PlaceID b) => a._v.Equals(b._v);
 		public static bool operator !=(PlaceID a, PlaceID b) => !a._v.Equals(b._v);
 		public bool Equals(PlaceID o) => _v.Equals(o._v);
-		public int CompareTo(PlaceID o) => _v.CompareTo(o._v);
 		public override bool Equals(object o) => o is PlaceID x && Equals(x);
 		public override int GetHashCode() => _v.GetHashCode();
 		public override string ToString() => _v.ToString();

@@ -38,9 +38,10 @@ namespace TaldaTor.Shared.Interfaces {
 		public override int GetHashCode() => _value;
 		public override string ToString() => _value.ToString();
 
-		public static readonly FactTypeInfo None = 0, Date = 1, Place = 2, Text = 4, DateValue = 8, PlaceValue = 16, Relationship = 32,
-			Marriage = 64, Spouse = 128, CustomType = 256, CustomSingle = 512, Used = 1024, Unused = 2048, Show = 4096, Denied = 8192,
-			InPersonOnly = 16384, InRelationship = 32768, FactTypeONLY = 65536,
+		/// <summary>Bit 256 marks a person-class fact type, bit 512 a relationship-class (couple) one.</summary>
+		public static readonly FactTypeInfo None = 0, Date = 1, Place = 2, Text = 4, DateValue = 8, PlaceValue = 16, Marriage = 64, Spouse = 128,
+			InPersonOnly = 256, Relationship = 512, InRelationship = Relationship, CustomType = 1024, CustomSingle = 2048, Used = 4096,
+			Unused = 8192, Show = 16384, Denied = 32768, FactTypeONLY = 65536,
 			IsDatable = Date, IsLocatable = Place, IsValued = Text, IsDateApplicable = Date | DateValue, IsPlaceApplicable = Place | PlaceValue, IsTextApplicable = Text;
 	}
 
@@ -67,7 +68,7 @@ namespace TaldaTor.Shared.Interfaces {
 		string ToString(PersonFormatInfo formatInfo);
 	}
 
-	public interface IPlaceName { string ToString(string format); }
+	public interface IPlaceName { }
 
 	public interface IPlace { PlaceID ID { get; } PlaceName Name { get; } }
 
@@ -76,7 +77,6 @@ namespace TaldaTor.Shared.Interfaces {
 		string Name { get; }
 		string Label { get; }
 		FactTypeInfo Info { get; set; }
-		int FactClass { get; }
 	}
 
 	public interface IFact {
@@ -161,7 +161,7 @@ namespace TaldaTor.Shared.Interfaces {
 
 	public enum NoteType { Person = 0, Research = 1, Fact = 2, Relationship = 3 }
 
-	public interface IChild { IPerson Person { get; } IRelationship Relationship { get; } }
+	public interface IChild { IPerson Person { get; } }
 
 	public interface IRelationship : IFactContainer, ICitationContainer, IMediaContainer, INoteContainer {
 		RelationshipID ID { get; }
@@ -251,7 +251,7 @@ namespace TaldaTor.Shared.Interfaces {
 
 	public class FactTypeData {
 		public FactTypeData() { }
-		public FactTypeData(FactTypeID id) { ID = id; Name = Label = id.ToString(); Info = DefaultInfo; }
+		public FactTypeData(FactTypeID id) { ID = id; Name = Label = id.ToString(); Info = DefaultInfoOf(id); }
 		public FactTypeData(IFactType type) { if (type != null) { ID = type.ID; Name = type.Name; Label = type.Label; Info = type.Info; } }
 		public FactTypeID ID { get; set; }
 		public string Name { get; set; }
@@ -261,8 +261,18 @@ namespace TaldaTor.Shared.Interfaces {
 		/// <summary>The built-in fact type of that id (its name is the id's name).</summary>
 		public static FactTypeData GetDefault(FactTypeID id) => new FactTypeData(id);
 		private static readonly FactTypeInfo DefaultInfo = FactTypeInfo.Date | FactTypeInfo.Place | FactTypeInfo.Text;
+		/// <summary>Couple events are relationship-class spouse facts; name and sex carry text only; the rest are person events.</summary>
+		private static FactTypeInfo DefaultInfoOf(FactTypeID id) {
+			switch (id) {
+				case FactTypeID.Marriage: return DefaultInfo | FactTypeInfo.Relationship | FactTypeInfo.Spouse | FactTypeInfo.Marriage;
+				case FactTypeID.Anniversary: case FactTypeID.SealingToSpouse: case FactTypeID.SecondarySpouseEvent: case FactTypeID.SealingOfParttakersOfMarriage:
+					return DefaultInfo | FactTypeInfo.Relationship | FactTypeInfo.Spouse;
+				case FactTypeID.Name: case FactTypeID.Sex: return FactTypeInfo.Text | FactTypeInfo.InPersonOnly;
+				default: return DefaultInfo | FactTypeInfo.InPersonOnly;
+			}
+		}
 		/// <summary>The built-in fact type of that name; an unknown name makes a custom type of that name.</summary>
-		public static FactTypeData GetDefault(string name) => Enum.TryParse(name, true, out FactTypeID id) ? GetDefault(id) : new FactTypeData { Name = name, Label = name, Info = FactTypeInfo.CustomType | DefaultInfo };
+		public static FactTypeData GetDefault(string name) => Enum.TryParse(name, true, out FactTypeID id) ? GetDefault(id) : new FactTypeData { Name = name, Label = name, Info = FactTypeInfo.CustomType | DefaultInfo | FactTypeInfo.InPersonOnly };
 	}
 
 	public class FactData {
@@ -270,7 +280,7 @@ namespace TaldaTor.Shared.Interfaces {
 		public FactData(FactTypeData type) { Type = type; }
 		public FactData(FactTypeData type, IText text) { Type = type; Text = text; }
 		public FactData(FactTypeData type, IText text, IDate date, IPlace place) { Type = type; Text = text; Date = date; Place = place; }
-		public FactData(IFact fact) { ID = fact.ID; Type = new FactTypeData(fact.Type); Text = new Text(fact.Text); Date = fact.Date; Place = fact.Place; IsPrivate = fact.IsPrivate; }
+		public FactData(IFact fact) { ID = fact.ID; Type = new FactTypeData(fact.Type); Text = fact is IPersonName n ? new PersonName(n.GivenName, n.FamilyName, n.NameSuffix) : (IText) new Text(fact.Text); Date = fact.Date; Place = fact.Place; IsPrivate = fact.IsPrivate; }
 		public FactID ID { get; set; }
 		public FactTypeData Type { get; set; }
 		public IDate Date { get; set; }
@@ -329,10 +339,8 @@ namespace TaldaTor.Shared.Interfaces {
 	}
 
 	public class RelationshipData {
-		public RelationshipID ID { get; set; }
 		public IPerson Primary { get; set; }
 		public IPerson Secondary { get; set; }
-		public RelationshipNature Nature { get; set; } = RelationshipNature.Spouse;
 	}
 
 

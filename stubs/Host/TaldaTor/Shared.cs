@@ -120,7 +120,6 @@ namespace TaldaTor.Shared {
 		public string Value { get; }
 		string IText.Text => Value;
 		public override string ToString() => Value;
-		public static implicit operator string(Text text) => text?.Value;
 	}
 
 	/// <summary>A person's name: given names, family name, suffix.</summary>
@@ -258,26 +257,10 @@ namespace TaldaTor.Shared {
 		public override void Dispose() => (_manager as IDisposable)?.Dispose();
 	}
 
-	/// <summary>How a name is written; the default writes it whole.</summary>
+	/// <summary>How a name is written; the default writes it whole. Derived formats (a width to fit) override Format.</summary>
 	public class PersonFormatInfo {
 		public static PersonFormatInfo Default { get; } = new PersonFormatInfo();
 		public virtual string Format(string name) => name;
-	}
-
-	/// <summary>Shortens a name (given names to initials, then cut) until it fits the width in that font.</summary>
-	public class CompressedPersonNameFormatInfo : PersonFormatInfo {
-		private readonly System.Drawing.Font _font; private readonly int _width;
-		public CompressedPersonNameFormatInfo(System.Drawing.Font font, int width) { _font = font; _width = width; }
-		public override string Format(string name) {
-			if (_font == null || Fits(name)) return name;
-			var words = name.Split(' ');
-			for (int i = 0; i < words.Length - 1 && !Fits(string.Join(" ", words)); i++)
-				if (words[i].Length > 1) words[i] = words[i].Substring(0, 1) + ".";
-			var result = string.Join(" ", words);
-			while (result.Length > 1 && !Fits(result + "...")) result = result.Substring(0, result.Length - 1);
-			return Fits(string.Join(" ", words)) ? result : result + "...";
-		}
-		private bool Fits(string s) => System.Windows.Forms.TextRenderer.MeasureText(s, _font).Width <= _width;
 	}
 
 	/// <summary>Orders people by their names written in the given name format (for example "G" or "nf"), case-insensitively.</summary>
@@ -343,9 +326,9 @@ namespace TaldaTor.Shared {
 
 		public virtual int Count => Items.Count;
 		public virtual IList<TInterface> GetAll() => Items.ToList();
-		public virtual TInterface Get(TID id) => IsValid(id) || !EqualityComparer<TID>.Default.Equals(id, default(TID)) ? Items.FirstOrDefault(i => EqualityComparer<TID>.Default.Equals(IdOf(i), id)) : default(TInterface);
-		public virtual TInterface Find(Predicate<TInterface> match) => Items.Find(match);
-		public virtual List<TInterface> FindAll(Predicate<TInterface> match) => Items.FindAll(match);
+		public virtual TInterface Get(TID id) => EqualityComparer<TID>.Default.Equals(id, default(TID)) ? default(TInterface) : GetAll().FirstOrDefault(i => EqualityComparer<TID>.Default.Equals(IdOf(i), id));
+		public virtual TInterface Find(Predicate<TInterface> match) => GetAll().FirstOrDefault(i => match(i));
+		public virtual List<TInterface> FindAll(Predicate<TInterface> match) => GetAll().Where(i => match(i)).ToList();
 		public virtual bool Contains(TInterface item) => Items.Contains(item);
 
 		/// <summary>Adds an existing object (numbered if it has no id yet) and returns it.</summary>
@@ -370,7 +353,8 @@ namespace TaldaTor.Shared {
 			return ++_lastNumber;
 		}
 
-		public IEnumerator<TInterface> GetEnumerator() => Items.ToList().GetEnumerator();
+		/// <summary>Enumerates GetAll() (so a derived store is enumerated too).</summary>
+		public IEnumerator<TInterface> GetEnumerator() => GetAll().GetEnumerator();
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 	}
 
@@ -386,7 +370,7 @@ namespace TaldaTor.Shared {
 		protected override RelationshipID IdOf(IRelationship item) => item.ID;
 		protected override void AssignID(Relationship item, int number) => item.ID = number;
 		protected override bool IsValid(RelationshipID id) => id.IsValid;
-		public virtual IRelationship Create(RelationshipData data) => Attach(new Relationship(data.ID, data.Primary, data.Secondary, null) { Nature = data.Nature });
+		public virtual IRelationship Create(RelationshipData data) => Attach(new Relationship(default(RelationshipID), data.Primary, data.Secondary, null));
 		protected override void OnAttached(IRelationship item) => (item as Relationship)?.Link();
 		protected override void OnDetached(IRelationship item) => (item as Relationship)?.Unlink();
 	}
@@ -403,12 +387,12 @@ namespace TaldaTor.Shared {
 		protected override void OnDetached(IFact item) { foreach (var k in _preferred.Where(p => p.Value == item).Select(p => p.Key).ToList()) _preferred.Remove(k); }
 
 		public virtual IFact Create(FactData data) => Attach(Fact.Create(Owner, data));
-		public virtual IFact GetPreferred(FactTypeID type) => _preferred.TryGetValue(type, out var f) && Items.Contains(f) ? f : Items.FirstOrDefault(i => i.Type?.ID == type);
+		public virtual IFact GetPreferred(FactTypeID type) => _preferred.TryGetValue(type, out var f) && Contains(f) ? f : GetAll().FirstOrDefault(i => i.Type?.ID == type);
 		public virtual void SetPreferred(FactTypeID type, IFact fact) { if (fact == null) _preferred.Remove(type); else _preferred[type] = fact; }
 		public virtual bool IsPreferred(IFact fact) => fact?.Type != null && GetPreferred(fact.Type.ID) == fact;
-		public virtual List<IFact> FindAll(FactTypeID type) => Items.FindAll(i => i.Type?.ID == type);
+		public virtual List<IFact> FindAll(FactTypeID type) => FindAll(i => i.Type?.ID == type);
 		/// <summary>The preferred fact of each type that has facts.</summary>
-		public virtual IList<IFact> GetPreferred() => Items.Where(i => i.Type != null).Select(i => i.Type.ID).Distinct().Select(GetPreferred).ToList();
+		public virtual IList<IFact> GetPreferred() => GetAll().Where(i => i.Type != null).Select(i => i.Type.ID).Distinct().Select(GetPreferred).ToList();
 	}
 
 	public class FactTypeManager : Manager2<FactTypeID, IFactType, FactType> {
@@ -418,7 +402,7 @@ namespace TaldaTor.Shared {
 		protected override bool IsValid(FactTypeID id) => id > FactTypeID.None;
 		/// <summary>The fact type of that id; a built-in type is added on first use.</summary>
 		public override IFactType Get(FactTypeID id) => base.Get(id) ?? (Enum.IsDefined(typeof(FactTypeID), id) && id != FactTypeID.None ? Attach(new FactType(FactTypeData.GetDefault(id))) : null);
-		public virtual List<IFactType> FindAll(FactTypeInfo info) => Items.FindAll(t => (t.Info & info) == info);
+		public virtual List<IFactType> FindAll(FactTypeInfo info) => FindAll(t => (t.Info & info) == info);
 		/// <summary>A new custom fact type with that label.</summary>
 		public virtual IFactType Create(FactTypeInfo info, string label) => Create(new FactTypeData { Name = label, Label = label, Info = info | FactTypeInfo.CustomType });
 		public virtual IFactType Create(FactTypeData data) {
@@ -436,7 +420,7 @@ namespace TaldaTor.Shared {
 		protected override bool IsValid(SourceID id) => id.IsValid;
 		public virtual ICitation Create(CitationData data) => Attach(new SourceCitation(data));
 		/// <summary>The citation with the same source and details as the given one.</summary>
-		public virtual ICitation FindCitation(ICitation citation) => citation == null ? null : Items.Find(c => c == citation || (c.PID.IsValid && c.PID == citation.PID)
+		public virtual ICitation FindCitation(ICitation citation) => citation == null ? null : Find(c => c == citation || (c.PID.IsValid && c.PID == citation.PID)
 			|| (c.Master?.Title == citation.Master?.Title && c.CitationText == citation.CitationText && c.Location == citation.Location));
 	}
 
@@ -462,9 +446,9 @@ namespace TaldaTor.Shared {
 		protected override bool IsValid(MediaID id) => id.IsValid;
 		public virtual IMedia Create(MediaData data) => Attach(new Data.Media(data));
 		/// <summary>The media with that PID (the same media in another tree or record).</summary>
-		public virtual IMedia FindMedia(MediaID pid) => pid.IsValid ? Items.Find(m => m.PID == pid) : null;
+		public virtual IMedia FindMedia(MediaID pid) => pid.IsValid ? Find(m => m.PID == pid) : null;
 		public virtual System.Threading.Tasks.Task<MediaAssociation> GetSortedAssociatedMedia(MediaFileFilter filter, bool includeSubItems, bool sorted, System.Threading.CancellationToken token) =>
-			System.Threading.Tasks.Task.Run(() => new MediaAssociation(sorted ? Items.OrderBy(m => m.Caption ?? m.Filename).ToList() : Items.ToList()), token);
+			System.Threading.Tasks.Task.Run(() => new MediaAssociation(sorted ? GetAll().OrderBy(m => m.Caption ?? m.Filename).ToList() : GetAll()), token);
 	}
 
 	public class NoteManager : Manager2<NoteID, INote, Note> {
@@ -474,7 +458,7 @@ namespace TaldaTor.Shared {
 		protected override void AssignID(Note item, int number) => item.ID = number;
 		protected override bool IsValid(NoteID id) => id.IsValid;
 		public virtual INote Create(NoteData data) => Attach(new Note(data));
-		public virtual INote Find(NoteType type) => Items.Find(n => n.Type == type);
+		public virtual INote Find(NoteType type) => Find(n => n.Type == type);
 	}
 
 	public class PlaceManager : Manager2<PlaceID, IPlace, Place> {

@@ -12,8 +12,6 @@ namespace TaldaTor.Shared.Translators {
 
 	public interface IEntityTranslatorService {
 		void RegisterEntityTranslator(IEntityTranslator translator);
-		bool CanTranslate(Type targetType, Type sourceType);
-		object Translate(Type targetType, object source);
 		T Translate<T>(object source);
 	}
 
@@ -29,13 +27,9 @@ namespace TaldaTor.Shared.Translators {
 
 		private IEntityTranslator Find(Type targetType, Type sourceType) => _translators.Find(t => t.CanTranslate(targetType, sourceType));
 
-		public bool CanTranslate(Type targetType, Type sourceType) =>
-			targetType.IsAssignableFrom(sourceType) || Find(targetType, sourceType) != null
-			|| (targetType.IsArray && sourceType.IsArray && CanTranslate(targetType.GetElementType(), sourceType.GetElementType()));
-
 		public T Translate<T>(object source) => (T) Translate(typeof(T), source);
 
-		public object Translate(Type targetType, object source) {
+		private object Translate(Type targetType, object source) {
 			if (source == null)
 				return targetType.IsValueType && Nullable.GetUnderlyingType(targetType) == null ? Activator.CreateInstance(targetType) : null;
 			if (targetType.IsInstanceOfType(source))

@@ -1,0 +1,88 @@
+// Example host: creates the root WorkItem and the host services, shows the shell form with the extension
+// sites and the workspace the module uses, loads FTM.Research.Module and opens the tree file named on the
+// command line. It adds no menu or feature of its own.
+using System;
+using System.Windows.Forms;
+using FTM.Connectivity;
+using FTM.Data;
+using FTM.Services;
+using FTM.Shared.Services;
+using FTM.UI.Common.Services;
+using Microsoft.Practices.CompositeUI;
+using Microsoft.Practices.CompositeUI.EventBroker;
+using TaldaTor.Shared.Interfaces;
+using TaldaTor.Shared.Translators;
+
+namespace Shell
+{
+    public static class Program
+    {
+        /// <summary>Commands owned by the host that the module runs or binds to.</summary>
+        public static readonly string[] HostCommands =
+        {
+            "Research_All", "IndexOfIndividuals", "Plan_View", "BackupFtmDatabase", "People_View",
+            "People_ViewPerson_SwitchToFacts", "Sources_View_AllSourceCitations", "EditPerson", "MatchPerson",
+            "UnMatchPerson", "Logout", "FsLogout", "RegistrationWithAncestry", "UploadToAncestry", "ViewPrepareData",
+        };
+
+        [STAThread]
+        public static void Main(string[] args)
+        {
+            Application.EnableVisualStyles();
+            var form = new ShellForm();
+            var root = CreateRootWorkItem(form);
+            LoadModule(root);
+            if (args.Length > 0)
+                OpenTree(root, args[0]);
+            form.FormClosed += (s, e) => CloseTree(root);
+            Application.Run(form);
+        }
+
+        /// <summary>The root WorkItem with the host services, the shell's sites and workspace, and the host's commands.</summary>
+        public static WorkItem CreateRootWorkItem(ShellForm form)
+        {
+            var root = new WorkItem();
+            root.Services.Add<IEntityTranslatorService>(new EntityTranslatorService());
+            root.Services.Add<IFTMMessageBoxService>(new FTMMessageBoxService());
+            root.Services.Add<IConnectionManager>(new ConnectionManager());
+            root.Services.Add<ISyncService>(new SyncService());
+            root.Services.Add<ILocatorService>(new LocatorService());
+            root.UIExtensionSites.RegisterSite("MainToolbar", form.MainToolbar);
+            root.UIExtensionSites.RegisterSite("ViewMenu", form.ViewMenu);
+            root.UIExtensionSites.RegisterSite("EndMenu", form.MainMenu);
+            root.Workspaces.Add(form.MainWorkspace, "MainWorkspace");
+            foreach (var name in HostCommands)
+                root.Commands[name].Status = Microsoft.Practices.CompositeUI.Commands.CommandStatus.Enabled;
+            return root;
+        }
+
+        public static FTM.Research.Module LoadModule(WorkItem root)
+        {
+            var module = new FTM.Research.Module(root);
+            module.AddServices();
+            module.Load();
+            return module;
+        }
+
+        /// <summary>Opens the tree file as the data service and tells the modules.</summary>
+        public static DataManager OpenTree(WorkItem root, string fileName)
+        {
+            CloseTree(root);
+            var tree = new DataManager(fileName);
+            root.Services.Add<IDataService>(tree);
+            root.EventTopics["FtmDatabaseOpened"].Fire(tree, EventArgs.Empty, null, PublicationScope.Global);
+            return tree;
+        }
+
+        public static void CloseTree(WorkItem root)
+        {
+            var tree = root.Services.Get<IDataService>() as DataManager;
+            if (tree == null)
+                return;
+            root.EventTopics["FtmDatabaseClosed"].Fire(tree, EventArgs.Empty, null, PublicationScope.Global);
+            root.Services.Remove<IDataService>();
+            tree.Save();
+            tree.Dispose();
+        }
+    }
+}

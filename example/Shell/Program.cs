@@ -41,6 +41,9 @@ namespace Shell
         /// <summary>The root WorkItem with the host services, the shell's sites and workspace, and the host's commands.</summary>
         public static WorkItem CreateRootWorkItem(ShellForm form)
         {
+            // As WPF's Application does at the host's start: pack: URIs (the module's image paths) parse.
+            if (!UriParser.IsKnownScheme(System.IO.Packaging.PackUriHelper.UriSchemePack))
+                UriParser.Register(new GenericUriParser(GenericUriParserOptions.GenericAuthority), "pack", -1);
             var root = new WorkItem();
             root.Services.Add<IEntityTranslatorService>(new EntityTranslatorService());
             root.Services.Add<IFTMMessageBoxService>(new FTMMessageBoxService());
@@ -51,6 +54,7 @@ namespace Shell
             root.UIExtensionSites.RegisterSite("ViewMenu", form.ViewMenu);
             root.UIExtensionSites.RegisterSite("EndMenu", form.MainMenu);
             root.Workspaces.Add(form.MainWorkspace, "MainWorkspace");
+            root.Items.AddNew<HostState>();
             foreach (var name in HostCommands)
                 root.Commands[name].Status = Microsoft.Practices.CompositeUI.Commands.CommandStatus.Enabled;
             return root;
@@ -70,6 +74,7 @@ namespace Shell
             CloseTree(root);
             var tree = new DataManager(fileName);
             root.Services.Add<IDataService>(tree);
+            root.State["SelectedPerson"] = tree.People.Get(tree.CurrentPerson);
             root.EventTopics["FtmDatabaseOpened"].Fire(tree, EventArgs.Empty, null, PublicationScope.Global);
             return tree;
         }
@@ -83,6 +88,20 @@ namespace Shell
             root.Services.Remove<IDataService>();
             tree.Save();
             tree.Dispose();
+        }
+    }
+
+    /// <summary>The host's record of the selected person, kept in the root State as the module reads it.</summary>
+    public class HostState
+    {
+        [Microsoft.Practices.CompositeUI.ServiceDependency]
+        public WorkItem WorkItem { get; set; }
+
+        [EventSubscription("PersonSelected", ThreadOption.Publisher)]
+        public void OnPersonSelected(object sender, FTM.Shared.EventArgs<Tuple<IPerson, bool>> e)
+        {
+            if (e?.Data?.Item1 != null)
+                WorkItem.RootWorkItem.State["SelectedPerson"] = e.Data.Item1;
         }
     }
 }

@@ -3,6 +3,7 @@ using System.IO;
 using FTM.Data;
 using Microsoft.Practices.CompositeUI;
 using Shell;
+using TaldaTor.Shared.Interfaces;
 
 namespace FTM.Research.Tests
 {
@@ -19,7 +20,14 @@ namespace FTM.Research.Tests
             Program.LoadModule(Root);
         }
 
-        public DataManager OpenTree() => Program.OpenTree(Root, TreeFile);
+        /// <summary>Opens a small tree: one person, Thomas Harlow.</summary>
+        public DataManager OpenTree()
+        {
+            var tree = new DataManager(TreeFile);
+            tree.People.Create(new PersonData { Name = new TaldaTor.Shared.PersonName("Thomas", "Harlow", ""), Sex = Sex.Male });
+            tree.Dispose();
+            return Program.OpenTree(Root, TreeFile);
+        }
 
         public void Dispose()
         {

@@ -43,7 +43,7 @@ namespace FTM.Research.Tests
             using (var run = new ShellRun())
             {
                 run.OpenTree();
-                run.Root.Commands["Research_View"].Execute();
+                run.Form.MainToolbar.Items.OfType<ToolStripButton>().Single().PerformClick();
                 Assert.IsType<FTM.Research.Views.ResearchCollectionView.ResearchCollectionView>(run.Form.MainWorkspace.ActiveSmartPart);
                 Assert.True(run.Form.MainToolbar.Items.OfType<ToolStripButton>().Single().Checked);
                 Assert.Equal(CommandStatus.Enabled, run.Root.Commands["Research_All"].Status);
@@ -56,7 +56,7 @@ namespace FTM.Research.Tests
             using (var run = new ShellRun())
             {
                 run.OpenTree();
-                run.Root.Commands["Research_View"].Execute();
+                run.Form.MainToolbar.Items.OfType<ToolStripButton>().Single().PerformClick();
                 var module = run.Root.WorkItems.Select(p => p.Value).OfType<ControlledWorkItem<ModuleController>>().Single();
                 var collection = module.WorkItems.Get("CollectionWorkItem");
                 Shell.Program.CloseTree(run.Root);

@@ -151,7 +151,10 @@ namespace Microsoft.Practices.CompositeUI
             if (item is WorkItem wi) wi.SetParent(_owner);
             Builder.BuildUp(item, item is WorkItem w ? w : _owner, id);
             AddCore(item, id);
-            if (item is WorkItem built) built.OnBuiltUp();
+            if (!(item is WorkItem built)) return;
+            // A work item whose controller cannot be built does not stay in the collection.
+            try { built.OnBuiltUp(); }
+            catch { lock (_items) _items.RemoveAll(p => ReferenceEquals(p.Value, item)); throw; }
         }
 
         internal void AddCore(TItem item, string id)

@@ -29,6 +29,28 @@ namespace FTM.Research.Tests
             return Program.OpenTree(Root, TreeFile);
         }
 
+        /// <summary>The first control of that type inside the given one (itself included).</summary>
+        public static T Find<T>(System.Windows.Forms.Control control) where T : System.Windows.Forms.Control
+        {
+            if (control is T found)
+                return found;
+            foreach (System.Windows.Forms.Control child in control.Controls)
+                if (Find<T>(child) is T inner)
+                    return inner;
+            return null;
+        }
+
+        /// <summary>Runs the UI message loop, as the shell does, until the condition holds (five seconds at most).</summary>
+        public static void PumpUntil(Func<bool> condition)
+        {
+            var end = DateTime.Now.AddSeconds(5);
+            while (!condition() && DateTime.Now < end)
+            {
+                System.Windows.Forms.Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
+        }
+
         public void Dispose()
         {
             Program.CloseTree(Root);

@@ -51,6 +51,21 @@ namespace FTM.Research.Tests
         }
 
         [Fact]
+        public void OpeningResearchLoadsTheSearchProvidersIntoTheLocationsList()
+        {
+            using (var run = new ShellRun())
+            {
+                run.OpenTree();
+                run.Form.MainToolbar.Items.OfType<ToolStripButton>().Single().PerformClick();
+                var list = ShellRun.Find<ListView>(ShellRun.Find<SearchLocationsView>(run.Form));
+                ShellRun.PumpUntil(() => list.Items.Count > 0);
+                var names = list.Items.Cast<ListViewItem>().Select(i => i.Tag).OfType<BusinessEntities.SearchProvider>().Select(p => p.Name).ToList();
+                Assert.Contains("FamilySearch", names);
+                Assert.Contains("Town Records", names);
+            }
+        }
+
+        [Fact]
         public void ClosingTheTreeEndsTheResearchWorkItems()
         {
             using (var run = new ShellRun())

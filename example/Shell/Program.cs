@@ -50,6 +50,7 @@ namespace Shell
             root.Services.Add<IConnectionManager>(new ConnectionManager());
             root.Services.Add<ISyncService>(new SyncService());
             root.Services.Add<ILocatorService>(new LocatorService());
+            root.Services.Add<Microsoft.Practices.SmartClient.Library.IWorkItemActivationService>(new Microsoft.Practices.SmartClient.Library.WorkItemActivationService());
             root.UIExtensionSites.RegisterSite("MainToolbar", form.MainToolbar);
             root.UIExtensionSites.RegisterSite("ViewMenu", form.ViewMenu);
             root.UIExtensionSites.RegisterSite("EndMenu", form.MainMenu);

@@ -345,7 +345,7 @@ namespace Microsoft.Practices.CompositeUI
                 foreach (EventSubscriptionAttribute a in m.GetCustomAttributes(typeof(EventSubscriptionAttribute), false))
                 {
                     var topic = workItem.EventTopics[a.Topic];
-                    topic.AddSubscription(obj, m.Name, workItem, a.Thread);
+                    topic.AddSubscription(obj, m, workItem, a.Thread);
                     undo.Add(() => topic.RemoveSubscription(obj, m.Name));
                 }
                 foreach (CommandHandlerAttribute a in m.GetCustomAttributes(typeof(CommandHandlerAttribute), true))

@@ -45,27 +45,6 @@ namespace FTM.Shared
         public void Execute(object parameter) => _execute?.Invoke(parameter is T t ? t : (T)Convert.ChangeType(parameter, typeof(T)));
     }
 
-    /// <summary>Shows a host text and an imported text side by side for a merge and keeps the merge choice.</summary>
-    public class MergeTextControl : UserControl
-    {
-        private readonly TextBox _host = new TextBox { Multiline = true, ReadOnly = true, Dock = DockStyle.Left, Width = 200 };
-        private readonly TextBox _import = new TextBox { Multiline = true, ReadOnly = true, Dock = DockStyle.Fill };
-
-        public MergeTextControl(string hostText, string importText, Enum flag)
-        {
-            _host.Text = hostText;
-            _import.Text = importText;
-            ResultFlag = flag;
-            Controls.Add(_import);
-            Controls.Add(_host);
-        }
-
-        public Enum ResultFlag { get; protected set; }
-
-        public event EventHandler MergeTextModified;
-
-        protected void OnMergeTextModified() => MergeTextModified?.Invoke(this, EventArgs.Empty);
-    }
 }
 
 namespace FTM.Shared.Interfaces

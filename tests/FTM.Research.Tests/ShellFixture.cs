@@ -5,6 +5,9 @@ using Microsoft.Practices.CompositeUI;
 using Shell;
 using TaldaTor.Shared.Interfaces;
 
+// The module keeps process-wide state (settings, the shell's root): tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace FTM.Research.Tests
 {
     /// <summary>The module as the example shell joins it: root WorkItem, shell form, module loaded.</summary>

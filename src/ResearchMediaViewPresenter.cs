@@ -112,9 +112,9 @@ namespace FTM.Research
         }
 
         /// <summary>
-        /// Adds an archive of the current page to the record. The merge saves it as a page archive
-        /// because its file name ends in "mht". Returns false when this page is already in the
-        /// record.
+        /// Adds an archive of the current page, written to a temporary file, to the record. The merge
+        /// saves it as a page archive because its file name ends in "mht". Returns false when this
+        /// page is already in the record.
         /// </summary>
         public bool GetPageArchive()
         {
@@ -122,7 +122,11 @@ namespace FTM.Research
                 throw new InvalidOperationException("No web page is loaded.");
 
             var title = string.IsNullOrWhiteSpace(_pageTitle) ? _pageUrl.Host : _pageTitle;
-            if (!AddMedia(_pageUrl.AbsoluteUri, title, string.Concat(title.Split(Path.GetInvalidFileNameChars())) + ".mht"))
+            // The archive is written from the page's document as the browser keeps it; a page without one can't be archived.
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            var file = new MHTBuilder().SavePageArchive(Path.Combine(folder, string.Concat(title.Split(Path.GetInvalidFileNameChars())) + ".mht"),
+                MHTBuilder.FileStorage.DiskTemporary, _pageUrl.AbsoluteUri) ?? throw new InvalidOperationException("The page has no document.");
+            if (!AddMedia(_pageUrl.AbsoluteUri, title, file))
                 return false;
 
             PageArchiveCompleted?.Invoke(this, EventArgs.Empty);

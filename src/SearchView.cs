@@ -151,7 +151,10 @@ namespace FTM.Research
             set { _addressBar.Visible = value; }
         }
 
-        public WebBrowserReadyState? WebReadyState => (_browser as WebBrowser)?.ReadyState;
+        /// <summary>Other browsers report their navigation through Drive: loading from its start until the document completed.</summary>
+        public WebBrowserReadyState? WebReadyState => _browser is WebBrowser webBrowser ? webBrowser.ReadyState : _browser == null ? (WebBrowserReadyState?)null : _loading ? WebBrowserReadyState.Loading : WebBrowserReadyState.Complete;
+
+        private bool _loading;
 
         public void NewSearch()
         {
@@ -209,7 +212,7 @@ namespace FTM.Research
         {
             RunOnUi(() =>
             {
-                if (_browser is WebBrowser webBrowser)
+                if (_browser is WebBrowser webBrowser && webBrowser.Document != null)
                     webBrowser.ShowPrintDialog();
                 else
                     _browser?.InvokeScript("print");
@@ -372,6 +375,7 @@ namespace FTM.Research
             if (!_presenter.CanNavigate)
                 return false;
 
+            _loading = !(_browser is WebBrowser);
             _presenter.BrowserStartNavigating();
             if (url != null)
                 _presenter.Navigating(url);
@@ -396,6 +400,7 @@ namespace FTM.Research
         /// </summary>
         private void BrowserDocumentCompleted()
         {
+            _loading = false;
             if (_presenter == null)
                 return;
 

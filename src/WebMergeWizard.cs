@@ -99,7 +99,7 @@ namespace FTM.Research {
 				listViewGroup.HeaderAlignment = HorizontalAlignment.Center;
 
 			wbIntro.DocumentText = Resources.WebMergeWizardIntro;
-			wbIntro.Document.BackColor = tabPageIntro.BackColor;
+			wbIntro.Document?.BackColor = tabPageIntro.BackColor;
 
 			wbSummary.DocumentText = "<html></html>";
 			// Lets script in the summary HTML call this form's public methods, such as

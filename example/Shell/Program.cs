@@ -44,6 +44,7 @@ namespace Shell
             // As WPF's Application does at the host's start: pack: URIs (the module's image paths) parse.
             if (!UriParser.IsKnownScheme(System.IO.Packaging.PackUriHelper.UriSchemePack))
                 UriParser.Register(new GenericUriParser(GenericUriParserOptions.GenericAuthority), "pack", -1);
+            FTM.Shared.FTMApplicationContext.Instance.MainForm = form;
             var root = new WorkItem();
             root.Services.Add<IEntityTranslatorService>(new EntityTranslatorService());
             root.Services.Add<IFTMMessageBoxService>(new FTMMessageBoxService());
@@ -58,6 +59,7 @@ namespace Shell
             root.Items.AddNew<HostState>();
             foreach (var name in HostCommands)
                 root.Commands[name].Status = Microsoft.Practices.CompositeUI.Commands.CommandStatus.Enabled;
+            root.Activate();
             return root;
         }
 
@@ -75,6 +77,7 @@ namespace Shell
             CloseTree(root);
             var tree = new DataManager(fileName);
             root.Services.Add<IDataService>(tree);
+            root.Services.Add<FTM.Data.NextDB.IFtmDatabaseNext>(tree.NextDB);
             root.State["SelectedPerson"] = tree.People.Get(tree.CurrentPerson);
             root.EventTopics["FtmDatabaseOpened"].Fire(tree, EventArgs.Empty, null, PublicationScope.Global);
             return tree;
@@ -87,6 +90,7 @@ namespace Shell
                 return;
             root.EventTopics["FtmDatabaseClosed"].Fire(tree, EventArgs.Empty, null, PublicationScope.Global);
             root.Services.Remove<IDataService>();
+            root.Services.Remove<FTM.Data.NextDB.IFtmDatabaseNext>();
             tree.Save();
             tree.Dispose();
         }

@@ -139,7 +139,7 @@ namespace FTM.Research.Views
         private string TruncateFactTypeLabel(string factTypeLabel)
         {
             string truncted = factTypeLabel;
-            while (toolStripLabelFactType.Width < TextRenderer.MeasureText(truncted, toolStripLabelFactType.Font).Width)
+            while (truncted.Length >= 4 && toolStripLabelFactType.Width < TextRenderer.MeasureText(truncted, toolStripLabelFactType.Font).Width)
             {
                 truncted = truncted.Substring(0, truncted.Length - 4) + "...";
                 if (truncted.Length < 10)

@@ -88,7 +88,7 @@ namespace FTM.Research.Views
             // becomes 26 characters plus "..." (29), then 25 plus "..." (28), shrinking by one
             // character per pass until it fits. The loop stops once the label drops below 10
             // characters, even if it still overflows.
-            while (toolStripLabelFactType.Width < TextRenderer.MeasureText(factLabel, toolStripLabelFactType.Font).Width)
+            while (factLabel.Length >= 4 && toolStripLabelFactType.Width < TextRenderer.MeasureText(factLabel, toolStripLabelFactType.Font).Width)
             {
                 factLabel = factLabel.Substring(0, factLabel.Length - 4) + "...";
                 if (factLabel.Length < 10)

@@ -32,6 +32,37 @@ namespace FTM.Research.Tests
             return Program.OpenTree(Root, TreeFile);
         }
 
+        /// <summary>Opens a copy of a sample tree of stubs/data (found beside FTM_RECORDS or above the test folder).</summary>
+        public DataManager OpenSampleTree(string name = "harlow-family.ftm")
+        {
+            var records = Environment.GetEnvironmentVariable("FTM_RECORDS");
+            var dir = records != null ? Path.GetDirectoryName(records) : null;
+            for (var up = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); (dir == null || !File.Exists(Path.Combine(dir, name))) && up != null; up = up.Parent)
+                dir = Path.Combine(up.FullName, "stubs", "data");
+            File.Copy(Path.Combine(dir, name), TreeFile, true);
+            return Program.OpenTree(Root, TreeFile);
+        }
+
+        readonly System.Collections.Generic.List<System.Windows.Forms.Timer> _answers = new System.Collections.Generic.List<System.Windows.Forms.Timer>();
+
+        /// <summary>Answers the next form of type T (a modal dialog; which picks among several) as a user would, once it is shown.</summary>
+        public void Answer<T>(Action<T> answer, Func<T, bool> which = null) where T : System.Windows.Forms.Form
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 20 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (System.Windows.Forms.Form form in System.Windows.Forms.Application.OpenForms)
+                    if (form is T shown && shown.Visible && (which == null || which(shown)))
+                    {
+                        timer.Stop();
+                        answer(shown);
+                        return;
+                    }
+            };
+            _answers.Add(timer);
+            timer.Start();
+        }
+
         /// <summary>The first control of that type inside the given one (itself included).</summary>
         public static T Find<T>(System.Windows.Forms.Control control) where T : System.Windows.Forms.Control
         {
@@ -56,7 +87,10 @@ namespace FTM.Research.Tests
 
         public void Dispose()
         {
+            _answers.ForEach(t => t.Dispose());
             Program.CloseTree(Root);
+            // Paints still queued for the form's menus run while their owners live (Mono fails painting an orphaned drop-down).
+            System.Windows.Forms.Application.DoEvents();
             Form.Dispose();
             File.Delete(TreeFile);
         }

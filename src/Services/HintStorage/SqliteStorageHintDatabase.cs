@@ -115,7 +115,7 @@ namespace FTM.Research.Services.HintStorage
                 Pooling = false,
                 ForeignKeys = true,
                 JournalMode = SQLiteJournalModeEnum.Wal,
-                Password = "aes128:" + HintPassword,
+                // Password = "aes128:" + HintPassword, -- not set: the System.Data.SQLite package used here has no encryption extension (SEE).
                 DateTimeKind = DateTimeKind.Utc,
                 DateTimeFormat = SQLiteDateFormats.UnixEpoch,
                 CacheSize = 8192,
@@ -211,7 +211,7 @@ namespace FTM.Research.Services.HintStorage
         {
             using (var cmd =
                 new SQLiteCommand(
-                    "INSERT INTO [CacheItem] (ID, ProviderID, [Key], [Value], ExpirationTime, LastAccessedTime) VALUES (@id, @providerId, @key, @value, @expirationTime, @lastAccessedTime)",
+                    "INSERT INTO [CacheItem] (ID, ProviderID, [Key], [Value], ExpirationTime, LastAccessedTime) VALUES (@id, @providerID, @key, @value, @expirationTime, @lastAccessedTime)",
                     _connection))
             {
                 // The ID column takes the integer storage key the base backing store assigns,

@@ -121,11 +121,13 @@ namespace FTM.Data.NextDB
 					: new DbTablesData();
 				IsOpen = true;
 			}
-			catch (Exception) { IsOpen = false; }
+			// A file another program holds is not opened; one that is no tree file throws the reader's error, as a database driver does.
+			catch (IOException) { IsOpen = false; }
 			return IsOpen;
 		}
 
-		public void Create(bool a, bool b, bool c, bool d, bool e) { Tables = new DbTablesData(); IsOpen = true; Dirty = true; }
+		/// <summary>Creates the file as a new, empty tree.</summary>
+		public void Create(bool a, bool b, bool c, bool d, bool e) { Tables = new DbTablesData(); IsOpen = true; Save(); }
 
 		public void Save()
 		{
@@ -374,7 +376,6 @@ namespace FTM.Data.NextDB
 					foreach (var r in T.Relationships.Values.Where(r => r.Person1ID == id || r.Person2ID == id))
 					{ if (r.Person1ID == id) r.Person1ID = 0; if (r.Person2ID == id) r.Person2ID = 0; }
 					foreach (var s in T.StickyNotes.Values.Where(s => s.PersonID == id).ToList()) T.StickyNotes.Remove(s.ID);
-					if (T.HomePersonId == id) T.HomePersonId = 0;
 					break;
 				case DbFact _:
 					T.Facts.Remove(id);

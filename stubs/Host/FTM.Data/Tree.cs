@@ -42,8 +42,9 @@ namespace FTM.Data
 		public MediaManager Media { get; private set; }
 		public NoteManager Notes { get; private set; }
 
-		public PersonID CurrentPerson => _current.IsValid && Db.Persons.ContainsKey((int)_current) ? _current : HomePerson.IsValid ? HomePerson : (PersonID)Db.Persons.Keys.DefaultIfEmpty(0).Min();
-		public PersonID HomePerson => Db.T.HomePersonId > 0 && Db.Persons.ContainsKey(Db.T.HomePersonId) ? (PersonID)Db.T.HomePersonId : PersonID.None;
+		public PersonID CurrentPerson => _current.IsValid && Db.Persons.ContainsKey((int)_current) ? _current : Db.Persons.ContainsKey(Db.T.HomePersonId) ? HomePerson : (PersonID)Db.Persons.Keys.DefaultIfEmpty(0).Min();
+		/// <summary>The stored home person; deleting (merging away) that person leaves it until SetHomePerson moves it, as the merge callers expect.</summary>
+		public PersonID HomePerson => Db.T.HomePersonId > 0 ? (PersonID)Db.T.HomePersonId : PersonID.None;
 		public bool IsReadOnly { get; set; }
 		public event EventHandler Disposing;
 		public void SetCurrentPerson(PersonID id) => _current = id;

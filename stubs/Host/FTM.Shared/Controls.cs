@@ -9,10 +9,14 @@ namespace FTM.Shared.Controls
     public enum FastFillMode { None = 0 }
 
     /// <summary>A text box that shows a grey hint while it is empty.</summary>
-    public class HintTextBox : TextBox
+    public class HintTextBox : TextBox, ISupportInitialize
     {
         public HintTextBox() { }
         public HintTextBox(IContainer container) { container?.Add(this); }
+
+        /// <summary>The designer brackets the box's settings with these; nothing waits for them.</summary>
+        public void BeginInit() { }
+        public void EndInit() { }
 
         public string HintText { get; set; }
         public Color HintColor { get; set; } = SystemColors.GrayText;

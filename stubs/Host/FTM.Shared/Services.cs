@@ -13,12 +13,13 @@ namespace FTM.Shared.Services
         Ancestry = 0,
         FamilySearch = 1,
         AncestryCount = 2,
-        FamilySearchHint = 3,
         FindMyPast = 4,
         Findmypast = 5,
-        FindmypastHint = 6,
         FsHistoryRecord = 7,
-        VitalRecordsHint = 8,
+        // The hint topics name the provider whose hints they show (ModuleController.ViewHint hands them to HintService).
+        VitalRecordsHint = Ancestry,
+        FamilySearchHint = FamilySearch,
+        FindmypastHint = Findmypast,
     }
 
     [Flags]
@@ -34,14 +35,15 @@ namespace FTM.Shared.Services
         PeopleMediaNotesSourcesRequestedToUpdateInteractive = 128,
     }
 
+    /// <summary>The hint queue serves the lowest value first.</summary>
     public enum HintPriority
     {
-        Invisible = 0,
-        Normal = 1,
-        Standard = 2,
-        Medium = 3,
-        IgnoreLimit = 4,
-        Urgent = 5,
+        IgnoreLimit = 0,
+        Urgent = 1,
+        Medium = 2,
+        Normal = 3,
+        Standard = 4,
+        Invisible = 5,
     }
 
     public enum HintRequestSource

@@ -465,12 +465,53 @@ namespace FTM.Shared
 
 namespace FTM.Shared
 {
-    /// <summary>The classic (IE) browser control behind IMyWebBrowser.</summary>
+    /// <summary>
+    /// The classic (IE) browser control behind IMyWebBrowser, as a renderer stand-in (its engine is absent here): Navigate
+    /// shows the address at once, raising Navigating (which may cancel), Navigated and DocumentCompleted as a loaded page
+    /// does, and keeps a back history; script calls are recorded in ScriptCalls (the page's scripts don't run).
+    /// </summary>
     public class MyWebBrowser : System.Windows.Forms.WebBrowser, IMyWebBrowser
     {
+        // Mono's WebBrowser reads the shown address and the ready state from these fields, which its engine fills.
+        static readonly System.Reflection.FieldInfo UrlField = typeof(WebBrowser).GetField("url", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        static readonly System.Reflection.FieldInfo StateField = typeof(WebBrowser).GetField("readyState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        readonly Stack<Uri> _back = new Stack<Uri>();
+
+        /// <summary>The script calls the browser got (name, arguments), oldest first.</summary>
+        public List<KeyValuePair<string, object[]>> ScriptCalls { get; } = new List<KeyValuePair<string, object[]>>();
+
         public Uri Url2 => Url;
+        /// <summary>The shown page's document (its HTML) as a caller gives it, the stand-in fetching nothing; kept in the browser's cache under the page's address.</summary>
+        public string PageDocument { set => WebServiceProxies.API3.ServiceProvider.WinInetAPI.Cache(Url?.AbsoluteUri, value); }
         public void ShowContextMenu(int x, int y) { }
-        public void ClearHistory() { }
-        public object InvokeScript(string scriptName, params object[] args) => Document?.InvokeScript(scriptName, args);
+        public void ClearHistory() => _back.Clear();
+
+        public object InvokeScript(string scriptName, params object[] args)
+        {
+            lock (ScriptCalls) ScriptCalls.Add(new KeyValuePair<string, object[]>(scriptName, args));
+            return null;
+        }
+
+        public new void Navigate(string url)
+        {
+            var from = Url;
+            if (Show(Uri.TryCreate(url, UriKind.Absolute, out var u) ? u : new Uri(Path.GetFullPath(url))) && from != null && from.ToString() != "about:blank")
+                _back.Push(from);
+        }
+
+        public new bool GoBack() => _back.Count > 0 && Show(_back.Pop());
+
+        bool Show(Uri uri)
+        {
+            var navigating = new WebBrowserNavigatingEventArgs(uri, null);
+            OnNavigating(navigating);
+            if (navigating.Cancel) return false;
+            UrlField?.SetValue(this, uri.ToString());
+            StateField?.SetValue(this, WebBrowserReadyState.Interactive);
+            OnNavigated(new WebBrowserNavigatedEventArgs(uri));
+            StateField?.SetValue(this, WebBrowserReadyState.Complete);
+            OnDocumentCompleted(new WebBrowserDocumentCompletedEventArgs(uri));
+            return true;
+        }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the host's WebView2 browser controls (FTM.UI.Common) and FTM.UI.Common.Properties resources. The browsers are
-// plain renderers: they record where they were sent (with a back history), read the title of local pages, and run nothing.
+// plain renderers: they record where they were sent (with a back history) and the script calls they get, read the title of
+// local pages, and run nothing.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -17,6 +18,8 @@ namespace FTM.UI.Common
 
         public Uri Url { get; private set; } = new Uri("about:blank");
         public Uri Url2 => Url;
+        /// <summary>The shown page's document (its HTML) as a caller gives it, the stand-in fetching nothing; kept in the browser's cache under the page's address.</summary>
+        public string PageDocument { set => WebServiceProxies.API3.ServiceProvider.WinInetAPI.Cache(Url?.AbsoluteUri, value); }
         public bool IsWebBrowserContextMenuEnabled { get; set; } = true;
         public bool WebBrowserShortcutsEnabled { get; set; } = true;
         public bool ScrollBarsEnabled { get; set; } = true;
@@ -50,7 +53,15 @@ namespace FTM.UI.Common
 
         public void Refresh(WebBrowserRefreshOption option) => Show(Url);
         public void ClearHistory() => _back.Clear();
-        public object InvokeScript(string scriptName, params object[] args) => null;
+        /// <summary>The script calls the browser got (name, arguments), oldest first; the page's scripts don't run here.</summary>
+        public List<KeyValuePair<string, object[]>> ScriptCalls { get; } = new List<KeyValuePair<string, object[]>>();
+
+        public object InvokeScript(string scriptName, params object[] args)
+        {
+            lock (ScriptCalls) ScriptCalls.Add(new KeyValuePair<string, object[]>(scriptName, args));
+            return null;
+        }
+
         public string GetDocumentTitle() => _title;
 
         public void ShowContextMenu(int x, int y) => ContextMenuStrip?.Show(this, PointToClient(new Point(x, y)));

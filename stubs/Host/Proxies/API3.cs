@@ -139,8 +139,8 @@ namespace WebServiceProxies.API3.ServiceProvider
     }
 
     /// <summary>
-    /// Looks media up in the web browser's download cache. The browser stand-in keeps no cache on disk, so
-    /// nothing is found and callers download the media instead.
+    /// Looks pages and media up in the web browser's download cache. The browser stand-ins keep there the page documents
+    /// they are given (Cache); anything else is not found and callers download it instead.
     /// </summary>
     public static class WinInetAPI
     {
@@ -151,5 +151,14 @@ namespace WebServiceProxies.API3.ServiceProvider
 
         public static UrlCacheEntry GetUrlCacheEntryInfo(string url) =>
             FindUrlCacheEntries(url).FirstOrDefault() ?? new UrlCacheEntry { lpszSourceUrlName = url };
+
+        /// <summary>Keeps the document of the page at that address in a cache file, replacing an older copy.</summary>
+        public static void Cache(string url, string document)
+        {
+            var file = Path.Combine(Path.GetTempPath(), "url-cache-" + Guid.NewGuid().ToString("N") + ".htm");
+            File.WriteAllText(file, document ?? string.Empty);
+            Entries.RemoveAll(e => string.Equals(e.lpszSourceUrlName, url, StringComparison.OrdinalIgnoreCase));
+            Entries.Insert(0, new UrlCacheEntry { lpszSourceUrlName = url, lpszLocalFileName = file });
+        }
     }
 }

@@ -90,7 +90,7 @@ namespace WebServiceProxies.SearchAsyncService.Ancestry
                         Pgid = gid,
                         Tgid = new Gid(r.Id),
                         T = string.Equals(r.Kind, "person", StringComparison.OrdinalIgnoreCase) ? HintType.Person : HintType.Record,
-                        St = AncestryRecords.Statuses.TryGetValue(hid, out var st) ? st : HintStatus.None,
+                        St = AncestryRecords.Statuses.TryGetValue(hid, out var st) ? st : HintStatus.Active,
                         Sc = 100 - i
                     };
                 }).ToList();

@@ -82,6 +82,21 @@ namespace WebServiceProxies
             return q;
         }
 
+        /// <summary>Reads the focus person of search criteria: names, sex, and the years and places of birth and death.</summary>
+        public static RecordQuery FromCriteria(FTM.Services.SearchCriteriaType criteria)
+        {
+            var p = criteria?.People?.FirstOrDefault(x => x?.ID == criteria.Focus) ?? criteria?.People?.FirstOrDefault();
+            var q = new RecordQuery { GivenName = p?.Name?.GivenName, Surname = p?.Name?.LastName };
+            if (p != null && p.Sex != FTM.Services.SexType.Unknown) q.Sex = p.Sex.ToString();
+            foreach (var f in p?.Facts ?? new FTM.Services.FactType[0])
+            {
+                var year = StoredRecord.Year(f?.Date?.Code ?? f?.Date?.Begin?.Code);
+                if (f?.Type?.Name == FTM.Services.FactTypeTypeName.Birth) { q.BirthYear = q.BirthYear ?? year; q.BirthPlace = q.BirthPlace ?? f.Place?.Name?.Text; }
+                if (f?.Type?.Name == FTM.Services.FactTypeTypeName.Death) { q.DeathYear = q.DeathYear ?? year; q.DeathPlace = q.DeathPlace ?? f.Place?.Name?.Text; }
+            }
+            return q;
+        }
+
         private static void Collect(JToken token, string path, List<KeyValuePair<string, string>> pairs)
         {
             switch (token)
@@ -153,6 +168,40 @@ namespace WebServiceProxies
 
         public static StoredRecord Get(string provider, string id) =>
             Records(provider).FirstOrDefault(r => string.Equals(r.Id, id, StringComparison.OrdinalIgnoreCase));
+
+        /// <summary>
+        /// The record as the search service sends it: its person (name, sex, birth and death with date code and place), the
+        /// collection (its category's title) as source, and one citation of it (PID = record id) that the facts cite.
+        /// </summary>
+        public static FTM.Services.RecordType ToRecordType(StoredRecord r)
+        {
+            var facts = new List<FTM.Services.FactType>();
+            void Add(FTM.Services.FactTypeTypeName type, string date, string place)
+            {
+                if (string.IsNullOrEmpty(date) && string.IsNullOrEmpty(place)) return;
+                var d = string.IsNullOrEmpty(date) ? null : TaldaTor.Shared.Date.CreateInstance(date);
+                facts.Add(new FTM.Services.FactType
+                {
+                    ID = r.Id + ":" + type, Type = new FTM.Services.FactTypeType { Name = type, Label = type.ToString() },
+                    Date = d == null || d is TaldaTor.Shared.TextDate ? null : new FTM.Services.DateType { Code = TaldaTor.Shared.Date.Encode(d).ToString() },
+                    Place = string.IsNullOrEmpty(place) ? null : new FTM.Services.PlaceType { Name = new FTM.Services.PlaceNameType { Text = place } },
+                    Evidence = new[] { new FTM.Services.EvidenceType { CitationReference = "C1", PID = r.Id } }
+                });
+            }
+            Add(FTM.Services.FactTypeTypeName.Birth, r.BirthDate, r.BirthPlace);
+            Add(FTM.Services.FactTypeTypeName.Death, r.DeathDate, r.DeathPlace);
+            var sex = (r.Sex ?? "").StartsWith("M", StringComparison.OrdinalIgnoreCase) ? FTM.Services.SexType.Male
+                : (r.Sex ?? "").StartsWith("F", StringComparison.OrdinalIgnoreCase) ? FTM.Services.SexType.Female : FTM.Services.SexType.Unknown;
+            var title = (Data["categories"] as JArray)?.FirstOrDefault(c => (string)c["CategoryName"] == r.Category)?["Title"]?.ToString() ?? r.Category ?? r.Provider;
+            return new FTM.Services.RecordType
+            {
+                ID = r.Id, Focus = r.Id,
+                People = new[] { new FTM.Services.PersonType { ID = r.Id, PID = r.Id, Sex = sex, Facts = facts.ToArray(),
+                    Name = new FTM.Services.PersonNameType { GivenName = r.GivenName, LastName = r.Surname, Text = r.FullName } } },
+                Source = new[] { new FTM.Services.SourceType { ID = "S1", Title = title } },
+                Citation = new[] { new FTM.Services.CitationType { ID = "C1", PID = r.Id, SourceID = "S1", Text = r.FullName } }
+            };
+        }
 
         /// <summary>Records of the provider that match the query, best first.</summary>
         public static List<StoredRecord> Search(string provider, RecordQuery q, string kind = null) =>

@@ -107,7 +107,7 @@ namespace WebServiceProxies.SearchService
             {
                 var template = (string)RecordStore.Data["templates"]?[providerId.ToString()];
                 if (template == null) return null;
-                var q = RecordQuery.FromRequest(criteria == null ? null : JToken.FromObject(criteria).ToString());
+                var q = RecordQuery.FromCriteria(criteria);
                 string E(object v) => Uri.EscapeDataString(v?.ToString() ?? string.Empty);
                 var url = template.Replace("{given}", E(q.GivenName)).Replace("{surname}", E(q.Surname)).Replace("{birth}", E(q.BirthYear))
                     .Replace("{death}", E(q.DeathYear)).Replace("{birthplace}", E(q.BirthPlace)).Replace("{deathplace}", E(q.DeathPlace));
@@ -125,13 +125,19 @@ namespace WebServiceProxies.SearchService
                 return (object)new GetCategoryInfoResponse { Categories = all.Where(c => wanted == null || wanted.Contains(c.CategoryName)).ToList() };
             });
 
-        /// <summary>Images are files named after the image id in the "images" folder beside the record file.</summary>
+        /// <summary>
+        /// Images are files named after the image id in the "images" folder beside the record file; a fetch downloads a copy
+        /// into a temp file (callers' caches delete the files they evict).
+        /// </summary>
         public void FetchImage(int timeout, string imageId, string collectionId, Action<bool, Uri> callback) =>
             Answer(callback, () =>
             {
                 var dir = Path.Combine(Path.GetDirectoryName(RecordStore.FilePath), "images");
                 var file = Directory.Exists(dir) ? Directory.GetFiles(dir, imageId + ".*").FirstOrDefault() : null;
-                return file == null ? null : new Uri(file);
+                if (file == null) return null;
+                var copy = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + Path.GetExtension(file));
+                File.Copy(file, copy);
+                return new Uri(copy);
             });
 
         public void FetchImageThumbnail(int timeout, string imageId, string collectionId, Action<bool, Uri> callback) =>
@@ -166,24 +172,17 @@ namespace WebServiceProxies.SearchService
                 Fields = new List<string> { "GivenName", "Surname", "BirthDate", "BirthPlace", "DeathDate", "DeathPlace" }
             });
 
-        /// <summary>Answers the record as JSON text, as person container and as the contract record (focus person, name, sex).</summary>
+        /// <summary>
+        /// Answers the record as JSON text, as person container and as the contract record (see RecordStore.ToRecordType).
+        /// An unknown id fails with a tuple of nulls, which the caller repackages.
+        /// </summary>
         public void FetchRecord(int timeout, string moniker, Action<bool, Tuple<string, GetPersonResponse, FTM.Services.RecordType, string>> callback) =>
-            Answer(callback, () =>
+            Answer<Tuple<string, GetPersonResponse, FTM.Services.RecordType, string>>((ok, value) => callback(ok, value ?? Tuple.Create<string, GetPersonResponse, FTM.Services.RecordType, string>(null, null, null, null)), () =>
             {
                 var r = RecordStore.Get(AncestryRecords.Provider, moniker);
                 if (r == null) return null;
                 var container = new GetPersonResponse { Container = new PersonContainer { Persons = new List<Sync.ATM3.Model.Person> { new Sync.ATM3.Model.Person { Gid = new Gid(r.Id), Ep = new List<Citation>() } }, Citations = new List<Citation>() } };
-                var record = new JObject
-                {
-                    ["ID"] = r.Id, ["Focus"] = r.Id,
-                    ["People"] = new JArray(new JObject
-                    {
-                        ["ID"] = r.Id,
-                        ["Name"] = new JObject { ["GivenName"] = r.GivenName, ["LastName"] = r.Surname, ["Text"] = r.FullName },
-                        ["Sex"] = (r.Sex ?? "").StartsWith("M", StringComparison.OrdinalIgnoreCase) ? "Male" : (r.Sex ?? "").StartsWith("F", StringComparison.OrdinalIgnoreCase) ? "Female" : "Unknown"
-                    })
-                }.ToObject<FTM.Services.RecordType>();
-                return Tuple.Create(JObject.FromObject(r).ToString(), container, record, r.Category);
+                return Tuple.Create(JObject.FromObject(r).ToString(), container, RecordStore.ToRecordType(r), r.Category);
             });
 
         public void GetHitCountResponse(int timeout, string queryTerms, Action<bool, string> callback) =>

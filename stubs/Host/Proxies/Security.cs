@@ -24,6 +24,14 @@ namespace WebServiceProxies
             _loggedIn = true;
             LoginChanged?.Invoke(null, EventArgs.Empty);
         }
+
+        /// <summary>Signs out (as the host's Logout command does) and raises LoginChanged.</summary>
+        public static void Logout()
+        {
+            if (!_loggedIn) return;
+            _loggedIn = false;
+            LoginChanged?.Invoke(null, EventArgs.Empty);
+        }
     }
 }
 

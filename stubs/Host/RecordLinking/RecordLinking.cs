@@ -226,8 +226,8 @@ namespace RecordLinkingFramework
 
     /// <summary>
     /// Scores two people 0..1000: names weigh most, then dates (closer years score higher), sex, places and, with the
-    /// option compareRelatives, the parents' names. Different known sexes or different names give 0; scores under
-    /// the option minIndividualScore give 0.
+    /// option compareRelatives, the parents' names. Different known sexes or different names (surname and given name, or two
+    /// unrelated given names) give 0; scores under the option minIndividualScore give 0.
     /// </summary>
     public class ProbabilisticComparisonEngine : ComparisonEngine
     {
@@ -299,8 +299,12 @@ namespace RecordLinkingFramework
             var n1 = a.Attributes.OfType<NameAttribute>().ToList();
             var n2 = b.Attributes.OfType<NameAttribute>().ToList();
             if (n1.Count == 0 || n2.Count == 0) return null;
-            return n1.SelectMany(x => n2.Select(y => 0.55 * PartSimilarity(x.Surname, y.Surname, true) + 0.45 * PartSimilarity(x.GivenName, y.GivenName, false))).Max();
+            return n1.SelectMany(x => n2.Select(y => GivenNamesDiffer(x, y) ? 0 : 0.55 * PartSimilarity(x.Surname, y.Surname, true) + 0.45 * PartSimilarity(x.GivenName, y.GivenName, false))).Max();
         }
+
+        /// <summary>Two known given names with nothing in common (first name, sound, initial) name different people.</summary>
+        private static bool GivenNamesDiffer(NameAttribute x, NameAttribute y) =>
+            !string.IsNullOrWhiteSpace(x.GivenName) && !string.IsNullOrWhiteSpace(y.GivenName) && PartSimilarity(x.GivenName, y.GivenName, false) == 0;
 
         private static double PartSimilarity(string a, string b, bool surname)
         {

@@ -17,10 +17,12 @@ namespace TaldaTor.Shared.Data {
 			Citations = new CitationManager(this);
 			Media = new MediaManager(this);
 			Notes = new NoteManager(this);
-			ID = data.ID;
-			if (data.Name != null)
-				Facts.Attach(new NameFact(this, new FactData(FactTypeData.GetDefault(FactTypeID.Name), data.Name)));
-			Sex = data.Sex;
+			// A new person without an ID gets its own, so a record can name it as its focus before holding it.
+			ID = data.ID.IsValid ? data.ID : (PersonID) Guid.NewGuid();
+			// A person always has a name fact; a person made without a name has an empty one.
+			Facts.Attach(new NameFact(this, new FactData(FactTypeData.GetDefault(FactTypeID.Name), data.Name ?? new PersonName("", "", ""))));
+			// A person made without a sex has no Sex fact.
+			if (data.Sex != Sex.None) Sex = data.Sex;
 		}
 
 		public PersonID ID { get; set; }

@@ -251,7 +251,9 @@ namespace TaldaTor.Shared.Interfaces {
 
 	public class FactTypeData {
 		public FactTypeData() { }
-		public FactTypeData(FactTypeID id) { ID = id; Name = Label = id.ToString(); Info = DefaultInfoOf(id); }
+		public FactTypeData(FactTypeID id) { ID = id; Name = Label = NameOf(id); Info = DefaultInfoOf(id); }
+		/// <summary>The id's first declared name ("Name", not its alias "FTM_NAME").</summary>
+		private static string NameOf(FactTypeID id) => System.Linq.Enumerable.FirstOrDefault(typeof(FactTypeID).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static), f => (FactTypeID) f.GetValue(null) == id)?.Name ?? id.ToString();
 		public FactTypeData(IFactType type) { if (type != null) { ID = type.ID; Name = type.Name; Label = type.Label; Info = type.Info; } }
 		public FactTypeID ID { get; set; }
 		public string Name { get; set; }

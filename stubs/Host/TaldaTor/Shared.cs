@@ -174,15 +174,19 @@ namespace TaldaTor.Shared {
 
 	/// <summary>Kinship codes of people in a record relative to its focus person.</summary>
 	public static class KinshipRole {
-		public const string Father = "F", Mother = "M", Spouses = "S", Child = "C", Families = "Fam";
-		public static bool Match(string role, string kinship) => role != null && kinship != null && string.Equals(role.Trim(), kinship, StringComparison.OrdinalIgnoreCase);
+		/// <summary>Spouses are coded "E" in records (as the search adaptors add them); Families is the group of the parent codes.</summary>
+		public const string Father = "F", Mother = "M", Spouses = "E", Child = "C", Families = "FM";
+		/// <summary>The role is the kinship code, or one of the one-letter codes of a group code (Families).</summary>
+		public static bool Match(string role, string kinship) => role != null && kinship != null && (string.Equals(role.Trim(), kinship, StringComparison.OrdinalIgnoreCase)
+			|| kinship.Length > 1 && role.Trim().Length == 1 && kinship.IndexOf(role.Trim(), StringComparison.OrdinalIgnoreCase) >= 0);
 		public static string ToText(string role) {
 			switch ((role ?? "").Trim().ToUpperInvariant()) {
 				case "F": return "father";
 				case "M": return "mother";
+				case "E":
 				case "S": return "spouse";
 				case "C": return "child";
-				case "FAM": return "family";
+				case "FM": return "parents";
 				default: return role;
 			}
 		}

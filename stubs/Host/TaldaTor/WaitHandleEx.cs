@@ -6,13 +6,18 @@ namespace TaldaTor.Shared.Interfaces
 {
 	public static class WaitHandleEx
 	{
-		/// <summary>Completes with true when the handle is signalled; cancelled when the token is.</summary>
+		/// <summary>
+		/// Completes with true when the handle is signalled; cancelled when the token is. The wait runs on a thread of its own
+		/// (Mono's registered pool waits each hold a pool thread for as long as they wait, which starves Task.Run).
+		/// </summary>
 		public static Task<bool> WaitOneAsync(WaitHandle handle, CancellationToken cancellationToken)
 		{
 			var done = new TaskCompletionSource<bool>();
-			var registration = ThreadPool.RegisterWaitForSingleObject(handle, (state, timedOut) => done.TrySetResult(!timedOut), null, Timeout.Infinite, true);
-			var cancel = cancellationToken.Register(() => done.TrySetCanceled());
-			done.Task.ContinueWith(_ => { registration.Unregister(null); cancel.Dispose(); });
+			new Thread(() =>
+			{
+				if (WaitHandle.WaitAny(new[] { handle, cancellationToken.WaitHandle }) == 0) done.TrySetResult(true);
+				else done.TrySetCanceled();
+			}) { IsBackground = true, Name = "WaitOneAsync" }.Start();
 			return done.Task;
 		}
 	}

@@ -1,0 +1,261 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using FTM.Research.Services;
+using FTM.Research.Services.HintStorage;
+using FTM.Data;
+using FTM.Shared;
+using FTM.Shared.Services;
+using Microsoft.Practices.CompositeUI.EventBroker;
+using TaldaTor.Shared.Interfaces;
+using WebServiceProxies;
+using Xunit;
+
+namespace FTM.Research.Tests
+{
+    public class HintTests
+    {
+        /// <summary>Opens a copy of the sample tree, signed in and linked to its online tree as the host's sync leaves it
+        /// (William Harlow, person 1, is person 5001 of the online tree).</summary>
+        private static DataManager OpenSample(ShellRun run)
+        {
+            Settings.Default.UseChromium = true;
+            Settings.Default.ShowSearchHelp = false; // the user turned the search help pop-up off
+            run.Form.Show();
+            var data = Path.GetDirectoryName(Environment.GetEnvironmentVariable("FTM_RECORDS") ?? Path.Combine(FindUp("stubs"), "data", "x"));
+            File.Copy(Path.Combine(data, "harlow-family.ftm"), run.TreeFile, true);
+            FTMSecurity.Login(true);
+            WebServiceProxies.FamilySearch.FamilySearchSecurity.Login();
+            Settings.Default.SyncValidateState = SyncValidateState.ReadAmt;
+            var sync = (SyncService)run.Root.Services.Get<ISyncService>();
+            sync.CurrentState = new FtmSyncState { TreeId = 77 };
+            sync.PersonAmtIds[(PersonID)1] = (PersonID)5001;
+            sync.PersonAmtIds[(PersonID)9] = (PersonID)5009; // Mary Kent: in the online tree, no record fits her
+            var tree = Shell.Program.OpenTree(run.Root, run.TreeFile);
+            ((IFamilySearchPerson)tree.People.Get((PersonID)1)).Id = "KW1H-001";
+            var hints = run.Root.Services.Get<IHintService>();
+            ShellRun.PumpUntil(() => hints.GetHintProvider(HintProvider.Ancestry).IsEnabled() && hints.GetHintProvider(HintProvider.FamilySearch).IsEnabled()); // the hint caches open in the background
+            foreach (var provider in new[] { HintProvider.Ancestry, HintProvider.FamilySearch })
+                hints.GetHintProvider(provider).FlushHints(); // no hints kept from earlier runs
+            return tree;
+        }
+
+        private static string FindUp(string name)
+        {
+            for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); dir != null; dir = dir.Parent)
+                if (Directory.Exists(Path.Combine(dir.FullName, name)))
+                    return Path.Combine(dir.FullName, name);
+            return name;
+        }
+
+        /// <summary>Raises a topic as the host does.</summary>
+        private static void Fire<T>(ShellRun run, string topic, T data) =>
+            run.Root.EventTopics[topic].Fire(run, new EventArgs<T>(data), null, PublicationScope.Global);
+
+        private static T Adaptor<T>(ShellRun run) where T : class
+        {
+            T adaptor = null;
+            ShellRun.PumpUntil(() => (adaptor = ShellRun.Find<SearchView>(run.Form)?.Browser?.ObjectForScripting as T) != null);
+            return adaptor;
+        }
+
+        /// <summary>The pages the research browser finished loading (its DocumentCompleted topic).</summary>
+        public class Pages
+        {
+            public readonly System.Collections.Concurrent.ConcurrentQueue<string> Loaded = new System.Collections.Concurrent.ConcurrentQueue<string>();
+
+            public static Pages Watch(ShellRun run)
+            {
+                var pages = new Pages();
+                Coll(run).EventTopics["WV2DocumentCompleted"].AddSubscription(pages, nameof(OnLoaded), Coll(run), ThreadOption.Publisher);
+                return pages;
+            }
+
+            public void OnLoaded(object sender, EventArgs<FTM.UI.Common.IWebView2Browser> e) => Loaded.Enqueue(e.Data.Url2?.ToString());
+        }
+
+        private static Microsoft.Practices.CompositeUI.WorkItem Coll(ShellRun run) =>
+            run.Root.WorkItems.Select(p => p.Value).OfType<Microsoft.Practices.SmartClient.Library.ControlledWorkItem<ModuleController>>().Single().WorkItems.Get("CollectionWorkItem");
+
+        [Fact]
+        public void HintSelectedShowsTheRecordsThatFitThePersonOnTheHintPage()
+        {
+            using (var run = new ShellRun())
+            {
+                OpenSample(run);
+                Fire(run, "HintSelected", (PersonID)1);
+                var adaptor = Adaptor<AncestrySearchAdaptor>(run);
+                var pages = Pages.Watch(run);
+                ShellRun.PumpUntil(() => pages.Loaded.Any(u => u.Contains("xq=")));
+                adaptor.ControlWasInited(); // the hint page's script, once loaded
+                ShellRun.PumpUntil(() => adaptor.GetHintsResults().Contains("90011"));
+                var page = adaptor.GetHintsResults();
+                Assert.Contains("90012", page);
+                Assert.DoesNotContain("90014", page); // Mary Harlow's census entry
+            }
+        }
+
+        [Fact]
+        public void IgnoredRecordsListWhatWasIgnoredUntilItIsRestored()
+        {
+            using (var run = new ShellRun())
+            {
+                var tree = OpenSample(run);
+                tree.SetCurrentPerson((PersonID)1);
+                var william = tree.People.Get((PersonID)1);
+                Fire(run, "HintSelected", william.ID);
+                var adaptor = Adaptor<AncestrySearchAdaptor>(run);
+                var pages = Pages.Watch(run);
+                string Show(Action open)
+                {
+                    var before = adaptor.GetHintsResults();
+                    if (open != null)
+                        while (pages.Loaded.TryDequeue(out _)) { }
+                    open?.Invoke();
+                    ShellRun.PumpUntil(() => pages.Loaded.Any(u => u.Contains("xq=")));
+                    adaptor.ControlWasInited(); // the hint page's script
+                    ShellRun.PumpUntil(() => adaptor.GetHintsResults() != before);
+                    return adaptor.GetHintsResults();
+                }
+                void SetStatus(MatchStatus status)
+                {
+                    var provider = run.Root.Services.Get<IHintService>().GetHintResearchProvider(HintProvider.Ancestry);
+                    var update = provider.UpdateHintStatusAsync("5001:1030:77|90011:1850", "5001:1030:77", status, CancellationToken.None);
+                    ShellRun.PumpUntil(() => update.IsCompleted);
+                    Fire(run, "HintStatusChanged", (HintProvider.Ancestry, william));
+                }
+                Assert.Contains("90011", Show(null)); // the hint page HintSelected opened
+                SetStatus(MatchStatus.Rejected);
+                try
+                {
+                    Assert.Contains("90011", Show(() => run.Root.Commands["ViewIgnoredRecords"].Execute()));
+                }
+                finally
+                {
+                    SetStatus(MatchStatus.Confirmed);
+                }
+                Assert.DoesNotContain("90011", Show(() => run.Root.Commands["ViewIgnoredRecords"].Execute()));
+            }
+        }
+
+        [Theory]
+        [InlineData("FamilySearchHistoricalRecordSelected", "https://www.familysearch.org/search/record/results?q.treePersonId=KW1H-001")]
+        [InlineData("ViewFamilySearchOrdinanceRequestSelected", "https://familysearch.org/ask/OrdinanceRequest?pid=KW1H-001&fn=William&ln=Harlow&dd=2 Nov 1890")]
+        public void FamilySearchRecordTopicsOpenThePagesBuiltFromThePerson(string topic, string url)
+        {
+            using (var run = new ShellRun())
+            {
+                OpenSample(run);
+                Fire(run, topic, (PersonID)1);
+                ShellRun.PumpUntil(() => ShellRun.Find<SearchView>(run.Form)?.Browser?.Url?.Host.Contains("familysearch") == true);
+                Assert.Equal(url, Uri.UnescapeDataString(ShellRun.Find<SearchView>(run.Form).Browser.Url.ToString()));
+            }
+        }
+
+        [Fact]
+        public void HintServiceGivesOtherModulesTheFittingRecordsAndNoneToAPersonWithout()
+        {
+            using (var run = new ShellRun())
+            {
+                var tree = OpenSample(run);
+                var hints = run.Root.Services.Get<IHintService>();
+                var william = hints.GetHintAsync(HintProvider.Ancestry, tree.People.Get((PersonID)1), HintPriority.Normal, HintRequestSource.ResearchPane);
+                var mary = hints.GetHintAsync(HintProvider.Ancestry, tree.People.Get((PersonID)9), HintPriority.Normal, HintRequestSource.ResearchPane);
+                ShellRun.PumpUntil(() => william.IsCompleted && mary.IsCompleted);
+                Assert.Equal(2, william.Result.RecordCount);
+                Assert.Equal(0, mary.Result.RecordCount + mary.Result.TreeCount);
+            }
+        }
+    
+        [Fact]
+        public void FetchedHintsStayInTheSqliteCacheUntilTheirStatusChanges()
+        {
+            using (var run = new ShellRun())
+            {
+                var tree = OpenSample(run);
+                var provider = (BaseHintProvider)run.Root.Services.Get<IHintService>().GetHintProvider(HintProvider.Ancestry);
+                var william = tree.People.Get((PersonID)1);
+                var fetch = provider.GetHintAsync(william, HintPriority.Normal, HintRequestSource.ResearchPane);
+                ShellRun.PumpUntil(() => fetch.IsCompleted);
+                Assert.True(provider.HasHints(william));
+                var cache = new HintSqliteCache("Ancestry", false); // reads the row the provider wrote (shares its cache manager: not disposed)
+                Assert.InRange(cache.GetCacheDuration(william.PID.ToString()).Value.TotalDays, 29, 30);
+                var changed = new System.Collections.Generic.List<PersonID>();
+                run.Root.EventTopics["PersonHintChanged"].AddSubscription(new Listener(changed), nameof(Listener.OnChanged), run.Root, ThreadOption.Publisher);
+                Fire(run, "HintStatusChanged", (HintProvider.Ancestry, william));
+                ShellRun.PumpUntil(() => changed.Count > 0);
+                Assert.Contains(william.ID, changed);
+                Assert.Null(provider.HasHints(william));
+                Assert.Null(cache.GetCacheDuration(william.PID.ToString()));
+            }
+        }
+
+        public class Listener
+        {
+            private readonly System.Collections.Generic.List<PersonID> _changed;
+            public Listener(System.Collections.Generic.List<PersonID> changed) { _changed = changed; }
+            public void OnChanged(object sender, EventArgs<(HintProvider provider, PersonID personId)> e) { lock (_changed) _changed.Add(e.Data.personId); }
+        }
+
+        [Fact]
+        public void SqliteHintCacheKeepsItemsAcrossSessionsUntilTheyExpire()
+        {
+            using (var cache = new HintSqliteCache("Findmypast", false))
+            {
+                cache.FlushHints();
+                cache.AddToCache("kept", "[1]", TimeSpan.FromDays(1));
+                cache.AddToCache("brief", "[2]", TimeSpan.FromSeconds(1));
+                Assert.Equal("[2]", cache.GetFromCache("brief"));
+            }
+            Thread.Sleep(1200);
+            using (var cache = new HintSqliteCache("Findmypast", false)) // a new session reads the SQLite file
+            {
+                Assert.Equal("[1]", cache.GetFromCache("kept"));
+                Assert.InRange(cache.GetCacheDuration("kept").Value.TotalHours, 23, 24);
+                Assert.Null(cache.GetFromCache("brief"));
+            }
+        }
+    
+        [Fact]
+        public void HintQueueServesTheMostPressingRequestFirst()
+        {
+            var order = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            var gate = new TaskCompletionSource<bool>();
+            using (var run = new ShellRun())
+            using (var queue = new HintQueue(10000) { OneTaskPreDelay = TimeSpan.Zero, MaxRunningTasks = 1 })
+            {
+                var tree = run.OpenTree();
+                var person = tree.People.Get(tree.CurrentPerson); // requests of people no longer alive are dropped
+                var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+                var request = typeof(BaseHintProvider).GetNestedType("HintWebRequest", BindingFlags.NonPublic);
+                var web = typeof(HintQueue).GetField("GetHintFromWebFuncAsync", flags);
+                Func<object, Task> answer = r => { var key = (string)request.GetProperty("Key").GetValue(r); order.Enqueue(key); return key == "first" ? gate.Task : Task.CompletedTask; };
+                web.SetValue(queue, Delegate.CreateDelegate(web.FieldType, answer, typeof(HintTests).GetMethod(nameof(Answer), BindingFlags.NonPublic | BindingFlags.Static).MakeGenericMethod(request)));
+                Task Add(string key, HintPriority priority)
+                {
+                    var r = Activator.CreateInstance(request, true);
+                    request.GetProperty("Key").SetValue(r, key);
+                    request.GetProperty("Priority").SetValue(r, priority);
+                    request.GetProperty("Person").SetValue(r, new WeakReference<IPerson>(person));
+                    return (Task)typeof(HintQueue).GetMethod("AddRequest", flags).Invoke(queue, new[] { r });
+                }
+                var all = new[] { Add("first", HintPriority.Normal) };
+                ShellRun.PumpUntil(() => order.Count == 1); // the queue is busy with the first request
+                all = all.Concat(new[] { Add("hidden", HintPriority.Invisible), Add("normal", HintPriority.Normal), Add("urgent", HintPriority.Urgent) }).ToArray();
+                Thread.Sleep(200);
+                gate.SetResult(true);
+                ShellRun.PumpUntil(() => all.All(t => t.IsCompleted));
+                Assert.Equal(new[] { "first", "urgent", "normal", "hidden" }, order.ToArray());
+            }
+        }
+
+        private static async Task<BaseHintProvider.WebResult> Answer<TRequest>(Func<object, Task> answer, TRequest request, CancellationToken token)
+        {
+            await answer(request);
+            return new BaseHintProvider.WebResult { Response = "[]" };
+        }
+    }
+}

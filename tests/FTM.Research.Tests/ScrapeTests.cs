@@ -1,0 +1,147 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using FTM.Shared;
+using Microsoft.Practices.CompositeUI;
+using TaldaTor.Shared;
+using TaldaTor.Shared.Interfaces;
+using Xunit;
+
+namespace FTM.Research.Tests
+{
+    /// <summary>Jobs 8 and 9: clipping web text into facts, archiving a web page as media.</summary>
+    public class ScrapeTests
+    {
+        /// <summary>The shell shown with the sample tree, research open on the Town Records provider page.</summary>
+        static ShellRun OnProviderPage()
+        {
+            Settings.Default.ShowSearchHelp = false;
+            var run = new ShellRun();
+            run.Form.Show();
+            run.OpenSampleTree();
+            run.Form.MainToolbar.Items.OfType<ToolStripButton>().Single().PerformClick();
+            var list = ShellRun.Find<ListView>(ShellRun.Find<SearchLocationsView>(run.Form));
+            ShellRun.PumpUntil(() => list.Items.Count > 0);
+            list.Items.Cast<ListViewItem>().First(i => (i.Tag as BusinessEntities.SearchProvider)?.Name == "Town Records").Selected = true;
+            ShellRun.PumpUntil(() => Browser(run).Url?.Host == "records.example.org");
+            return run;
+        }
+
+        static SearchView Search(ShellRun run) => ShellRun.Find<SearchView>(run.Form);
+        static IMyWebBrowser Browser(ShellRun run) => Search(run).Browser;
+
+        /// <summary>Gives the shown page its document, as the browser stand-in in use takes it.</summary>
+        static void SetDocument(ShellRun run, string html)
+        {
+            if (Browser(run) is MyWebBrowser ie) ie.PageDocument = html;
+            else ((FTM.UI.Common.WebView2WinForm)Browser(run)).PageDocument = html;
+        }
+
+        static ToolStripMenuItem ResearchMenu(ShellRun run, string name) =>
+            (ToolStripMenuItem)((ToolStripMenuItem)run.Form.MainMenu.Items[run.Form.MainMenu.Items.Count - 1]).DropDownItems[name];
+
+        static T Item<T>(WorkItem workItem) where T : class =>
+            workItem.Items.Select(i => i.Value).OfType<T>().FirstOrDefault() ?? workItem.WorkItems.Select(w => Item<T>(w.Value)).FirstOrDefault(i => i != null);
+
+        static TaldaTor.Shared.Data.Record Record(ShellRun run) => Item<ResearchFactsViewPresenter>(run.Root).Record;
+
+        static bool WebMerge(ShellRun run) => ResearchMenu(run, "menuMerge").Enabled;
+
+        /// <summary>Selects the text in the page, as the page's mouse-up hands it to the search view, and files it through the popup.</summary>
+        static void Clip(ShellRun run, string text, string item, string subItem = null)
+        {
+            Search(run).SelectWebPageText(text);
+            ShellRun.PumpUntil(() => Application.OpenForms.OfType<ScrapePopup>().Any(p => p.Visible));
+            var entry = (ToolStripMenuItem)Application.OpenForms.OfType<ScrapePopup>().Single().ContextMenuStrip.Items[item + "_toolStripMenuItem"];
+            (subItem == null ? entry : entry.DropDownItems[item + subItem + "_toolStripMenuItem"]).PerformClick();
+            ShellRun.PumpUntil(() => !Application.OpenForms.OfType<ScrapePopup>().Any());
+        }
+
+        [Fact]
+        public void ToggleScreenScrapeSwitchesClippingOffAndOn()
+        {
+            using (var run = OnProviderPage())
+            {
+                var clipping = ResearchMenu(run, "menuEnableClipping");
+                Assert.True(clipping.Checked); // a provider page other than Ancestry and FamilySearch starts clipping
+                clipping.PerformClick();
+                Assert.False(clipping.Checked);
+                clipping.PerformClick();
+                Assert.True(clipping.Checked);
+            }
+        }
+
+        [Fact]
+        public void ClippedTextBecomesNameBirthDateAndPlaceWithACitationToThePage()
+        {
+            using (var run = OnProviderPage())
+            {
+                Assert.False(WebMerge(run));
+                Clip(run, "Edward  Harlow\r\n", "Name");
+                Clip(run, "14 Mar 1820", "Birth", "Date");
+                Clip(run, "Boston, Massachusetts", "Birth", "Place");
+
+                var person = Record(run).FocusPerson;
+                Assert.Equal("Edward Harlow", person.Name.ToString());
+                Assert.Equal("Boston, Massachusetts", person.Birth.Place.ToString());
+                Assert.Equal(1820, person.Birth.Date.Year);
+                var citation = ((ICitationContainer)person.Birth).Citations.GetAll().Single();
+                Assert.Equal(Browser(run).Url.AbsoluteUri, citation.Url);
+                Assert.Equal("records.example.org", citation.Location);
+                Assert.True(WebMerge(run));
+            }
+        }
+
+        [Fact]
+        public void AnEmptySelectionOrOneWithClippingOffOpensNoPopup()
+        {
+            using (var run = OnProviderPage())
+            {
+                Search(run).SelectWebPageText("");
+                ResearchMenu(run, "menuEnableClipping").PerformClick();
+                Search(run).SelectWebPageText("Edward Harlow");
+                Application.DoEvents();
+                Assert.Empty(Application.OpenForms.OfType<ScrapePopup>());
+            }
+        }
+
+        [Fact]
+        public void CreateArchiveWritesThePageDocumentAsAnArchiveMediaItem()
+        {
+            using (var run = OnProviderPage())
+            {
+                SetDocument(run, "<html><body>Edward Harlow, born 1820</body></html>");
+                ResearchMenu(run, "menuCreateArchive").PerformClick();
+
+                var media = Record(run).Media.GetAll().Single();
+                Assert.Equal(Browser(run).Url.AbsoluteUri, media.ID.ToString());
+                Assert.EndsWith("records.example.org.mht", media.Filename);
+                var body = string.Concat(File.ReadAllLines(media.Filename).SkipWhile(l => !l.StartsWith("Content-Transfer-Encoding")).Skip(2).TakeWhile(l => !l.StartsWith("--")));
+                Assert.Contains("born 1820", System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(body)));
+                Assert.True(WebMerge(run));
+            }
+        }
+
+        [Fact]
+        public void APageWithoutADocumentOrAlreadyArchivedGivesTheCodesMessage()
+        {
+            using (var run = OnProviderPage())
+            {
+                Search(run).Navigate("https://records.example.org/search?unknown=" + Guid.NewGuid().ToString("N"));
+                string caption = null;
+                run.Answer<Form>(f => { caption = f.Text; f.Close(); }, f => f.Text == GlobalStrings.ProductName);
+                ResearchMenu(run, "menuCreateArchive").PerformClick();
+                Assert.Equal(GlobalStrings.ProductName, caption);
+                Assert.Empty(Record(run).Media.GetAll());
+
+                SetDocument(run, "<html></html>");
+                ResearchMenu(run, "menuCreateArchive").PerformClick();
+                run.Answer<Form>(f => { caption = f.Text; f.Close(); }, f => f.Text == GlobalStrings.Error);
+                ResearchMenu(run, "menuCreateArchive").PerformClick();
+                Assert.Equal(GlobalStrings.Error, caption);
+                Assert.Single(Record(run).Media.GetAll());
+            }
+        }
+    }
+}

@@ -211,14 +211,14 @@ namespace FTM.Research.Services.HintStorage
         {
             using (var cmd =
                 new SQLiteCommand(
-                    "INSERT INTO [CacheItem] (ID, ProviderID, [Key], [Value], ExpirationTime, LastAccessedTime) VALUES (@id, @providerID, @key, @value, @expirationTime, @lastAccessedTime)",
+                    "INSERT INTO [CacheItem] (ID, ProviderID, [Key], [Value], ExpirationTime, LastAccessedTime) VALUES (@id, @providerId, @key, @value, @expirationTime, @lastAccessedTime)",
                     _connection))
             {
                 // The ID column takes the integer storage key the base backing store assigns,
                 // paired with ProviderID; Remove and UpdateLastAccessedTime match on the same
                 // pair.
                 cmd.Parameters.AddWithValue("@id", storageKey);
-                cmd.Parameters.AddWithValue("@providerID", providerId);
+                cmd.Parameters.AddWithValue("@providerId", providerId);
                 cmd.Parameters.AddWithValue("@key", item.Key);
                 cmd.Parameters.AddWithValue("@value", item.Value);
                 cmd.Parameters.AddWithValue("@expirationTime", ExtractExpirationTime(item.GetExpirations()));

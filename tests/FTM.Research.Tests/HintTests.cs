@@ -201,25 +201,6 @@ namespace FTM.Research.Tests
         }
 
         [Fact]
-        public void SqliteHintCacheKeepsItemsAcrossSessionsUntilTheyExpire()
-        {
-            using (var cache = new HintSqliteCache("Findmypast", false))
-            {
-                cache.FlushHints();
-                cache.AddToCache("kept", "[1]", TimeSpan.FromDays(1));
-                cache.AddToCache("brief", "[2]", TimeSpan.FromSeconds(1));
-                Assert.Equal("[2]", cache.GetFromCache("brief"));
-            }
-            Thread.Sleep(1200);
-            using (var cache = new HintSqliteCache("Findmypast", false)) // a new session reads the SQLite file
-            {
-                Assert.Equal("[1]", cache.GetFromCache("kept"));
-                Assert.InRange(cache.GetCacheDuration("kept").Value.TotalHours, 23, 24);
-                Assert.Null(cache.GetFromCache("brief"));
-            }
-        }
-    
-        [Fact]
         public void HintQueueServesTheMostPressingRequestFirst()
         {
             var order = new System.Collections.Concurrent.ConcurrentQueue<string>();

@@ -178,6 +178,9 @@ namespace FTM.Research.Tests
                 var tree = OpenSample(run);
                 var provider = (BaseHintProvider)run.Root.Services.Get<IHintService>().GetHintProvider(HintProvider.Ancestry);
                 var william = tree.People.Get((PersonID)1);
+                // The provider opens its SQLite cache in the background: a hint fetched before that is not cached.
+                var providerCache = typeof(BaseHintProvider).GetProperty("Cache", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(provider);
+                ShellRun.PumpUntil(() => typeof(HintSqliteCache).GetField("_cache", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(providerCache) != null);
                 var fetch = provider.GetHintAsync(william, HintPriority.Normal, HintRequestSource.ResearchPane);
                 ShellRun.PumpUntil(() => fetch.IsCompleted);
                 Assert.True(provider.HasHints(william));

@@ -270,7 +270,7 @@ namespace FTM.Research
             {
                 return;
             }
-            string hint = "https:\\\\www.findmypast.com/hints-ui/#/list/" + $"{FMPHint.Id}";
+            string hint = "https://www.findmypast.com/hints-ui/#/list/" + $"{FMPHint.Id}";
             _presenter.Navigate(hint);
         }
         #endregion Private Methods

@@ -1072,6 +1072,10 @@ namespace FTM.Research
         [Microsoft.Practices.CompositeUI.Commands.CommandHandler("ViewFindmypastHint")]
         public void OnViewFindmypastHint(object sender, EventArgs e)
         {
+            Hint hint = (Hint)WorkItem.State["CurrentFindmypastHint"];
+            IPerson person = (IPerson)WorkItem.State["SelectedPerson"];
+
+            ViewFindmypastHint(hint, person);
         }
 
 

@@ -86,6 +86,10 @@ namespace FTM.Research.Services
             var fsHintProvider = new FamilySearchHintProvider(WorkItem, _hintPublisher);
             fsHintProvider.IsEnabledChanged += HintProvider_IsEnabledChanged;
             yield return new KeyValuePair<HintProvider, IHintProvider>(HintProvider.FamilySearch, fsHintProvider);
+
+            var fmpHintProvider = new FindmypastProvider(WorkItem, _hintPublisher);
+            fmpHintProvider.IsEnabledChanged += HintProvider_IsEnabledChanged;
+            yield return new KeyValuePair<HintProvider, IHintProvider>(HintProvider.Findmypast, fmpHintProvider);
         }
 
         private void HintProvider_IsEnabledChanged(object sender, HintProvider e)

@@ -105,8 +105,7 @@ namespace FTM.Research.Tests
             {
                 var tree = OpenSample(run);
                 tree.SetCurrentPerson((PersonID)1);
-                var william = tree.People.Get((PersonID)1);
-                Fire(run, "HintSelected", william.ID);
+                Fire(run, "HintSelected", (PersonID)1);
                 var adaptor = Adaptor<AncestrySearchAdaptor>(run);
                 var pages = Pages.Watch(run);
                 string Show(Action open)
@@ -120,26 +119,38 @@ namespace FTM.Research.Tests
                     ShellRun.PumpUntil(() => adaptor.GetHintsResults() != before);
                     return adaptor.GetHintsResults();
                 }
-                void SetStatus(MatchStatus status)
+                var ignore = Button(run.Form, GlobalStrings.IgnoredRecords); // the record screen's Ignore button
+                var changed = new System.Collections.Generic.List<PersonID>();
+                run.Root.EventTopics["PersonHintChanged"].AddSubscription(new Listener(changed), nameof(Listener.OnChanged), run.Root, ThreadOption.Publisher);
+                void Click()
                 {
-                    var provider = run.Root.Services.Get<IHintService>().GetHintResearchProvider(HintProvider.Ancestry);
-                    var update = provider.UpdateHintStatusAsync("5001:1030:77|90011:1850", "5001:1030:77", status, CancellationToken.None);
-                    ShellRun.PumpUntil(() => update.IsCompleted);
-                    Fire(run, "HintStatusChanged", (HintProvider.Ancestry, william));
+                    ShellRun.PumpUntil(() => ignore.Enabled);
+                    lock (changed) changed.Clear();
+                    ignore.PerformClick();
+                    ShellRun.PumpUntil(() => changed.Count > 0); // the hint server took the status
                 }
                 Assert.Contains("90011", Show(null)); // the hint page HintSelected opened
-                SetStatus(MatchStatus.Rejected);
+                adaptor.SendGidForResultsDetail("90011:1850", "", true, "", false); // the user opens the record beside William
                 try
                 {
+                    Click();
                     Assert.Contains("90011", Show(() => run.Root.Commands["ViewIgnoredRecords"].Execute()));
+                    Assert.True(ignore.Checked);
+                    Click();
+                    Assert.DoesNotContain("90011", Show(() => run.Root.Commands["ViewIgnoredRecords"].Execute()));
                 }
-                finally
+                finally // the hint server's statuses outlive the run
                 {
-                    SetStatus(MatchStatus.Confirmed);
+                    var restore = run.Root.Services.Get<IHintService>().GetHintResearchProvider(HintProvider.Ancestry).UpdateHintStatusAsync("5001:1030:77|90011:1850", "5001:1030:77", MatchStatus.Unknown, CancellationToken.None);
+                    ShellRun.PumpUntil(() => restore.IsCompleted);
                 }
-                Assert.DoesNotContain("90011", Show(() => run.Root.Commands["ViewIgnoredRecords"].Execute()));
             }
         }
+
+        /// <summary>The toolbar button of that text inside the given control.</summary>
+        private static System.Windows.Forms.ToolStripButton Button(System.Windows.Forms.Control control, string text) =>
+            control.Controls.OfType<System.Windows.Forms.ToolStrip>().SelectMany(s => s.Items.OfType<System.Windows.Forms.ToolStripButton>()).FirstOrDefault(b => b.Text == text)
+            ?? control.Controls.Cast<System.Windows.Forms.Control>().Select(c => Button(c, text)).FirstOrDefault(b => b != null);
 
         [Theory]
         [InlineData("FamilySearchHistoricalRecordSelected", "https://www.familysearch.org/search/record/results?q.treePersonId=KW1H-001")]
@@ -240,6 +251,149 @@ namespace FTM.Research.Tests
         {
             await answer(request);
             return new BaseHintProvider.WebResult { Response = "[]" };
+        }
+
+        [Fact]
+        public void FindmypastHintSelectedShowsTheHintListOfTheRecordsThatFitThePerson()
+        {
+            using (var run = new ShellRun())
+            {
+                var tree = OpenSample(run);
+                Settings.Default.ShowFindmypastPossibleMatches = true; // the user's option: show Findmypast's possible matches
+                var hints = run.Root.Services.Get<IHintService>();
+                ShellRun.PumpUntil(() => hints.GetHintProvider(HintProvider.Findmypast).IsEnabled());
+                hints.GetHintProvider(HintProvider.Findmypast).FlushHints();
+                Fire(run, "FindmypastHintSelected", (PersonID)1);
+                ShellRun.PumpUntil(() => Coll(run)?.State["CurrentFindmypastHint"] != null); // fetched through the hint service
+                ShellRun.PumpUntil(() => ShellRun.Find<SearchView>(run.Form)?.Browser?.Url?.Host == "www.findmypast.com");
+                var view = ShellRun.Find<SearchView>(run.Form);
+                var providers = ShellRun.Find<System.Windows.Forms.ListView>(ShellRun.Find<SearchLocationsView>(run.Form));
+                Assert.Equal("Findmypast", ((BusinessEntities.SearchProvider)providers.SelectedItems[0].Tag).Name); // the provider was forced
+                Assert.Equal(1, ((FTM.Services.Research.Hint)Coll(run).State["CurrentFindmypastHint"]).RecordCount);
+                var list = new WebServiceProxies.SearchAsyncService.Findmypast.AsyncServiceProxy() // the server's hint list that the hint page shows
+                    .GetHintsResponseAsync(0, view.Browser.Url.Fragment.Split('/').Last(), CancellationToken.None);
+                ShellRun.PumpUntil(() => list.IsCompleted);
+                Assert.Contains("FMP-US-1850-2207", list.Result.Item2.Content);
+                Assert.DoesNotContain("FMP-US-1880-4471", list.Result.Item2.Content); // his son James's census entry
+                var mary = hints.GetHintAsync(HintProvider.Findmypast, tree.People.Get((PersonID)9), HintPriority.Normal, HintRequestSource.ResearchPane);
+                ShellRun.PumpUntil(() => mary.IsCompleted);
+                Assert.Equal(0, mary.Result.RecordCount);
+            }
+        }
+
+        [Fact]
+        public void FamilySearchHintSelectedShowsThePossibleMatchesOnTheHintPage()
+        {
+            using (var run = new ShellRun())
+            {
+                var tree = OpenSample(run);
+                var hints = run.Root.Services.Get<IHintService>();
+                var queue = (HintQueue)typeof(BaseHintProvider).GetField("HintQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hints.GetHintProvider(HintProvider.FamilySearch));
+                queue.OneTaskPreDelay = TimeSpan.Zero; // the provider spaces its queries five minutes apart
+                var sarah = hints.GetHintAsync(HintProvider.FamilySearch, tree.People.Get((PersonID)19), HintPriority.Normal, HintRequestSource.ResearchPane);
+                ShellRun.PumpUntil(() => sarah.IsCompleted);
+                Assert.Equal(0, sarah.Result.TreeCount);
+                System.Collections.Generic.List<object[]> Calls() => (ShellRun.Find<SearchView>(run.Form)?.Browser as FTM.UI.Common.WebView2WinForm)?.ScriptCalls
+                    .Where(c => c.Key == "setHintsResults").Select(c => c.Value).ToList() ?? new System.Collections.Generic.List<object[]>();
+                string Show()
+                {
+                    var shown = Calls().Count;
+                    Fire(run, "FamilySearchHintSelected", (PersonID)1);
+                    Adaptor<FamilySearchSearchAdaptor>(run);
+                    ShellRun.PumpUntil(() => Calls().Count > shown);
+                    return (string)Calls().Last()[0]; // the matches feed the hint page gets
+                }
+                var page = Show();
+                var matches = ((Gx.Atom.Feed)new System.Xml.Serialization.XmlSerializer(typeof(Gx.Atom.Feed)).Deserialize(new StringReader(page))).Entries;
+                Assert.Equal(new[] { "KW1H-001", "LZ3M-7P2" }, matches.Select(e => e.Id)); // and another William Harlow born 1821 in Boston, not his son James
+                Assert.Equal(1, ((FTM.Services.Research.Hint)Coll(run).State["CurrentFamilySearchHint"]).TreeCount); // KW1H-001 is William himself
+                queue.OneTaskPreDelay = TimeSpan.FromMinutes(5); // a query now would wait: the page comes from the cache
+                Assert.Equal(page, Show());
+            }
+        }
+
+        [Fact]
+        public void AFactAddedToAPersonResetsTheFamilySearchHintsOfHisFamily()
+        {
+            using (var run = new ShellRun())
+            {
+                var tree = OpenSample(run);
+                var provider = (BaseHintProvider)run.Root.Services.Get<IHintService>().GetHintProvider(HintProvider.FamilySearch);
+                ((HintQueue)typeof(BaseHintProvider).GetField("HintQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(provider)).OneTaskPreDelay = TimeSpan.Zero;
+                var william = tree.People.Get((PersonID)1);
+                var name = william.Facts.Create(new FactData(new FactTypeData(FactTypeID.BirthName), new TaldaTor.Shared.PersonName("William", "Harlowe", "")));
+                var fetch = provider.GetHintAsync(william, HintPriority.Normal, HintRequestSource.ResearchPane);
+                ShellRun.PumpUntil(() => fetch.IsCompleted);
+                Assert.NotNull(provider.HasHints(william));
+                var changed = new System.Collections.Generic.List<PersonID>();
+                run.Root.EventTopics["PersonHintChanged"].AddSubscription(new Listener(changed), nameof(Listener.OnChanged), run.Root, ThreadOption.Publisher);
+                Fire(run, "PersonFactAdded", name); // as the host does once the user has added the birth name
+                ShellRun.PumpUntil(() => changed.Count > 0);
+                Assert.Null(provider.HasHints(william));
+                Assert.Contains(william.ID, changed);
+                Assert.Contains((PersonID)9, changed); // his wife: her matches are told apart by his name
+            }
+        }
+
+        [Fact]
+        public void AWifesPossibleMatchesComeFromHerHusbandsFetchedMatchesWithoutAQuery()
+        {
+            using (var run = new ShellRun())
+            {
+                var tree = OpenSample(run);
+                var hints = run.Root.Services.Get<IHintService>();
+                var queue = (HintQueue)typeof(BaseHintProvider).GetField("HintQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hints.GetHintProvider(HintProvider.FamilySearch));
+                queue.OneTaskPreDelay = TimeSpan.Zero;
+                var william = hints.GetHintAsync(HintProvider.FamilySearch, tree.People.Get((PersonID)1), HintPriority.Normal, HintRequestSource.ResearchPane);
+                ShellRun.PumpUntil(() => william.IsCompleted);
+                queue.OneTaskPreDelay = TimeSpan.FromMinutes(5); // a query now would wait
+                var mary = hints.GetHintAsync(HintProvider.FamilySearch, tree.People.Get((PersonID)9), HintPriority.Normal, HintRequestSource.ResearchPane);
+                ShellRun.PumpUntil(() => mary.IsCompleted);
+                var hint = (FTM.Research.BusinessEntities.FamilySearchHint)mary.Result;
+                Assert.Equal(1, hint.TreeCount);
+                Assert.Contains("KW1H-002", hint.MatchesFeed); // the wife of his match KW1H-001, fetched with her relatives
+                Assert.Contains("KW1H-001", hint.MatchesFeed);
+            }
+        }
+
+        [Fact]
+        public void CachedHintsAreServedUntilTheyExpireAndThenDroppedFromTheSqliteStore()
+        {
+            // A domain of its own (its own cache managers and hint database) on a hint file of its own: the providers' shared
+            // file and their background caches play no part. Mono takes the local application data folder from XDG_DATA_HOME.
+            var root = Path.Combine(Path.GetTempPath(), "hint-expiry-" + Guid.NewGuid().ToString("N"));
+            var home = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", root);
+            var domain = AppDomain.CreateDomain("hint expiry", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(StoreAndExpire);
+                Assert.Equal(new[] { "hint", "stored", null }, (string[])domain.GetData("served"));
+                using (var db = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(root, "FTM", GlobalStrings.HintStoragePath)))
+                using (var rows = new System.Data.SQLite.SQLiteCommand("SELECT COUNT(*) FROM CacheItem", db))
+                {
+                    db.Open();
+                    Assert.Equal(0L, rows.ExecuteScalar());
+                }
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
+                Directory.Delete(root, true);
+            }
+        }
+
+        private static void StoreAndExpire()
+        {
+            using (var cache = new HintSqliteCache("Ancestry", false)) // as a provider opens its cache
+            {
+                cache.AddToCache("1", "hint", TimeSpan.FromSeconds(1));
+                var served = new[] { cache.GetFromCache("1"), cache.GetCacheDuration("1") != null ? "stored" : null, null };
+                Thread.Sleep(1100);
+                served[2] = cache.GetFromCache("1");
+                AppDomain.CurrentDomain.SetData("served", served);
+            }
         }
     }
 }

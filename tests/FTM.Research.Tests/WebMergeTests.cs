@@ -22,12 +22,12 @@ namespace FTM.Research.Tests
         // ---- jobs 10 and 11 through the shell ----
 
         [Fact]
-        public void MergeIntoThisPersonWritesFactsCitationAndNewSpouseThatSurviveReopening()
+        public void MergeIntoThisPersonWritesFactsCitationAndNewRelativesThatSurviveReopening()
         {
             using (var run = new ShellRun())
             {
-                var collection = OpenResearch(run, HarlowTree);
-                ShowRecord(collection, HarlowRecord(withSpouse: true));
+                // William Harlow's FamilySearch person, with his wife Mary Kent and son James, both taken as new people.
+                FetchBeside(run, 1, "KW1H-001");
                 using (var user = new User(form => Wizard(form, relative: "rbNew") ?? Progress(form)))
                 {
                     ClickMerge(run);
@@ -37,14 +37,53 @@ namespace FTM.Research.Tests
                 Shell.Program.CloseTree(run.Root);
                 using (var tree = new DataManager(run.TreeFile))
                 {
-                    var thomas = tree.People.GetAll().Single(p => p.Name.GivenName == "Thomas");
-                    var death = thomas.Facts.GetPreferred(FactTypeID.Death);
-                    Assert.Equal("Salem, Massachusetts", death.Place.ToString());
-                    var citation = ((ICitationContainer)death).Citations.GetAll().Single();
-                    Assert.Equal("Salem town records", citation.Master.Title);
-                    var couple = thomas.GetRelationships(true).Single();
-                    Assert.Contains("Mary", new[] { couple.Primary, couple.Secondary }.Select(p => p?.Name.GivenName));
+                    var william = tree.People.Get(1);
+                    // The record's other death place comes in as an alternate (the default), cited to the record.
+                    var death = william.Facts.FindAll(FactTypeID.Death).Single(f => !f.IsPreferred);
+                    Assert.Equal("Salem, Essex, Massachusetts, United States", death.Place.ToString());
+                    Assert.Contains("KW1H-001", ((ICitationContainer)death).Citations.GetAll().Single().PID.ToString());
+                    // Mary and James come in beside the tree's Mary and James, as William's wife and son.
+                    Assert.Equal(2, william.GetRelationships(true).Count(r => r.Secondary?.Name.ToString() == "Mary Kent"));
+                    Assert.Equal(2, william.GetChildren().Count(c => c.Person.Name.ToString() == "James Harlow"));
                 }
+            }
+        }
+
+        [Fact]
+        public void RecordParentsTakenAsNewPeopleBecomeTheTreePersonsParents()
+        {
+            using (var run = new ShellRun())
+            {
+                // James Harlow's FamilySearch person names his father William and mother Mary: both taken as new people.
+                FetchBeside(run, 14, "KW1H-003");
+                using (new User(form => Wizard(form, relative: "rbNew") ?? Progress(form)))
+                    ClickMerge(run);
+
+                var james = run.Root.Services.Get<IDataService>().People.Get(14);
+                var parents = james.GetParents().Last();
+                Assert.Equal(2, james.GetParents().Count);
+                Assert.Equal(("William Harlow", "Mary Kent"), (parents.Primary?.Name.ToString(), parents.Secondary?.Name.ToString()));
+            }
+        }
+
+        [Fact]
+        public void ANoteWrittenBesideThePersonIsAddedToTheirNotesAtOnce()
+        {
+            using (var run = new ShellRun())
+            {
+                OpenResearch(run, HarlowTree);
+                // The record's note, typed in the Notes tab; with nothing else to merge, Merge adds it without the wizard.
+                AllControls(run.Form).OfType<ToolStrip>().SelectMany(t => t.Items.OfType<ToolStripButton>()).Single(b => b.Text == FTM.Shared.GlobalStrings.Notes).PerformClick();
+                AllControls(ShellRun.Find<ResearchNotesView>(run.Form)).OfType<RichTextBox>().Single(b => !b.ReadOnly).Text = "Kept the Salem lighthouse.";
+                using (var user = new User(form => ClickText(form, "OK")))
+                {
+                    ClickMerge(run);
+                    Assert.DoesNotContain(typeof(WebMergeWizard), user.Seen);
+                }
+
+                var tree = (DataManager)run.Root.Services.Get<IDataService>();
+                var note = ((INoteContainer)tree.People.GetAll().Single()).Notes.GetAll().Single();
+                Assert.Contains("Kept the Salem lighthouse.", note.Text);
             }
         }
 
@@ -142,6 +181,10 @@ namespace FTM.Research.Tests
                 }))
                     ClickMerge(run);
 
+                // The record's person under the name of his role, each fact type by its name, a tree fact as it reads.
+                Assert.Contains("<h3>Self</h3>", summary);
+                Assert.Contains("<td><b>Death</b></td>", summary);
+                Assert.Contains("<td>Male</td>", summary);
                 Assert.Contains("<td>2 Nov 1890, Salem, Massachusetts</td>", summary);
                 Assert.Contains("<td>14 Mar 1820, Boston, Massachusetts</td>", summary);
             }
@@ -289,6 +332,28 @@ namespace FTM.Research.Tests
         static void AddFact(IPerson person, FactTypeID type, string date, string place) =>
             person.Facts.Create(new FactData(new FactTypeData(type), null, Date.CreateInstance(date), new Place { Name = new PlaceName(place) }));
 
+        /// <summary>With the sample tree open and its person of that id selected, chooses FamilySearch in the locations list
+        /// and opens the FamilySearch person of that id from the search page, as a user does: the record is shown beside him.</summary>
+        static void FetchBeside(ShellRun run, int treePerson, string id)
+        {
+            FTM.Shared.Settings.Default.UseChromium = false;
+            FTM.Shared.Settings.Default.ShowSearchHelp = false;
+            run.Form.Show();
+            run.OpenSampleTree();
+            run.Form.MainToolbar.Items.OfType<ToolStripButton>().Single().PerformClick();
+            var providers = ShellRun.Find<ListView>(ShellRun.Find<SearchLocationsView>(run.Form));
+            ShellRun.PumpUntil(() => providers.Items.Count > 0);
+            var person = run.Root.Services.Get<IDataService>().People.Get(treePerson);
+            run.Root.EventTopics["PersonSelected"].Fire(run, new FTM.Shared.EventArgs<Tuple<IPerson, bool>>(Tuple.Create(person, false)), null, PublicationScope.Global);
+            providers.Items.Cast<ListViewItem>().First(i => (i.Tag as SearchProvider)?.Name == "FamilySearch").Selected = true;
+            var browser = (FTM.Shared.MyWebBrowser)ShellRun.Find<SearchView>(run.Form).Browser;
+            ShellRun.PumpUntil(() => browser.Url?.LocalPath.EndsWith("FamilySearch_Find.html") == true);
+            ((FamilySearchSearchAdaptor)browser.ObjectForScripting).FsSendIdForResultsDetail(id);
+            ShellRun.PumpUntil(() => MergeItem(run).Enabled);
+            // The relatives' sources may still be on their way (the adaptor hands the record over before they all arrive).
+            Pump();
+        }
+
         // ---- helpers ----
 
         /// <summary>A tree with Thomas Harlow, born 1820 in Boston.</summary>
@@ -351,11 +416,14 @@ namespace FTM.Research.Tests
             for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
         }
 
+        /// <summary>Research > Merge.</summary>
+        static ToolStripItem MergeItem(ShellRun run) =>
+            ((ToolStripMenuItem)run.Form.MainMenu.Items[run.Form.MainMenu.Items.Count - 1]).DropDownItems["menuMerge"];
+
         /// <summary>Clicks Research > Merge.</summary>
         static void ClickMerge(ShellRun run)
         {
-            var research = (ToolStripMenuItem)run.Form.MainMenu.Items[run.Form.MainMenu.Items.Count - 1];
-            var item = research.DropDownItems["menuMerge"];
+            var item = MergeItem(run);
             Assert.True(item.Enabled, "Merge is disabled");
             item.PerformClick();
         }

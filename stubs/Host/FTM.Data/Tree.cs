@@ -318,7 +318,9 @@ namespace FTM.Data
 		public CitationManager Citations { get; }
 		public MediaManager Media { get; }
 		public NoteManager Notes { get; }
-		public override string ToString() => string.Join(", ", new[] { Type?.Name, Row.Date, Place?.Name?.ToString(), Row.Text }.Where(x => !string.IsNullOrEmpty(x)));
+		/// <summary>What the fact says, read as a record's fact reads (the type is shown apart): date, place, text; a name as it reads, a sex by its name.</summary>
+		public override string ToString() => string.Join(", ", new[] { Row.Date, Place?.Name?.ToString(),
+			Row.FactTypeId == (int)FactTypeID.Sex && int.TryParse(Row.Text, out var sex) ? ((Sex)sex).ToString() : Text }.Where(x => !string.IsNullOrEmpty(x)));
 	}
 
 	public class FtmFactType : FtmObject, IFactType

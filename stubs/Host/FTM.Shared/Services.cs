@@ -13,8 +13,8 @@ namespace FTM.Shared.Services
         Ancestry = 0,
         FamilySearch = 1,
         AncestryCount = 2,
-        FindMyPast = 4,
         Findmypast = 5,
+        FindMyPast = Findmypast, // both spellings name the one provider
         FsHistoryRecord = 7,
         // The hint topics name the provider whose hints they show (ModuleController.ViewHint hands them to HintService).
         VitalRecordsHint = Ancestry,
@@ -54,9 +54,10 @@ namespace FTM.Shared.Services
         PedigreeView, RefreshHints, ResearchPane, SiblingsMenu, Tagging, WebSearch,
     }
 
+    /// <summary>Rejected is the hint server's name for Ignored (the Ancestry provider maps its Ignored hints to Rejected, the research pane toggles Ignored).</summary>
     public enum MatchStatus
     {
-        None = 0, Ignored, Starred, Merged, Rejected, Confirmed, Dismissed, Unknown, AlreadyInTree,
+        None = 0, Ignored, Starred, Merged, Confirmed = 5, Dismissed, Unknown, AlreadyInTree, Rejected = Ignored,
     }
 
     /// <summary>A match found by a hint provider (the research module derives its own).</summary>

@@ -169,7 +169,10 @@ namespace WebServiceProxies.SearchAsyncService.Findmypast
                 request = Encoding.UTF8.GetString(Convert.FromBase64String(b64.PadRight(b64.Length + (4 - b64.Length % 4) % 4, '=')));
             }
             catch (FormatException) { return null; }
-            var hints = RecordStore.Search(Provider, RecordQuery.FromRequest(request)).Select(r => new FMPHint
+            var q = RecordQuery.FromRequest(request);
+            // A hint is a record of the person: beyond the search's fit, the given name and the birth year (within 5 years) fit too.
+            var hints = RecordStore.Search(Provider, q).Where(r => (q.GivenName == null || (r.GivenName ?? "").StartsWith(q.GivenName.Split(' ')[0], StringComparison.OrdinalIgnoreCase))
+                && (r.BirthYear == null || q.BirthYear == null || Math.Abs(r.BirthYear.Value - q.BirthYear.Value) <= 5)).Select(r => new FMPHint
             {
                 UppId = r.Id,
                 Status = Statuses.TryGetValue(r.Id, out var st) ? st : r.Status ?? "New"

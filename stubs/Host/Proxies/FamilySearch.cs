@@ -42,9 +42,14 @@ namespace WebServiceProxies.FamilySearch
             var parts = path.Split('/');
             var focus = RecordStore.Get(Provider, parts[0]);
             if (focus == null) return NotFound();
+            return Ok(Serialize(Document(focus, parts.Length > 1 ? parts[1].ToLowerInvariant() : (relatives ? "relatives" : "person"))));
+        }
+
+        /// <summary>The person ("person"), with the records citing him ("sources"), or with his "parents", "spouses", "children" (all three: "relatives").</summary>
+        static FamilySearchPlatform Document(StoredRecord focus, string what)
+        {
             var all = RecordStore.Records(Provider);
             var doc = new FamilySearchPlatform();
-            var what = parts.Length > 1 ? parts[1].ToLowerInvariant() : (relatives ? "relatives" : "person");
             if (what == "person" || what == "relatives" || what == "sources") doc.Persons.Add(ToGx(focus));
             if (what == "sources")
                 foreach (var record in HistoricalRecords(focus))
@@ -76,18 +81,42 @@ namespace WebServiceProxies.FamilySearch
                     doc.Persons.Add(ToGx(child));
                     doc.Relationships.Add(new Relationship { KnownType = RelationshipType.ParentChild }.SetPerson1(ToGx(focus)).SetPerson2(ToGx(child)));
                 }
-            return Ok(Serialize(doc));
+            return doc;
         }
 
         /// <summary>An Atom feed with one entry per person matching the request, best first.</summary>
-        public static RestResponse SearchResponse(string request)
+        public static RestResponse SearchResponse(string request) => FeedOf(RecordStore.Search(Provider, RecordQuery.FromRequest(request), "person"));
+
+        /// <summary>
+        /// The possible matches of a GEDCOM X matches request, whose first person is the one to match: the tree persons of the
+        /// record file with that given name, surname and sex, born and died within two years of the dates sent (where both are
+        /// known), as an Atom feed, best first (places weigh in the order), each entry with the match's relatives.
+        /// </summary>
+        public static RestResponse MatchResponse(string request)
         {
-            var found = RecordStore.Search(Provider, RecordQuery.FromRequest(request), "person");
+            var sent = JsonConvert.DeserializeObject<FTM.Services.FamilySearch.GetPersonMatchesRequest>(request)?.persons?.FirstOrDefault();
+            if (sent == null) return FeedOf(new List<StoredRecord>());
+            string Part(NamePartType type) => sent.Names.FirstOrDefault()?.NameForm?.Parts.FirstOrDefault(p => p.Type == Gedcomx.Model.Util.XmlQNameEnumUtil.GetNameValue(type))?.Value;
+            Fact Of(FactType type) => sent.Facts.FirstOrDefault(f => f.KnownType == type);
+            var q = new RecordQuery
+            {
+                GivenName = Part(NamePartType.Given), Surname = Part(NamePartType.Surname),
+                Sex = sent.Gender?.KnownType == GenderType.Male ? "M" : sent.Gender?.KnownType == GenderType.Female ? "F" : null,
+                BirthYear = StoredRecord.Year(Of(FactType.Birth)?.Date?.Original), BirthPlace = Of(FactType.Birth)?.Place?.Original,
+                DeathYear = StoredRecord.Year(Of(FactType.Death)?.Date?.Original), DeathPlace = Of(FactType.Death)?.Place?.Original
+            };
+            bool Near(int? a, int? b) => a == null || b == null || Math.Abs(a.Value - b.Value) <= 2;
+            return FeedOf(RecordStore.Search(Provider, q, "person").Where(r => string.Equals(r.GivenName, q.GivenName, StringComparison.OrdinalIgnoreCase)
+                && Near(r.BirthYear, q.BirthYear) && Near(r.DeathYear, q.DeathYear)).ToList(), true);
+        }
+
+        static RestResponse FeedOf(List<StoredRecord> found, bool relatives = false)
+        {
             var feed = new Feed { Results = found.Count, Entries = new List<Entry>() };
             foreach (var r in found)
             {
                 var g = new Gx.Gedcomx();
-                g.Persons.Add(ToGx(r));
+                if (relatives) g.Embed(Document(r, "relatives")); else g.Persons.Add(ToGx(r));
                 feed.Entries.Add(new Entry { Id = r.Id, Published = DateTime.UtcNow, Content = new Content { Type = "application/x-gedcomx-v1+xml", Gedcomx = g } });
             }
             return Ok(Serialize(feed));
@@ -150,7 +179,7 @@ namespace WebServiceProxies.SearchAsyncService.FamilySearch
         public Task<Tuple<bool, RestResponse>> GetMatchPersonResponseAsync2(int timeout, string request, IRequestLogging log, CancellationToken ct, bool isUrgent)
         {
             log?.RequestWillSend();
-            return Answer(ct, () => FsDocuments.SearchResponse(request));
+            return Answer(ct, () => FsDocuments.MatchResponse(request));
         }
 
         public Task<Tuple<bool, RestResponse>> GetPersonMatchesResponseAsync(int timeout, string personId, CancellationToken ct, bool isUrgent) =>

@@ -174,7 +174,7 @@ namespace WebServiceProxies.SearchService
 
         /// <summary>
         /// Answers the record as JSON text, as person container and as the contract record (see RecordStore.ToRecordType).
-        /// An unknown id fails with a tuple of nulls, which the caller repackages.
+        /// An unknown id fails with a tuple of nulls, which the caller repackages. The last item is the record's full gid (matched against the hints).
         /// </summary>
         public void FetchRecord(int timeout, string moniker, Action<bool, Tuple<string, GetPersonResponse, FTM.Services.RecordType, string>> callback) =>
             Answer<Tuple<string, GetPersonResponse, FTM.Services.RecordType, string>>((ok, value) => callback(ok, value ?? Tuple.Create<string, GetPersonResponse, FTM.Services.RecordType, string>(null, null, null, null)), () =>
@@ -182,7 +182,7 @@ namespace WebServiceProxies.SearchService
                 var r = RecordStore.Get(AncestryRecords.Provider, moniker);
                 if (r == null) return null;
                 var container = new GetPersonResponse { Container = new PersonContainer { Persons = new List<Sync.ATM3.Model.Person> { new Sync.ATM3.Model.Person { Gid = new Gid(r.Id), Ep = new List<Citation>() } }, Citations = new List<Citation>() } };
-                return Tuple.Create(JObject.FromObject(r).ToString(), container, RecordStore.ToRecordType(r), r.Category);
+                return Tuple.Create(JObject.FromObject(r).ToString(), container, RecordStore.ToRecordType(r), r.Id);
             });
 
         public void GetHitCountResponse(int timeout, string queryTerms, Action<bool, string> callback) =>

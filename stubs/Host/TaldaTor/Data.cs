@@ -36,7 +36,9 @@ namespace TaldaTor.Shared.Data {
 		public NoteManager Notes { get; }
 		public IMedia Photo { get; set; }
 
-		public IPersonName Name => Facts.GetPreferred(FactTypeID.Name) as IPersonName;
+		/// <summary>The preferred Name fact; when it holds no name, the preferred BasicName (the form the record adaptors give names in).</summary>
+		public IPersonName Name => Facts.GetPreferred(FactTypeID.Name) is IPersonName n && (n.GivenName + n.FamilyName + n.NameSuffix) != ""
+			? n : Facts.GetPreferred(FactTypeID.BasicName) as IPersonName ?? Facts.GetPreferred(FactTypeID.Name) as IPersonName;
 
 		/// <summary>The sex; setting it also sets the person's Sex fact.</summary>
 		public Sex Sex {
@@ -379,7 +381,7 @@ namespace TaldaTor.Shared.Data {
 
 		public Clan[] GetClans(PersonID person) => Clans.Where(c => c.Contains(person)).ToArray();
 
-		/// <summary>The person's kinship code in the record's family groups.</summary>
-		public string GetRole(PersonID person) => Clans.Select(c => c.GetRole(person)).FirstOrDefault(r => r != null);
+		/// <summary>The person's kinship code in the record's family groups; the focus person is the record's self ("I") when no group names it.</summary>
+		public string GetRole(PersonID person) => Clans.Select(c => c.GetRole(person)).FirstOrDefault(r => r != null) ?? (FocusPerson != null && FocusPerson.ID == person ? "I" : null);
 	}
 }

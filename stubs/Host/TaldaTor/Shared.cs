@@ -187,6 +187,7 @@ namespace TaldaTor.Shared {
 				case "S": return "spouse";
 				case "C": return "child";
 				case "FM": return "parents";
+				case "I": return "self";
 				default: return role;
 			}
 		}

@@ -48,7 +48,9 @@ namespace Microsoft.Practices.CompositeUI.UIElements
 
         public TElement Add<TElement>(TElement uiElement)
         {
-            Target.Add((ToolStripItem)(object)uiElement);
+            var item = (ToolStripItem)(object)uiElement;
+            item.Owner?.Items.Remove(item); // as .NET's Add does (Mono's leaves the item in its former strip)
+            Target.Add(item);
             return uiElement;
         }
     }

@@ -26,6 +26,7 @@ namespace FTM.Research
 
         public PeopleFilterDialog()
         {
+            Text = "Choose People to Merge";
             Size = new Size(420, 520);
             StartPosition = FormStartPosition.CenterParent;
             MinimizeBox = false;

@@ -33,7 +33,7 @@ namespace FTM.Research
         private IMyWebBrowser _browser;
         private readonly Panel _browserPanel;
         private readonly ToolStrip _addressBar;
-        private readonly ToolStripTextBox _address;
+        private readonly TextBox _address;
         private readonly ToolStripDropDownButton _textSize;
         private readonly ToolStripLabel _waitLabel;
         private readonly Label _errorLabel;
@@ -41,7 +41,7 @@ namespace FTM.Research
 
         public SearchView()
         {
-            _address = new ToolStripTextBox { AutoSize = false, Width = 400 };
+            _address = new TextBox { Dock = DockStyle.Top }; // a row of its own: Mono sizes a toolbar's text box by its text
             _address.KeyDown += (s, e) =>
             {
                 if (e.KeyCode == Keys.Enter && !string.IsNullOrWhiteSpace(_address.Text))
@@ -65,7 +65,6 @@ namespace FTM.Research
             _addressBar.Items.Add("Back", null, (s, e) => Drive(null, b => b.GoBack()));
             _addressBar.Items.Add("Refresh", null, (s, e) => Drive(_browser?.Url, b => b.Refresh(WebBrowserRefreshOption.Normal)));
             _addressBar.Items.Add("New search", null, (s, e) => NewSearch());
-            _addressBar.Items.Add(_address);
             _addressBar.Items.Add("Go", null, (s, e) =>
             {
                 if (!string.IsNullOrWhiteSpace(_address.Text))
@@ -88,6 +87,7 @@ namespace FTM.Research
             _browserPanel = new Panel { Dock = DockStyle.Fill };
             Controls.Add(_browserPanel);
             Controls.Add(_errorLabel);
+            Controls.Add(_address);
             Controls.Add(_addressBar);
 
             CheckUsageAvailabilityOfUsingBrowserType();
@@ -113,7 +113,7 @@ namespace FTM.Research
         /// </summary>
         public ConnectionState ConnectionState
         {
-            set { RunOnUi(() => _addressBar.Enabled = value != ConnectionState.Disconnected); }
+            set { RunOnUi(() => _addressBar.Enabled = _address.Enabled = value != ConnectionState.Disconnected); }
         }
 
         public void Navigate(string url)
@@ -148,7 +148,7 @@ namespace FTM.Research
         public bool AddressBarVisible
         {
             get { return _addressBar.Visible; }
-            set { _addressBar.Visible = value; }
+            set { _addressBar.Visible = _address.Visible = value; }
         }
 
         /// <summary>Other browsers report their navigation through Drive: loading from its start until the document completed.</summary>

@@ -329,7 +329,7 @@ namespace FTM.Shared
         public static string FileAlreadyOpen2 => "File already open2: {0}";
         public static string FileExtensionNotSupportedForImportFormat => "File extension not supported for import format: {0}";
         public static string Finish => "Finish";
-        public static string FromSavedList => "From saved list";
+        public static string FromSavedList => " (from saved list)";
         public static string HeSheIsNotInTheDisplayedList => "He she is not in the displayed list";
         public static string HidePEdigree => "Hide pedigree";
         public static string HintStoragePath => "Hint storage path";
@@ -408,7 +408,7 @@ namespace FTM.Shared
         public static string Warning => "Warning";
         public static string WebSearchFavoriteSites => "Web search favorite sites";
         public static string WebSearchOtherSites => "Web search other sites";
-        public static string WebSearchSOLMEROSites => "Web search solmerosites";
+        public static string WebSearchSOLMEROSites => "Web search partner sites";
         public static string Welcome => "Welcome";
         public static string WindowTitleBlank => "Window title blank";
     }

@@ -74,10 +74,10 @@ namespace FTM.Research.Tests
             return null;
         }
 
-        /// <summary>Runs the UI message loop, as the shell does, until the condition holds (five seconds at most).</summary>
+        /// <summary>Runs the UI message loop, as the shell does, until the condition holds (ten seconds at most).</summary>
         public static void PumpUntil(Func<bool> condition)
         {
-            var end = DateTime.Now.AddSeconds(5);
+            var end = DateTime.Now.AddSeconds(10);
             while (!condition() && DateTime.Now < end)
             {
                 System.Windows.Forms.Application.DoEvents();

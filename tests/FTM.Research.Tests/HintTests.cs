@@ -175,9 +175,8 @@ namespace FTM.Research.Tests
                 var hints = run.Root.Services.Get<IHintService>();
                 var william = hints.GetHintAsync(HintProvider.Ancestry, tree.People.Get((PersonID)1), HintPriority.Normal, HintRequestSource.ResearchPane);
                 var mary = hints.GetHintAsync(HintProvider.Ancestry, tree.People.Get((PersonID)9), HintPriority.Normal, HintRequestSource.ResearchPane);
-                ShellRun.PumpUntil(() => william.IsCompleted && mary.IsCompleted);
-                Assert.Equal(2, william.Result.RecordCount);
-                Assert.Equal(0, mary.Result.RecordCount + mary.Result.TreeCount);
+                Assert.Equal(2, ShellRun.Result(william).RecordCount);
+                Assert.Equal(0, ShellRun.Result(mary).RecordCount + ShellRun.Result(mary).TreeCount);
             }
         }
     
@@ -272,12 +271,10 @@ namespace FTM.Research.Tests
                 Assert.Equal(1, ((FTM.Services.Research.Hint)Coll(run).State["CurrentFindmypastHint"]).RecordCount);
                 var list = new WebServiceProxies.SearchAsyncService.Findmypast.AsyncServiceProxy() // the server's hint list that the hint page shows
                     .GetHintsResponseAsync(0, view.Browser.Url.Fragment.Split('/').Last(), CancellationToken.None);
-                ShellRun.PumpUntil(() => list.IsCompleted);
-                Assert.Contains("FMP-US-1850-2207", list.Result.Item2.Content);
-                Assert.DoesNotContain("FMP-US-1880-4471", list.Result.Item2.Content); // his son James's census entry
+                Assert.Contains("FMP-US-1850-2207", ShellRun.Result(list).Item2.Content);
+                Assert.DoesNotContain("FMP-US-1880-4471", ShellRun.Result(list).Item2.Content); // his son James's census entry
                 var mary = hints.GetHintAsync(HintProvider.Findmypast, tree.People.Get((PersonID)9), HintPriority.Normal, HintRequestSource.ResearchPane);
-                ShellRun.PumpUntil(() => mary.IsCompleted);
-                Assert.Equal(0, mary.Result.RecordCount);
+                Assert.Equal(0, ShellRun.Result(mary).RecordCount);
             }
         }
 
@@ -291,8 +288,7 @@ namespace FTM.Research.Tests
                 var queue = (HintQueue)typeof(BaseHintProvider).GetField("HintQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hints.GetHintProvider(HintProvider.FamilySearch));
                 queue.OneTaskPreDelay = TimeSpan.Zero; // the provider spaces its queries five minutes apart
                 var sarah = hints.GetHintAsync(HintProvider.FamilySearch, tree.People.Get((PersonID)19), HintPriority.Normal, HintRequestSource.ResearchPane);
-                ShellRun.PumpUntil(() => sarah.IsCompleted);
-                Assert.Equal(0, sarah.Result.TreeCount);
+                Assert.Equal(0, ShellRun.Result(sarah).TreeCount);
                 System.Collections.Generic.List<object[]> Calls() => (ShellRun.Find<SearchView>(run.Form)?.Browser as FTM.UI.Common.WebView2WinForm)?.ScriptCalls
                     .Where(c => c.Key == "setHintsResults").Select(c => c.Value).ToList() ?? new System.Collections.Generic.List<object[]>();
                 string Show()
@@ -345,11 +341,10 @@ namespace FTM.Research.Tests
                 var queue = (HintQueue)typeof(BaseHintProvider).GetField("HintQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hints.GetHintProvider(HintProvider.FamilySearch));
                 queue.OneTaskPreDelay = TimeSpan.Zero;
                 var william = hints.GetHintAsync(HintProvider.FamilySearch, tree.People.Get((PersonID)1), HintPriority.Normal, HintRequestSource.ResearchPane);
-                ShellRun.PumpUntil(() => william.IsCompleted);
+                ShellRun.Result(william);
                 queue.OneTaskPreDelay = TimeSpan.FromMinutes(5); // a query now would wait
                 var mary = hints.GetHintAsync(HintProvider.FamilySearch, tree.People.Get((PersonID)9), HintPriority.Normal, HintRequestSource.ResearchPane);
-                ShellRun.PumpUntil(() => mary.IsCompleted);
-                var hint = (FTM.Research.BusinessEntities.FamilySearchHint)mary.Result;
+                var hint = (FTM.Research.BusinessEntities.FamilySearchHint)ShellRun.Result(mary);
                 Assert.Equal(1, hint.TreeCount);
                 Assert.Contains("KW1H-002", hint.MatchesFeed); // the wife of his match KW1H-001, fetched with her relatives
                 Assert.Contains("KW1H-001", hint.MatchesFeed);

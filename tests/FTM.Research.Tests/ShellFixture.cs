@@ -85,6 +85,15 @@ namespace FTM.Research.Tests
             }
         }
 
+        /// <summary>The task's result once the message loop has run it to its end: a task the module leaves unfinished fails the test instead of holding it.</summary>
+        public static T Result<T>(System.Threading.Tasks.Task<T> task)
+        {
+            PumpUntil(() => task.IsCompleted);
+            if (!task.IsCompleted)
+                throw new TimeoutException("The module did not finish the task.");
+            return task.Result;
+        }
+
         public void Dispose()
         {
             _answers.ForEach(t => t.Dispose());

@@ -278,6 +278,15 @@ namespace FTM.Research.Tests
             }
         }
 
+        /// <summary>The FamilySearch provider's queue, its wait before each query (five minutes: the provider spaces its queries) taken away.</summary>
+        private static HintQueue UnhurriedFamilySearchQueue(ShellRun run)
+        {
+            var provider = run.Root.Services.Get<IHintService>().GetHintProvider(HintProvider.FamilySearch);
+            var queue = (HintQueue)typeof(BaseHintProvider).GetField("HintQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(provider);
+            queue.OneTaskPreDelay = TimeSpan.Zero;
+            return queue;
+        }
+
         [Fact]
         public void FamilySearchHintSelectedShowsThePossibleMatchesOnTheHintPage()
         {
@@ -285,8 +294,7 @@ namespace FTM.Research.Tests
             {
                 var tree = OpenSample(run);
                 var hints = run.Root.Services.Get<IHintService>();
-                var queue = (HintQueue)typeof(BaseHintProvider).GetField("HintQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hints.GetHintProvider(HintProvider.FamilySearch));
-                queue.OneTaskPreDelay = TimeSpan.Zero; // the provider spaces its queries five minutes apart
+                var queue = UnhurriedFamilySearchQueue(run);
                 var sarah = hints.GetHintAsync(HintProvider.FamilySearch, tree.People.Get((PersonID)19), HintPriority.Normal, HintRequestSource.ResearchPane);
                 Assert.Equal(0, ShellRun.Result(sarah).TreeCount);
                 System.Collections.Generic.List<object[]> Calls() => (ShellRun.Find<SearchView>(run.Form)?.Browser as FTM.UI.Common.WebView2WinForm)?.ScriptCalls
@@ -315,7 +323,7 @@ namespace FTM.Research.Tests
             {
                 var tree = OpenSample(run);
                 var provider = (BaseHintProvider)run.Root.Services.Get<IHintService>().GetHintProvider(HintProvider.FamilySearch);
-                ((HintQueue)typeof(BaseHintProvider).GetField("HintQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(provider)).OneTaskPreDelay = TimeSpan.Zero;
+                UnhurriedFamilySearchQueue(run);
                 var william = tree.People.Get((PersonID)1);
                 var name = william.Facts.Create(new FactData(new FactTypeData(FactTypeID.BirthName), new TaldaTor.Shared.PersonName("William", "Harlowe", "")));
                 var fetch = provider.GetHintAsync(william, HintPriority.Normal, HintRequestSource.ResearchPane);
@@ -338,8 +346,7 @@ namespace FTM.Research.Tests
             {
                 var tree = OpenSample(run);
                 var hints = run.Root.Services.Get<IHintService>();
-                var queue = (HintQueue)typeof(BaseHintProvider).GetField("HintQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hints.GetHintProvider(HintProvider.FamilySearch));
-                queue.OneTaskPreDelay = TimeSpan.Zero;
+                var queue = UnhurriedFamilySearchQueue(run);
                 var william = hints.GetHintAsync(HintProvider.FamilySearch, tree.People.Get((PersonID)1), HintPriority.Normal, HintRequestSource.ResearchPane);
                 ShellRun.Result(william);
                 queue.OneTaskPreDelay = TimeSpan.FromMinutes(5); // a query now would wait

@@ -37,8 +37,14 @@ namespace TaldaTor.Shared.Data {
 		public IMedia Photo { get; set; }
 
 		/// <summary>The preferred Name fact; when it holds no name, the preferred BasicName (the form the record adaptors give names in).</summary>
-		public IPersonName Name => Facts.GetPreferred(FactTypeID.Name) is IPersonName n && (n.GivenName + n.FamilyName + n.NameSuffix) != ""
-			? n : Facts.GetPreferred(FactTypeID.BasicName) as IPersonName ?? Facts.GetPreferred(FactTypeID.Name) as IPersonName;
+		public IPersonName Name
+		{
+			get
+			{
+				var name = Facts.GetPreferred(FactTypeID.Name) as IPersonName;
+				return name != null && name.GivenName + name.FamilyName + name.NameSuffix != "" ? name : Facts.GetPreferred(FactTypeID.BasicName) as IPersonName ?? name;
+			}
+		}
 
 		/// <summary>The sex; setting it also sets the person's Sex fact.</summary>
 		public Sex Sex {

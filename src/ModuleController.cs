@@ -692,6 +692,7 @@ namespace FTM.Research
         [CommandHandler("QuickFindDuplicatePeople")]
         public void LaunchQuickFindDuplicatePeopleDialog(object sender, EventArgs e)
         {
+            FindDuplicates(true);
         }
 
         /// <summary>

@@ -1,7 +1,8 @@
 // Example host: creates the root WorkItem and the host services, shows the shell form with the extension
 // sites and the workspace the module uses, loads FTM.Research.Module and opens the tree file named on the
-// command line. It adds no menu or feature of its own.
+// command line. Its only menus are the host's items for the module's commands; it adds no feature of its own.
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using FTM.Connectivity;
 using FTM.Data;
@@ -23,6 +24,13 @@ namespace Shell
             "Research_All", "IndexOfIndividuals", "Plan_View", "BackupFtmDatabase", "People_View",
             "People_ViewPerson_SwitchToFacts", "Sources_View_AllSourceCitations", "EditPerson", "MatchPerson",
             "UnMatchPerson", "Logout", "FsLogout", "RegistrationWithAncestry", "UploadToAncestry", "ViewPrepareData",
+        };
+
+        /// <summary>The module's commands that the host's menus hold (or other host parts raise): held by the root before the module loads, so that they are the ones its handlers bind to.</summary>
+        public static readonly string[] ModuleCommands =
+        {
+            "FileMerge", "QuickFileMerge", "Login", "FindDuplicatePeople", "QuickFindDuplicatePeople", "FindExactDuplicatePeople",
+            "MergeIndividuals", "GetSearchTemplate", "RemoveSearchProviders",
         };
 
         [STAThread]
@@ -57,8 +65,11 @@ namespace Shell
             root.UIExtensionSites.RegisterSite("EndMenu", form.MainMenu);
             root.Workspaces.Add(form.MainWorkspace, "MainWorkspace");
             root.Items.AddNew<HostState>();
-            foreach (var name in HostCommands)
+            foreach (var name in HostCommands.Concat(ModuleCommands))
                 root.Commands[name].Status = Microsoft.Practices.CompositeUI.Commands.CommandStatus.Enabled;
+            foreach (var menu in new[] { form.FileMenu, form.ToolsMenu })
+                foreach (ToolStripItem item in menu.DropDownItems)
+                    root.Commands[item.Name].AddInvoker(item, "Click");
             root.Activate();
             return root;
         }
@@ -107,6 +118,26 @@ namespace Shell
         {
             if (e?.Data?.Item1 != null)
                 WorkItem.RootWorkItem.State["SelectedPerson"] = e.Data.Item1;
+        }
+
+        /// <summary>The host's match: links the selected tree person to the record, by the record's id as the person's FamilySearch id.</summary>
+        [Microsoft.Practices.CompositeUI.Commands.CommandHandler("MatchPerson")]
+        public void OnMatchPerson(object sender, EventArgs e)
+        {
+            if (!(e is FTM.Shared.EventArgs<string> record) || !(WorkItem.RootWorkItem.State["SelectedPerson"] is IPerson person))
+                return;
+            person.Facts.FindAll(FactTypeID.FamilySearchIdentifier).ForEach(person.Facts.Delete);
+            person.Facts.Create(new FactData(new FactTypeData(FactTypeID.FamilySearchIdentifier), new TaldaTor.Shared.Text(record.Data)));
+        }
+
+        /// <summary>The host's unmatch: removes the selected person's link and tells the modules.</summary>
+        [Microsoft.Practices.CompositeUI.Commands.CommandHandler("UnMatchPerson")]
+        public void OnUnMatchPerson(object sender, EventArgs e)
+        {
+            if (!(WorkItem.RootWorkItem.State["SelectedPerson"] is IPerson person))
+                return;
+            person.Facts.FindAll(FactTypeID.FamilySearchIdentifier).ForEach(person.Facts.Delete);
+            WorkItem.RootWorkItem.EventTopics["PersonMatchChanged"].Fire(this, new FTM.Shared.EventArgs<Tuple<PersonID, string>>(Tuple.Create(person.ID, (string)null)), null, PublicationScope.Global);
         }
     }
 }

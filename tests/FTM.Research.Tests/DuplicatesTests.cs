@@ -45,9 +45,10 @@ namespace FTM.Research.Tests
 
         static WorkItem Module(ShellRun run) => run.Root.WorkItems.Select(p => p.Value).OfType<ControlledWorkItem<ModuleController>>().Single();
 
-        static FindDuplicatePeople OpenFindDuplicates(ShellRun run)
+        /// <summary>Opens the duplicate list from the shell's Tools menu (the full or the quick search).</summary>
+        static FindDuplicatePeople OpenFindDuplicates(ShellRun run, string item = "FindDuplicatePeople")
         {
-            Module(run).Commands["FindDuplicatePeople"].Execute();
+            run.Form.ToolsMenu.DropDownItems[item].PerformClick();
             return Application.OpenForms.OfType<FindDuplicatePeople>().Single();
         }
 
@@ -92,6 +93,24 @@ namespace FTM.Research.Tests
                 AssertMerged(tree, match.FTMPerson.ID);
                 Assert.Equal(new[] { "PreviewPersonDeleted", "PersonSelected", "PersonDeleted" }, heard.Topics.Take(3));
                 Assert.True(form.IsDisposed); // the last pair merged closes the form
+            }
+        }
+
+        [Fact]
+        public void QuickFindDuplicatesListsTheSamplePairWithItsQuickScore()
+        {
+            int full;
+            using (var run = new ShellRun())
+            {
+                run.OpenSampleTree();
+                full = ((MatchScore)Assert.Single(Grid(OpenFindDuplicates(run)).Rows.Cast<DataGridViewRow>()).Tag).Score;
+            }
+            using (var run = new ShellRun())
+            {
+                run.OpenSampleTree();
+                var quick = (MatchScore)Assert.Single(Grid(OpenFindDuplicates(run, "QuickFindDuplicatePeople")).Rows.Cast<DataGridViewRow>()).Tag;
+                Assert.Equal(new[] { Thomas, OtherThomas }, new[] { quick.FTMPerson.ID, quick.MergePerson.ID }.OrderBy(id => (int)id));
+                Assert.NotEqual(full, quick.Score);
             }
         }
 
@@ -153,7 +172,7 @@ namespace FTM.Research.Tests
             using (var run = new ShellRun())
             {
                 var tree = run.OpenSampleTree();
-                Module(run).Commands["FindExactDuplicatePeople"].Execute();
+                run.Form.ToolsMenu.DropDownItems["FindExactDuplicatePeople"].PerformClick();
                 var window = (ExactDuplicates)Module(run).Items.Get("PeopleFindExactDuplicates");
                 Assert.True(window.IsVisible);
                 var model = (ExactDuplicatesViewModel)window.DataContext;
@@ -178,7 +197,7 @@ namespace FTM.Research.Tests
                 run.Root.State["SelectedPerson"] = tree.People.Get(Thomas);
                 FindPersonDialogController.NextResult = c => tree.People.Get(OtherThomas);
                 AcceptMerge(run);
-                Module(run).Commands["MergeIndividuals"].Execute();
+                run.Form.ToolsMenu.DropDownItems["MergeIndividuals"].PerformClick();
 
                 AssertMerged(tree, Thomas);
                 Assert.Equal(new[] { "PreviewPersonDeleted", "PersonDeleted", "PersonSelected" }, heard.Topics);
@@ -209,7 +228,7 @@ namespace FTM.Research.Tests
                 FindPersonDialogController.NextResult = c => c.Person;
                 bool refused = false;
                 run.Answer<Form>(f => { refused = true; f.Close(); }, f => f.Text == GlobalStrings.CannotMergeDirectRelatives);
-                Module(run).Commands["MergeIndividuals"].Execute();
+                run.Form.ToolsMenu.DropDownItems["MergeIndividuals"].PerformClick();
 
                 Assert.True(refused);
                 Assert.Empty(heard.Topics);
@@ -228,7 +247,7 @@ namespace FTM.Research.Tests
                 run.Root.State["SelectedPerson"] = tree.People.Get(Thomas);
                 FindPersonDialogController.NextResult = c => tree.People.Get(OtherThomas);
                 AcceptMerge(run);
-                Module(run).Commands["MergeIndividuals"].Execute();
+                run.Form.ToolsMenu.DropDownItems["MergeIndividuals"].PerformClick();
 
                 Assert.Equal(Thomas, tree.HomePerson);
                 Assert.Equal("HomePersonChanged", heard.Topics.Last());

@@ -50,7 +50,7 @@ namespace FTM.Research.Tests
                     .Then(FileDialogForm, f => User.ChooseFile(f, branch))
                     .Then(f => f is Views.MergeWizard, f => User.Press(f, "btnNext"))
                     .Then(Reviewing, f => { rows.AddRange(Rows(f)); User.Press(f, "btnMerge"); });
-                try { Module(run).Commands["FileMerge"].Execute(); }
+                try { run.Form.FileMenu.DropDownItems["FileMerge"].PerformClick(); }
                 finally { foreach (var s in user.Seen.Concat(rows)) _out.WriteLine(s); }
 
                 Assert.Equal(new[] { "Mary Kent -> Mary Kent", "Sarah Harlow -> Sarah Harlow", "William Harlow -> William Harlow", "George Mills -> new", "Henry Mills -> new" }, rows);
@@ -82,7 +82,7 @@ namespace FTM.Research.Tests
                     .Then(FileDialogForm, f => User.ChooseFile(f, branch))
                     .Then(f => f is Views.MergeWizard w && w.UseQuickSearchDuplicates, f => User.Press(f, "btnNext"))
                     .Then(Reviewing, f => { rows.AddRange(Rows(f)); User.Press(f, "btnMerge"); });
-                try { Module(run).Commands["QuickFileMerge"].Execute(); }
+                try { run.Form.FileMenu.DropDownItems["QuickFileMerge"].PerformClick(); }
                 finally { foreach (var s in user.Seen.Concat(rows)) _out.WriteLine(s); }
 
                 Assert.Equal(new[] { "Mary Kent -> Mary Kent", "Sarah Harlow -> Sarah Harlow", "William Harlow -> William Harlow", "George Mills -> new", "Henry Mills -> new" }, rows);
@@ -106,7 +106,7 @@ namespace FTM.Research.Tests
                     .Then(FileDialogForm, f => User.ChooseFile(f, ged))
                     .Then(f => f is Views.MergeWizard, f => User.Press(f, "btnNext"))
                     .Then(Reviewing, f => { rows.AddRange(Rows(f)); User.Press(f, "btnMerge"); });
-                try { Module(run).Commands["FileMerge"].Execute(); }
+                try { run.Form.FileMenu.DropDownItems["FileMerge"].PerformClick(); }
                 finally { foreach (var s in user.Seen.Concat(rows)) _out.WriteLine(s); }
 
                 Assert.Equal(new[] { "William Harlow -> William Harlow", "Ruth Harlow -> new" }, rows);
@@ -134,7 +134,7 @@ namespace FTM.Research.Tests
                     })
                     .Then(f => f is Views.MergeWizard, f => User.Press(f, "btnNext"))
                     .Then(Reviewing, f => { rows.AddRange(Rows(f)); User.Press(f, "btnMerge"); });
-                try { Module(run).Commands["FileMerge"].Execute(); }
+                try { run.Form.FileMenu.DropDownItems["FileMerge"].PerformClick(); }
                 finally { foreach (var s in user.Seen.Concat(rows)) _out.WriteLine(s); }
 
                 Assert.Equal(new[] { "Henry Mills -> new" }, rows);
@@ -154,7 +154,7 @@ namespace FTM.Research.Tests
                     .Then(FileDialogForm, f => User.ChooseFile(f, branch))
                     .Then(f => f is Views.MergeWizard, f => ((RadioButton)f.Controls.Find("rbAppend", true).Single()).PerformClick())
                     .Then(Reviewing, f => User.Press(f, "btnMerge"));
-                try { Module(run).Commands["FileMerge"].Execute(); }
+                try { run.Form.FileMenu.DropDownItems["FileMerge"].PerformClick(); }
                 finally { foreach (var s in user.Seen) _out.WriteLine(s); }
 
                 var tree = run.Root.Services.Get<IDataService>();
@@ -177,7 +177,7 @@ namespace FTM.Research.Tests
                 user.Then(User.IsMessage, f => User.Click(f, "No"))
                     .Then(FileDialogForm, f => User.ChooseFile(f, broken))
                     .Then(User.IsMessage, f => { error = f.Text + ": " + User.MessageText(f); User.Click(f, "OK"); });
-                try { Module(run).Commands["FileMerge"].Execute(); }
+                try { run.Form.FileMenu.DropDownItems["FileMerge"].PerformClick(); }
                 finally { foreach (var s in user.Seen) _out.WriteLine(s); }
 
                 Assert.StartsWith(FTM.Shared.GlobalStrings.ErrorCaption + ": " + string.Format(FTM.Shared.GlobalStrings.FailedToOpenFile, broken), error);
@@ -358,10 +358,6 @@ namespace FTM.Research.Tests
         }
 
         static IPerson Get(DataManager tree, string name) => tree.People.GetAll().Single(p => p.Name.ToString() == name);
-
-        /// <summary>The module's work item, where its commands are bound.</summary>
-        static Microsoft.Practices.CompositeUI.WorkItem Module(ShellRun run) =>
-            run.Root.WorkItems.Select(p => p.Value).OfType<Microsoft.Practices.SmartClient.Library.ControlledWorkItem<ModuleController>>().Single();
 
         /// <summary>The review list as the user sees it: each person row with the tree person it was matched to.</summary>
         static IEnumerable<string> Rows(Form wizard)

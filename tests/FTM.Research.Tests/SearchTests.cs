@@ -262,13 +262,12 @@ namespace FTM.Research.Tests
         }
 
         [Fact]
-        public void TheLoginCommandSignsIn()
+        public void FileLogInSignsIn()
         {
             using (var run = OpenResearch())
             {
                 WebServiceProxies.FTMSecurity.Logout();
-                var module = run.Root.WorkItems.Select(p => p.Value).OfType<Microsoft.Practices.SmartClient.Library.ControlledWorkItem<ModuleController>>().Single();
-                module.Commands["Login"].Execute();
+                run.Form.FileMenu.DropDownItems["Login"].PerformClick();
                 Assert.True(WebServiceProxies.FTMSecurity.IsLoggedIn);
             }
         }

@@ -219,15 +219,25 @@ namespace FTM.Research.Tests
         }
 
         [Fact]
-        public void WebMatchAsksThenRunsMatchPersonWithTheRecordMoniker()
+        public void WebMatchAsksThenTheShellLinksThePersonAndMatchAgainUnlinksIt()
         {
             using (var run = new ShellRun())
             {
                 var ran = ClickMatch(run, HarlowTree, out var asked);
                 Assert.True(asked);
                 Assert.Equal(("MatchPerson", "KW1H-001"), ran);
+                var person = ((DataManager)run.Root.Services.Get<IDataService>()).People.GetAll().Single();
+                Assert.Equal("KW1H-001", person.Facts.GetPreferred(FactTypeID.FamilySearchIdentifier)?.Text);
+                var button = MatchButton(run);
+                var matchedText = button.Text;
+                button.PerformClick();
+                Assert.Null(person.Facts.GetPreferred(FactTypeID.FamilySearchIdentifier));
+                Assert.NotEqual(matchedText, button.Text);
             }
         }
+
+        static ToolStripButton MatchButton(ShellRun run) =>
+            AllControls(run.Form).OfType<ToolStrip>().SelectMany(t => t.Items.OfType<ToolStripButton>()).Single(b => b.Text.EndsWith("atch Record"));
 
         [Fact]
         public void WebMatchOnTheMatchedPersonRunsUnMatchPersonWithoutAsking()
@@ -257,7 +267,7 @@ namespace FTM.Research.Tests
             (string, string) ran = (null, null);
             run.Root.Commands["MatchPerson"].ExecuteAction += (s, e) => ran = ("MatchPerson", (e as FTM.Shared.EventArgs<string>)?.Data);
             run.Root.Commands["UnMatchPerson"].ExecuteAction += (s, e) => ran = ("UnMatchPerson", (e as FTM.Shared.EventArgs<string>)?.Data);
-            var match = AllControls(run.Form).OfType<ToolStrip>().SelectMany(t => t.Items.OfType<ToolStripButton>()).Single(b => b.Text.EndsWith("atch Record"));
+            var match = MatchButton(run);
             Assert.True(match.Enabled, "Match is disabled");
             using (var user = new User(form => ClickText(form, FTM.Shared.GlobalStrings.MatchToFamilySearch)))
             {
@@ -366,7 +376,7 @@ namespace FTM.Research.Tests
         /// <summary>A record as the search adaptors build one: the focus person in the first family group, a citation to the record's source on the person and its facts.</summary>
         static SearchRecord HarlowRecord(bool withSpouse, bool facts = true, string focusId = null)
         {
-            var record = new SearchRecord { ID = "5001" };
+            var record = new SearchRecord { ID = focusId ?? "5001" }; // a FamilySearch record bears its person's id
             var source = record.Sources.Create(new MasterSourceData { Title = "Salem town records" });
             var citation = record.Citations.Create(new CitationData { PID = "rec-5001", Location = "Page 12", CitationText = "Thomas Harlow, 1820-1890" });
             citation.Master = source;

@@ -302,6 +302,7 @@ namespace FTM.Research
 
         void OnImportCompleted()
         {
+            ShowSummary(Parent);
         }
 
         void ShowSummary( IWin32Window parentWindow )

@@ -857,7 +857,7 @@ namespace FTM.Research
                     MatchScore ms = scoreCalc.CreateQuickScore(Person1ID, Person2ID);
                     matchScore.Add(ms.MergePerson.ID, ms);
                     return ! progressDlg2.IsCancelled;
-                }, View.SourceFileName, NextDbUtil.GetB(7)); 
+                }, _mergeDataService.FileName, NextDbUtil.GetB(7)); 
 
             // The returned task has not been started, so it is started here and then waited on
             // synchronously within this worker thread.

@@ -91,26 +91,32 @@ namespace FTM.Research.Tests
             }
         }
 
-        [Fact]
-        public void FileMergeImportsAGedcomFileBeforeMatching()
+        [Theory]
+        [InlineData("FileMerge")]
+        [InlineData("QuickFileMerge")]
+        public void MergingAGedcomFileImportsItShowsTheSummaryThenMatches(string item)
         {
             var ged = TempFile(".ged");
             File.WriteAllLines(ged, new[] { "0 HEAD", "0 @I1@ INDI", "1 NAME William /Harlow/", "1 SEX M", "1 BIRT", "2 DATE 14 Mar 1820", "2 PLAC Boston, Suffolk, Massachusetts, USA",
-                "0 @I2@ INDI", "1 NAME Ruth /Harlow/", "1 SEX F", "1 BIRT", "2 DATE 1851", "0 TRLR" });
+                "0 @I2@ INDI", "1 NAME Ruth /Harlow/", "1 SEX F", "1 BIRT", "2 DATE 1851", "0 @F1@ FAM", "1 CHIL @I2@", "0 TRLR" });
             using (var run = new ShellRun())
             using (var user = new User())
             {
                 run.OpenSampleTree();
                 var rows = new List<string>();
+                string[] counts = null;
                 user.Then(User.IsMessage, f => User.Click(f, "No"))
                     .Then(FileDialogForm, f => User.ChooseFile(f, ged))
-                    .Then(f => f is Views.MergeWizard, f => User.Press(f, "btnNext"))
+                    .Then(f => f is ImportSummary, f => { counts = new[] { "indsLabel", "familiesLabel" }.Select(n => f.Controls.Find(n, true).Single().Text).ToArray(); User.Press(f, "okButton"); })
+                    .Then(f => f is Views.MergeWizard w && w.UseQuickSearchDuplicates == (item == "QuickFileMerge"), f => User.Press(f, "btnNext"))
                     .Then(Reviewing, f => { rows.AddRange(Rows(f)); User.Press(f, "btnMerge"); });
-                try { run.Form.FileMenu.DropDownItems["FileMerge"].PerformClick(); }
+                try { run.Form.FileMenu.DropDownItems[item].PerformClick(); }
                 finally { foreach (var s in user.Seen.Concat(rows)) _out.WriteLine(s); }
 
+                Assert.Equal(new[] { "2", "1" }, counts);
                 Assert.Equal(new[] { "William Harlow -> William Harlow", "Ruth Harlow -> new" }, rows);
-                Assert.Equal(9, run.Root.Services.Get<IDataService>().People.Count);
+                Shell.Program.CloseTree(run.Root);
+                Assert.Equal(9, Shell.Program.OpenTree(run.Root, run.TreeFile).People.Count);
             }
         }
 

@@ -272,6 +272,8 @@ namespace FTM.Import
                 }
                 OnIncrementRecordsProcessed();
             }
+            // The imported tree stands in its file, as a database importer leaves it, for whoever opens the file next.
+            (Database as FtmDatabase)?.Save();
             OnImportCompleted(true);
             return true;
         }

@@ -8,7 +8,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using FTM.Research.Views;
@@ -19,14 +18,17 @@ using TaldaTor.Shared.Interfaces;
 namespace FTM.Research
 {
     [ToolboxItem(false)]
-    public class IndividualMerge : Form
+    public partial class IndividualMerge : Form
     {
-        private static readonly (string Label, MergeFlag Flag)[] Choices =
+        /// <summary>
+        /// The merge flag of each choice, in the order of the choice column's items.
+        /// </summary>
+        private static readonly MergeFlag[] ChoiceFlags =
         {
-            ("Preferred", MergeFlag.Preferred | MergeFlag.KeepAll),
-            ("Alternate", MergeFlag.Alternate | MergeFlag.KeepAll),
-            ("Replace", MergeFlag.ReplaceButKeepAll),
-            ("Discard", MergeFlag.DiscardButKeepAll),
+            MergeFlag.Preferred | MergeFlag.KeepAll,
+            MergeFlag.Alternate | MergeFlag.KeepAll,
+            MergeFlag.ReplaceButKeepAll,
+            MergeFlag.DiscardButKeepAll,
         };
 
         private readonly IPerson _sourcePerson;
@@ -34,7 +36,6 @@ namespace FTM.Research
         private readonly MergeManager _mergeManager;
         private readonly List<IFact> _sourceFacts = new List<IFact>();
         private readonly List<MergeNote> _notes;
-        private readonly DataGridView _grid;
         private readonly List<MergeNoteControl> _noteControls = new List<MergeNoteControl>();
 
         /// <summary>
@@ -42,37 +43,19 @@ namespace FTM.Research
         /// </summary>
         public IndividualMerge(IPerson sourcePerson, IPerson destPerson, MergeManager mergeManager)
         {
+            InitializeComponent();
             _sourcePerson = sourcePerson;
             _destPerson = destPerson;
             _mergeManager = mergeManager;
 
             Text = GlobalStrings.Merge;
-            Size = new Size(720, 520);
-            StartPosition = FormStartPosition.CenterParent;
-            MinimizeBox = false;
-            ShowInTaskbar = false;
-
-            var header = new Label
-            {
-                Dock = DockStyle.Top,
-                Height = 40,
-                Text = string.Format("{0}: {1}\r\n{2}: {3}", GlobalStrings.PersonFromMyTree, destPerson, GlobalStrings.Merge, sourcePerson),
-            };
-
-            _grid = new DataGridView
-            {
-                Dock = DockStyle.Fill,
-                AllowUserToAddRows = false,
-                AllowUserToDeleteRows = false,
-                RowHeadersVisible = false,
-                AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill,
-            };
-            _grid.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = GlobalStrings.FactTypeDesc, ReadOnly = true });
-            _grid.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = destPerson?.ToString(), ReadOnly = true });
-            _grid.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = sourcePerson?.ToString(), ReadOnly = true });
-            var choiceColumn = new DataGridViewComboBoxColumn { HeaderText = GlobalStrings.Merge };
-            choiceColumn.Items.AddRange(Choices.Select(c => (object)c.Label).ToArray());
-            _grid.Columns.Add(choiceColumn);
+            labelHeader.Text = string.Format("{0}: {1}\r\n{2}: {3}", GlobalStrings.PersonFromMyTree, destPerson, GlobalStrings.Merge, sourcePerson);
+            columnFactType.HeaderText = GlobalStrings.FactTypeDesc;
+            columnDestination.HeaderText = destPerson?.ToString();
+            columnSource.HeaderText = sourcePerson?.ToString();
+            columnChoice.HeaderText = GlobalStrings.Merge;
+            buttonMerge.Text = GlobalStrings.Merge;
+            buttonCancel.Text = GlobalStrings.Cancel;
 
             bool defaultAlternates = FTM.Shared.Settings.Default.MergeDefault != 0;
             foreach (var fact in sourcePerson.Facts.GetPreferred())
@@ -81,47 +64,37 @@ namespace FTM.Research
                 bool conflicts;
                 var flag = MergeFact.SetMergeFlag(fact, hostFact, defaultAlternates, out conflicts);
                 _sourceFacts.Add(fact);
-                _grid.Rows.Add(fact.Type.Label, hostFact?.ToString() ?? string.Empty, fact.ToString(), LabelOf(flag));
+                dataGridViewFacts.Rows.Add(fact.Type.Label, hostFact?.ToString() ?? string.Empty, fact.ToString(), LabelOf(flag));
             }
 
             _notes = _mergeManager.GetMergeNotes(destPerson, sourcePerson);
-            var notesPanel = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 0, AutoScroll = true, FlowDirection = FlowDirection.TopDown, WrapContents = false };
             foreach (var note in _notes.Where(n => n.HostNote != null && n.ImportNote != null))
             {
                 var control = new MergeNoteControl(note) { Width = 660 };
                 _noteControls.Add(control);
-                notesPanel.Controls.Add(control);
+                flowLayoutPanelNotes.Controls.Add(control);
             }
             if (_noteControls.Count > 0)
-                notesPanel.Height = 140;
-
-            var ok = new Button { Text = GlobalStrings.Merge, AutoSize = true };
-            ok.Click += (s, e) => Accept();
-            var cancel = new Button { Text = GlobalStrings.Cancel, AutoSize = true, DialogResult = DialogResult.Cancel };
-            var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true, FlowDirection = FlowDirection.RightToLeft };
-            buttons.Controls.Add(cancel);
-            buttons.Controls.Add(ok);
-
-            Controls.Add(_grid);
-            Controls.Add(notesPanel);
-            Controls.Add(buttons);
-            Controls.Add(header);
-            AcceptButton = ok;
-            CancelButton = cancel;
+                flowLayoutPanelNotes.Height = 140;
         }
 
         /// <summary>
         /// The row label of a flag is the choice with the same action.
         /// </summary>
-        private static string LabelOf(MergeFlag flag)
+        private string LabelOf(MergeFlag flag)
         {
             var action = MergeFact.GetMergeAction(flag);
-            foreach (var choice in Choices)
+            for (int i = 0; i < ChoiceFlags.Length; i++)
             {
-                if (MergeFact.GetMergeAction(choice.Flag) == action)
-                    return choice.Label;
+                if (MergeFact.GetMergeAction(ChoiceFlags[i]) == action)
+                    return (string)columnChoice.Items[i];
             }
-            return Choices[0].Label;
+            return (string)columnChoice.Items[0];
+        }
+
+        private void buttonMerge_Click(object sender, EventArgs e)
+        {
+            Accept();
         }
 
         private void Accept()
@@ -129,9 +102,9 @@ namespace FTM.Research
             var facts = new List<MergeFact>();
             for (int i = 0; i < _sourceFacts.Count; i++)
             {
-                var label = _grid.Rows[i].Cells[3].Value as string;
-                var choice = Choices.FirstOrDefault(c => c.Label == label);
-                facts.Add(new MergeFact { fact = _sourceFacts[i], flag = choice.Label != null ? choice.Flag : Choices[0].Flag });
+                var label = dataGridViewFacts.Rows[i].Cells[3].Value as string;
+                int choice = label != null ? columnChoice.Items.IndexOf(label) : -1;
+                facts.Add(new MergeFact { fact = _sourceFacts[i], flag = ChoiceFlags[Math.Max(choice, 0)] });
             }
 
             var notes = new List<MergeNote>();

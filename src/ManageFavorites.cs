@@ -6,55 +6,26 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Drawing;
 using System.Windows.Forms;
 using FTM.Shared;
 
 namespace FTM.Research
 {
     [ToolboxItem(false)]
-    public class ManageFavorites : Form
+    public partial class ManageFavorites : Form
     {
         private readonly List<FavoriteSite> _favorites;
-        private readonly ListBox _list;
-        private readonly Button _editButton;
-        private readonly Button _deleteButton;
-        private readonly Button _upButton;
-        private readonly Button _downButton;
         private FavoriteSite _currentSite;
 
         public ManageFavorites()
         {
+            InitializeComponent();
             _favorites = Properties.Settings.Default.GetPersonalFavoriteSites() ?? new List<FavoriteSite>();
 
             Text = GlobalStrings.WebSearchFavoriteSites;
-            Size = new Size(480, 360);
-            StartPosition = FormStartPosition.CenterParent;
-            MinimizeBox = false;
-            MaximizeBox = false;
-            ShowInTaskbar = false;
-
-            _list = new ListBox { Dock = DockStyle.Fill, IntegralHeight = false };
-            _list.SelectedIndexChanged += (s, e) => UpdateButtons();
-            _list.DoubleClick += (s, e) => EditSelected();
-
-            var newButton = CreateButton(GlobalStrings.New, (s, e) => AddFavorite());
-            _editButton = CreateButton("Edit...", (s, e) => EditSelected());
-            _deleteButton = CreateButton(GlobalStrings.Delete, (s, e) => DeleteSelected());
-            _upButton = CreateButton("Move up", (s, e) => MoveSelected(-1));
-            _downButton = CreateButton("Move down", (s, e) => MoveSelected(1));
-            var ok = CreateButton("OK", null);
-            ok.DialogResult = DialogResult.OK;
-            var cancel = CreateButton(GlobalStrings.Cancel, null);
-            cancel.DialogResult = DialogResult.Cancel;
-
-            var buttons = new FlowLayoutPanel { Dock = DockStyle.Right, FlowDirection = FlowDirection.TopDown, AutoSize = true };
-            buttons.Controls.AddRange(new Control[] { newButton, _editButton, _deleteButton, _upButton, _downButton, ok, cancel });
-
-            Controls.Add(_list);
-            Controls.Add(buttons);
-            AcceptButton = ok;
-            CancelButton = cancel;
+            buttonNew.Text = GlobalStrings.New;
+            buttonDelete.Text = GlobalStrings.Delete;
+            buttonCancel.Text = GlobalStrings.Cancel;
 
             FillList(0);
         }
@@ -72,33 +43,60 @@ namespace FTM.Research
             return new List<FavoriteSite>(_favorites);
         }
 
-        private static Button CreateButton(string text, EventHandler click)
+        private void listFavorites_SelectedIndexChanged(object sender, EventArgs e)
         {
-            var button = new Button { Text = text, Width = 100 };
-            if (click != null)
-                button.Click += click;
-            return button;
+            UpdateButtons();
+        }
+
+        private void listFavorites_DoubleClick(object sender, EventArgs e)
+        {
+            EditSelected();
+        }
+
+        private void buttonNew_Click(object sender, EventArgs e)
+        {
+            AddFavorite();
+        }
+
+        private void buttonEdit_Click(object sender, EventArgs e)
+        {
+            EditSelected();
+        }
+
+        private void buttonDelete_Click(object sender, EventArgs e)
+        {
+            DeleteSelected();
+        }
+
+        private void buttonMoveUp_Click(object sender, EventArgs e)
+        {
+            MoveSelected(-1);
+        }
+
+        private void buttonMoveDown_Click(object sender, EventArgs e)
+        {
+            MoveSelected(1);
         }
 
         private void FillList(int selected)
         {
-            _list.BeginUpdate();
-            _list.Items.Clear();
+            listFavorites.BeginUpdate();
+            listFavorites.Items.Clear();
             foreach (var site in _favorites)
-                _list.Items.Add(site.Name + " - " + site.URL);
-            _list.EndUpdate();
+                listFavorites.Items.Add(site.Name + " - " + site.URL);
+            listFavorites.EndUpdate();
 
             if (_favorites.Count > 0)
-                _list.SelectedIndex = Math.Max(0, Math.Min(selected, _favorites.Count - 1));
+                listFavorites.SelectedIndex = Math.Max(0, Math.Min(selected, _favorites.Count - 1));
             UpdateButtons();
         }
 
         private void UpdateButtons()
         {
-            int index = _list.SelectedIndex;
-            _editButton.Enabled = _deleteButton.Enabled = index >= 0;
-            _upButton.Enabled = index > 0;
-            _downButton.Enabled = index >= 0 && index < _favorites.Count - 1;
+            int index = listFavorites.SelectedIndex;
+            buttonEdit.Enabled = buttonDelete.Enabled = index >= 0;
+            buttonMoveUp.Enabled = index > 0;
+            buttonMoveDown.Enabled = index >= 0 && index < _favorites.Count - 1;
         }
 
         private void AddFavorite()
@@ -117,7 +115,7 @@ namespace FTM.Research
 
         private void EditSelected()
         {
-            int index = _list.SelectedIndex;
+            int index = listFavorites.SelectedIndex;
             if (index < 0)
                 return;
 
@@ -137,7 +135,7 @@ namespace FTM.Research
 
         private void DeleteSelected()
         {
-            int index = _list.SelectedIndex;
+            int index = listFavorites.SelectedIndex;
             if (index < 0)
                 return;
 
@@ -147,7 +145,7 @@ namespace FTM.Research
 
         private void MoveSelected(int offset)
         {
-            int index = _list.SelectedIndex;
+            int index = listFavorites.SelectedIndex;
             int target = index + offset;
             if (index < 0 || target < 0 || target >= _favorites.Count)
                 return;

@@ -8,7 +8,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -19,41 +18,14 @@ using TaldaTor.Shared.Interfaces;
 namespace FTM.Research
 {
     [ToolboxItem(false)]
-    public class PeopleFilterDialog : Form
+    public partial class PeopleFilterDialog : Form
     {
-        private readonly CheckedListBox _people;
         private Func<Task<IEnumerable>> _loadPeople;
 
         public PeopleFilterDialog()
         {
-            Text = "Choose People to Merge";
-            Size = new Size(420, 520);
-            StartPosition = FormStartPosition.CenterParent;
-            MinimizeBox = false;
-            MaximizeBox = false;
-            ShowInTaskbar = false;
-
-            _people = new CheckedListBox { Dock = DockStyle.Fill, CheckOnClick = true, IntegralHeight = false };
-
-            var selectAll = new Button { Text = "Select all", AutoSize = true };
-            selectAll.Click += (s, e) => SetAllChecked(true);
-            var clearAll = new Button { Text = "Clear all", AutoSize = true };
-            clearAll.Click += (s, e) => SetAllChecked(false);
-            var ok = new Button { Text = "OK", AutoSize = true };
-            ok.Click += (s, e) =>
-            {
-                FilterList = _people.CheckedItems.Cast<PersonItem>().Select(p => p.ID).ToList();
-                DialogResult = DialogResult.OK;
-            };
-            var cancel = new Button { Text = GlobalStrings.Cancel, AutoSize = true, DialogResult = DialogResult.Cancel };
-
-            var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true, FlowDirection = FlowDirection.RightToLeft };
-            buttons.Controls.AddRange(new Control[] { cancel, ok, clearAll, selectAll });
-
-            Controls.Add(_people);
-            Controls.Add(buttons);
-            AcceptButton = ok;
-            CancelButton = cancel;
+            InitializeComponent();
+            buttonCancel.Text = GlobalStrings.Cancel;
         }
 
         /// <summary>
@@ -96,20 +68,36 @@ namespace FTM.Research
             }
 
             var chosen = new HashSet<int>(FilterList ?? new List<int>());
-            _people.BeginUpdate();
-            _people.Items.Clear();
+            checkedListBoxPeople.BeginUpdate();
+            checkedListBoxPeople.Items.Clear();
             foreach (var person in people)
             {
                 var item = new PersonItem((int)person.ID, person.ToString());
-                _people.Items.Add(item, chosen.Contains(item.ID));
+                checkedListBoxPeople.Items.Add(item, chosen.Contains(item.ID));
             }
-            _people.EndUpdate();
+            checkedListBoxPeople.EndUpdate();
+        }
+
+        private void buttonSelectAll_Click(object sender, EventArgs e)
+        {
+            SetAllChecked(true);
+        }
+
+        private void buttonClearAll_Click(object sender, EventArgs e)
+        {
+            SetAllChecked(false);
+        }
+
+        private void buttonOK_Click(object sender, EventArgs e)
+        {
+            FilterList = checkedListBoxPeople.CheckedItems.Cast<PersonItem>().Select(p => p.ID).ToList();
+            DialogResult = DialogResult.OK;
         }
 
         private void SetAllChecked(bool check)
         {
-            for (int i = 0; i < _people.Items.Count; i++)
-                _people.SetItemChecked(i, check);
+            for (int i = 0; i < checkedListBoxPeople.Items.Count; i++)
+                checkedListBoxPeople.SetItemChecked(i, check);
         }
 
         private sealed class PersonItem

@@ -11,49 +11,44 @@ using FTM.Shared;
 namespace FTM.Research.Views
 {
     [ToolboxItem(false)]
-    public class MergeTextControl : UserControl
+    public partial class MergeTextControl : UserControl
     {
-        private readonly RadioButton _rbHost;
-        private readonly RadioButton _rbImport;
-        private readonly RadioButton _rbBoth;
-
         public MergeTextControl(string textHost, string textImport, MergeFlag flag)
         {
+            InitializeComponent();
             ResultFlag = MergeFact.GetMergeAction(flag);
             if (ResultFlag != MergeFlag.Replace && ResultFlag != MergeFlag.Alternate)
                 ResultFlag = MergeFlag.Discard;
 
-            var table = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, RowCount = 3 };
-            table.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50));
-            table.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50));
-            table.RowStyles.Add(new RowStyle(SizeType.AutoSize));
-            table.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
-            table.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+            rbHost.Text = GlobalStrings.Host;
+            rbImport.Text = GlobalStrings.Import;
+            rbBoth.Text = GlobalStrings.Alternate;
+            rbHost.Checked = ResultFlag == MergeFlag.Discard;
+            rbImport.Checked = ResultFlag == MergeFlag.Replace;
+            rbBoth.Checked = ResultFlag == MergeFlag.Alternate;
 
-            _rbHost = new RadioButton { Text = GlobalStrings.Host, AutoSize = true };
-            _rbImport = new RadioButton { Text = GlobalStrings.Import, AutoSize = true };
-            _rbBoth = new RadioButton { Text = GlobalStrings.Alternate, AutoSize = true };
-            _rbHost.Checked = ResultFlag == MergeFlag.Discard;
-            _rbImport.Checked = ResultFlag == MergeFlag.Replace;
-            _rbBoth.Checked = ResultFlag == MergeFlag.Alternate;
-            _rbHost.CheckedChanged += (s, e) => OnChoice(_rbHost, MergeFlag.Discard);
-            _rbImport.CheckedChanged += (s, e) => OnChoice(_rbImport, MergeFlag.Replace);
-            _rbBoth.CheckedChanged += (s, e) => OnChoice(_rbBoth, MergeFlag.Alternate);
-
-            table.Controls.Add(_rbHost, 0, 0);
-            table.Controls.Add(_rbImport, 1, 0);
-            table.Controls.Add(CreateTextBox(textHost), 0, 1);
-            table.Controls.Add(CreateTextBox(textImport), 1, 1);
-            table.Controls.Add(_rbBoth, 0, 2);
-            table.SetColumnSpan(_rbBoth, 2);
-
-            Height = 120;
-            Controls.Add(table);
+            ShowText(richTextBoxHost, textHost);
+            ShowText(richTextBoxImport, textImport);
         }
 
         public MergeFlag ResultFlag { get; private set; }
 
         public event EventHandler MergeTextModified;
+
+        private void rbHost_CheckedChanged(object sender, EventArgs e)
+        {
+            OnChoice(rbHost, MergeFlag.Discard);
+        }
+
+        private void rbImport_CheckedChanged(object sender, EventArgs e)
+        {
+            OnChoice(rbImport, MergeFlag.Replace);
+        }
+
+        private void rbBoth_CheckedChanged(object sender, EventArgs e)
+        {
+            OnChoice(rbBoth, MergeFlag.Alternate);
+        }
 
         private void OnChoice(RadioButton button, MergeFlag flag)
         {
@@ -67,22 +62,20 @@ namespace FTM.Research.Views
         /// <summary>
         /// Note texts are kept as RTF; plain text is shown as it is.
         /// </summary>
-        private static RichTextBox CreateTextBox(string text)
+        private static void ShowText(RichTextBox box, string text)
         {
-            var box = new RichTextBox { Dock = DockStyle.Fill, ReadOnly = true };
             if (!string.IsNullOrEmpty(text) && text.StartsWith(@"{\rtf", StringComparison.Ordinal))
             {
                 try
                 {
                     box.Rtf = text;
-                    return box;
+                    return;
                 }
                 catch (ArgumentException)
                 {
                 }
             }
             box.Text = text ?? string.Empty;
-            return box;
         }
     }
 }

@@ -38,6 +38,8 @@ namespace FTM.Research
         private readonly ToolStripLabel _waitLabel;
         private readonly Label _errorLabel;
         private bool _imageScrapeEnabled;
+        /// <summary>Made once: closing it only hides it while it has its owner.</summary>
+        private WebSearchHelpWindow _helpWindow;
 
         public SearchView()
         {
@@ -191,10 +193,11 @@ namespace FTM.Research
         {
             RunOnUi(() =>
             {
-                using (var dialog = new WebSearchHelpDialog { HelpPage = helpPage })
-                {
-                    dialog.ShowDialog(this);
-                }
+                if (_helpWindow == null)
+                    _helpWindow = WebSearchHelpWindow.CreateWithOwnerHandle(FTMApplicationContext.Instance.MainForm.Handle);
+                _helpWindow.HelpPage = helpPage;
+                _helpWindow.HideSearchHelp = !FTM.Shared.Settings.Default.ShowSearchHelp;
+                _helpWindow.ShowDialog();
             });
         }
 

@@ -125,6 +125,19 @@ namespace FTM.Research.Tests
         }
 
         [Fact]
+        public void LeavingAncestryWithTheSearchHelpOnShowsTheHelpWindowAndSearches()
+        {
+            using (var run = OpenResearch())
+            {
+                AncestryPage(run, out var browser);
+                FTM.Shared.Settings.Default.ShowSearchHelp = true;
+                Choose(run, "Town Records");
+                ShellRun.PumpUntil(() => browser.Url?.Host == "records.example.org");
+                Assert.Equal("records.example.org", browser.Url.Host);
+            }
+        }
+
+        [Fact]
         public void TheAncestryPageSearchesThePersonThroughItsScriptMethods()
         {
             using (var run = OpenResearch())

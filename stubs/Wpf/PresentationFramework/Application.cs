@@ -1,5 +1,6 @@
 // Run-time stand-in for WPF's Application resource lookup (PresentationFramework), which Mono lacks: a pack URI's
-// part is looked for as a file under the program's folder; a part that is not there gives null.
+// part is looked for as a file under the program's folder; a part that is not there gives null. A window's XAML
+// builds nothing, as nothing is drawn.
 using System.IO;
 
 namespace System.Windows.Resources
@@ -25,5 +26,7 @@ namespace System.Windows
             var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, part.TrimStart('/').Replace('/', Path.DirectorySeparatorChar));
             return File.Exists(file) ? new Resources.StreamResourceInfo(File.OpenRead(file), "image/" + Path.GetExtension(file).TrimStart('.')) : null;
         }
+
+        public static void LoadComponent(object component, Uri resourceLocator) { }
     }
 }

@@ -18,4 +18,6 @@ namespace System.Windows.Controls
     }
 
     public class UserControl : ContentControl { }
+
+    public class TabControl : Control { }
 }

@@ -19,51 +19,23 @@ namespace FTM.Research
 {
     [ToolboxItem(false)]
     [SmartPart]
-    internal class ResearchBottomView : UserControl, IResearchBottomView
+    internal partial class ResearchBottomView : UserControl, IResearchBottomView
     {
         private ResearchBottomViewPresenter _presenter;
-        private readonly ToolStrip _toolStrip;
-        private readonly ToolStripButton _factsTab;
-        private readonly ToolStripButton _mediaTab;
-        private readonly ToolStripButton _notesTab;
-        private readonly ToolStripDropDownButton _personButton;
-        private readonly ToolStripButton _clipButton;
-        private readonly ToolStripButton _archiveButton;
-        private readonly ToolStripButton _ignoreButton;
-        private readonly ToolStripButton _matchButton;
-        private readonly ToolStripButton _mergeButton;
-        private readonly Panel _content;
+        /// <summary>The media tab's own text, before the count and the loading mark are added.</summary>
+        private readonly string _mediaTitle;
         private long? _mediaCount;
         private bool _mediaLoading;
 
         public ResearchBottomView()
         {
-            _factsTab = new ToolStripButton("Facts");
-            _mediaTab = new ToolStripButton("Media");
-            _notesTab = new ToolStripButton(GlobalStrings.Notes);
-            _factsTab.Click += (s, e) => { DisplayFactsView(); _presenter.TabPressed(); };
-            _mediaTab.Click += (s, e) => { DisplayMediaView(); _presenter.TabPressed(); };
-            _notesTab.Click += (s, e) => { DisplayNotesView(); _presenter.TabPressed(); };
-
-            _personButton = new ToolStripDropDownButton();
-            _personButton.DropDownOpening += (s, e) => FillPersonMenu();
-
-            _clipButton = new ToolStripButton("Clip") { Alignment = ToolStripItemAlignment.Right };
-            _archiveButton = new ToolStripButton("Page archive") { Alignment = ToolStripItemAlignment.Right };
-            _ignoreButton = new ToolStripButton(GlobalStrings.IgnoredRecords) { Alignment = ToolStripItemAlignment.Right };
-            _matchButton = new ToolStripButton(Resources.MatchRecord) { Alignment = ToolStripItemAlignment.Right, ToolTipText = Resources.MatchRecordToolTip };
-            _mergeButton = new ToolStripButton(GlobalStrings.Merge) { Alignment = ToolStripItemAlignment.Right };
-
-            _toolStrip = new ToolStrip { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden };
-            _toolStrip.Items.AddRange(new ToolStripItem[]
-            {
-                _factsTab, _mediaTab, _notesTab, new ToolStripSeparator(), _personButton,
-                _mergeButton, _matchButton, _ignoreButton, _archiveButton, _clipButton,
-            });
-
-            _content = new Panel { Dock = DockStyle.Fill };
-            Controls.Add(_content);
-            Controls.Add(_toolStrip);
+            InitializeComponent();
+            _mediaTitle = _mediaTab.Text;
+            _notesTab.Text = GlobalStrings.Notes;
+            _ignoreButton.Text = GlobalStrings.IgnoredRecords;
+            _matchButton.Text = Resources.MatchRecord;
+            _matchButton.ToolTipText = Resources.MatchRecordToolTip;
+            _mergeButton.Text = GlobalStrings.Merge;
         }
 
         [CreateNew]
@@ -183,7 +155,7 @@ namespace FTM.Research
 
         private void UpdateMediaTitle()
         {
-            var title = "Media";
+            var title = _mediaTitle;
             if (_mediaCount.HasValue)
                 title += $" ({_mediaCount.Value})";
             if (_mediaLoading)
@@ -198,8 +170,7 @@ namespace FTM.Research
         private void FillPersonMenu()
         {
             _personButton.DropDownItems.Clear();
-            _personButton.DropDownItems.Add("Select other person...", null, (s, e) => _presenter.SelectOtherPerson());
-            _personButton.DropDownItems.Add("Edit person...", null, (s, e) => _presenter.EditPerson());
+            _personButton.DropDownItems.AddRange(new ToolStripItem[] { selectOtherPersonToolStripMenuItem, editPersonToolStripMenuItem });
 
             var mru = _presenter.PersonMru;
             if (mru == null || mru.Count == 0)
@@ -211,6 +182,39 @@ namespace FTM.Research
                 var p = person;
                 _personButton.DropDownItems.Add(p.ToString(), null, (s, e) => _presenter.SelectPersonFromMru(p));
             }
+        }
+
+        private void _factsTab_Click(object sender, EventArgs e)
+        {
+            DisplayFactsView();
+            _presenter.TabPressed();
+        }
+
+        private void _mediaTab_Click(object sender, EventArgs e)
+        {
+            DisplayMediaView();
+            _presenter.TabPressed();
+        }
+
+        private void _notesTab_Click(object sender, EventArgs e)
+        {
+            DisplayNotesView();
+            _presenter.TabPressed();
+        }
+
+        private void _personButton_DropDownOpening(object sender, EventArgs e)
+        {
+            FillPersonMenu();
+        }
+
+        private void selectOtherPersonToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            _presenter.SelectOtherPerson();
+        }
+
+        private void editPersonToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            _presenter.EditPerson();
         }
     }
 }

@@ -18,11 +18,8 @@ namespace FTM.Research
 {
     [ToolboxItem(false)]
     [SmartPart]
-    public class ResearchNotesView : UserControl, IResearchNotesView
+    public partial class ResearchNotesView : UserControl, IResearchNotesView
     {
-        private readonly RichTextBox _personNote;
-        private readonly RichTextBox _recordNote;
-        private readonly ToolStripButton _insertButton;
         private Record _record;
         private IPerson _person;
         private NoteType _noteType;
@@ -38,22 +35,8 @@ namespace FTM.Research
 
         public ResearchNotesView()
         {
-            _insertButton = new ToolStripButton { Text = "Insert selected text", Enabled = false };
-            _insertButton.Click += (s, e) => InsertSelectedText();
-            var toolStrip = new ToolStrip { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden };
-            toolStrip.Items.Add(_insertButton);
-
-            _personNote = new RichTextBox { Dock = DockStyle.Fill, ReadOnly = true };
-            _recordNote = new RichTextBox { Dock = DockStyle.Fill };
-            _recordNote.TextChanged += (s, e) => WriteRecordNote();
-
-            var split = new SplitContainer { Dock = DockStyle.Fill };
-            split.Panel1.Controls.Add(_personNote);
-            split.Panel1.Controls.Add(new Label { Text = GlobalStrings.PersonFromMyTree, Dock = DockStyle.Top });
-            split.Panel2.Controls.Add(_recordNote);
-
-            Controls.Add(split);
-            Controls.Add(toolStrip);
+            InitializeComponent();
+            lblPersonFromMyTree.Text = GlobalStrings.PersonFromMyTree;
         }
 
         /// <summary>
@@ -134,6 +117,16 @@ namespace FTM.Research
         {
             _selectedText = null;
             EnableTextInsert = _textInsertEnabled;
+        }
+
+        private void _insertButton_Click(object sender, EventArgs e)
+        {
+            InsertSelectedText();
+        }
+
+        private void _recordNote_TextChanged(object sender, EventArgs e)
+        {
+            WriteRecordNote();
         }
 
         private void InsertSelectedText()

@@ -10,7 +10,6 @@
  */
 using System;
 using System.ComponentModel;
-using System.Drawing;
 using System.Windows.Forms;
 using FTM.Connectivity;
 using FTM.Research.Properties;
@@ -25,72 +24,18 @@ namespace FTM.Research
 {
     [ToolboxItem(false)]
     [SmartPart]
-    public class SearchView : UserControl, ISearchView
+    public partial class SearchView : UserControl, ISearchView
     {
-        private static readonly string[] TextSizes = { "Largest", "Larger", "Medium", "Smaller", "Smallest" };
-
         private SearchViewPresenter _presenter;
         private IMyWebBrowser _browser;
-        private readonly Panel _browserPanel;
-        private readonly ToolStrip _addressBar;
-        private readonly TextBox _address;
-        private readonly ToolStripDropDownButton _textSize;
-        private readonly ToolStripLabel _waitLabel;
-        private readonly Label _errorLabel;
         private bool _imageScrapeEnabled;
         /// <summary>Made once: closing it only hides it while it has its owner.</summary>
         private WebSearchHelpWindow _helpWindow;
 
         public SearchView()
         {
-            _address = new TextBox { Dock = DockStyle.Top }; // a row of its own: Mono sizes a toolbar's text box by its text
-            _address.KeyDown += (s, e) =>
-            {
-                if (e.KeyCode == Keys.Enter && !string.IsNullOrWhiteSpace(_address.Text))
-                    _presenter.Navigate(ToAbsoluteUri(_address.Text));
-            };
-
-            _textSize = new ToolStripDropDownButton("Text size");
-            for (int i = 0; i < TextSizes.Length; i++)
-            {
-                int index = i;
-                _textSize.DropDownItems.Add(TextSizes[i], null, (s, e) =>
-                {
-                    Properties.Settings.Default.BrowserFontSize = index;
-                    SetTextSizeToolStripMenuItem(index);
-                });
-            }
-
-            _waitLabel = new ToolStripLabel("Loading...") { Visible = false, Alignment = ToolStripItemAlignment.Right };
-
-            _addressBar = new ToolStrip { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden };
-            _addressBar.Items.Add("Back", null, (s, e) => Drive(null, b => b.GoBack()));
-            _addressBar.Items.Add("Refresh", null, (s, e) => Drive(_browser?.Url, b => b.Refresh(WebBrowserRefreshOption.Normal)));
-            _addressBar.Items.Add("New search", null, (s, e) => NewSearch());
-            _addressBar.Items.Add("Go", null, (s, e) =>
-            {
-                if (!string.IsNullOrWhiteSpace(_address.Text))
-                    _presenter.Navigate(ToAbsoluteUri(_address.Text));
-            });
-            _addressBar.Items.Add("Open in browser", null, (s, e) => _presenter.OpenExternalLocationInBrowser());
-            _addressBar.Items.Add(GlobalStrings.Print, null, (s, e) => PrintSearchResults());
-            _addressBar.Items.Add(_textSize);
-            _addressBar.Items.Add(_waitLabel);
-
-            _errorLabel = new Label
-            {
-                Dock = DockStyle.Top,
-                ForeColor = Color.DarkRed,
-                AutoSize = false,
-                Height = 24,
-                Visible = false,
-            };
-
-            _browserPanel = new Panel { Dock = DockStyle.Fill };
-            Controls.Add(_browserPanel);
-            Controls.Add(_errorLabel);
-            Controls.Add(_address);
-            Controls.Add(_addressBar);
+            InitializeComponent();
+            _printButton.Text = GlobalStrings.Print;
 
             CheckUsageAvailabilityOfUsingBrowserType();
             SetTextSizeToolStripMenuItem(Properties.Settings.Default.BrowserFontSize);
@@ -436,6 +381,50 @@ namespace FTM.Research
         }
 
         #endregion
+
+        private void _address_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.KeyCode == Keys.Enter && !string.IsNullOrWhiteSpace(_address.Text))
+                _presenter.Navigate(ToAbsoluteUri(_address.Text));
+        }
+
+        private void _backButton_Click(object sender, EventArgs e)
+        {
+            Drive(null, b => b.GoBack());
+        }
+
+        private void _refreshButton_Click(object sender, EventArgs e)
+        {
+            Drive(_browser?.Url, b => b.Refresh(WebBrowserRefreshOption.Normal));
+        }
+
+        private void _newSearchButton_Click(object sender, EventArgs e)
+        {
+            NewSearch();
+        }
+
+        private void _goButton_Click(object sender, EventArgs e)
+        {
+            if (!string.IsNullOrWhiteSpace(_address.Text))
+                _presenter.Navigate(ToAbsoluteUri(_address.Text));
+        }
+
+        private void _openInBrowserButton_Click(object sender, EventArgs e)
+        {
+            _presenter.OpenExternalLocationInBrowser();
+        }
+
+        private void _printButton_Click(object sender, EventArgs e)
+        {
+            PrintSearchResults();
+        }
+
+        private void textSizeToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+            int index = _textSize.DropDownItems.IndexOf((ToolStripItem)sender);
+            Properties.Settings.Default.BrowserFontSize = index;
+            SetTextSizeToolStripMenuItem(index);
+        }
 
         private static string ToAbsoluteUri(string text)
         {

@@ -295,5 +295,24 @@ namespace FTM.Research.Tests
             }
             finally { System.IO.File.Delete(file); }
         }
+
+        [Fact]
+        public void ContactNamesMatchOnlyThePeopleTheyFit()
+        {
+            using (var run = new ShellRun())
+            {
+                var tree = run.OpenSampleTree();
+                var people = tree.People.GetAll().Select(p => p.ID).ToList();
+                var matcher = new ContactMatcher();
+                matcher.FindMatches(tree, people, new Contact { Name = new ContactName { DisplayName = "Mary Kent" } }, null, System.Threading.CancellationToken.None);
+                Assert.Equal(new[] { (PersonID)9 }, matcher.Matches.Keys);
+
+                var exact = new ExactContactMatcher();
+                exact.FindMatches(tree, people, new Contact { Name = new ContactName { GivenName = "thomas", FamilyName = "HARLOW" } }, null, System.Threading.CancellationToken.None);
+                var match = Assert.Single(Assert.Single(exact.Matches).Value);
+                Assert.Equal(Thomas, match.Person.ID);
+                Assert.Equal(1, match.Score);
+            }
+        }
     }
 }

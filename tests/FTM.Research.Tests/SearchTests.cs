@@ -191,18 +191,6 @@ namespace FTM.Research.Tests
         }
 
         [Fact]
-        public void AProviderWithoutASearchPageShowsTheErrorView()
-        {
-            using (var run = OpenResearch())
-            {
-                Choose(run, "Findmypast");
-                var error = ShellRun.Find<Label>(Search(run));
-                Await(() => error.Visible);
-                Assert.True(error.Visible);
-            }
-        }
-
-        [Fact]
         public void FavouriteSitesAreAddedEditedRemovedOpenedAndKept()
         {
             var settings = Properties.Settings.Default;
@@ -367,6 +355,26 @@ namespace FTM.Research.Tests
                 var record = ShellRun.Find<ResearchFactsView>(run.Form).Controls.Find("tlpScrapedData", true).Single();
                 Await(() => Shown(record).Contains("James Harlow"));
                 Assert.Contains("James Harlow", Shown(record));
+            }
+        }
+
+        [Fact]
+        public void FindmypastSearchesTheSelectedPersonAndARecordOpensByItsCollection()
+        {
+            using (var run = OpenResearch())
+            {
+                Choose(run, "Findmypast");
+                var browser = Search(run).Browser;
+                ShellRun.PumpUntil(() => browser.Url?.Host == "www.findmypast.co.uk");
+                Assert.Contains("firstname=James&lastname=Harlow&yearofbirth=1846", browser.Url.Query);
+                SelectPerson(run, 1);
+                ShellRun.PumpUntil(() => browser.Url.Query.Contains("William"));
+                Assert.Contains("firstname=William&lastname=Harlow&yearofbirth=1820", browser.Url.Query);
+
+                AncestryPage(run, out _).SelectRecord("1850:0:90011");
+                var record = ShellRun.Find<ResearchFactsView>(run.Form).Controls.Find("tlpScrapedData", true).Single();
+                Await(() => Shown(record).Contains("William Harlow"));
+                Assert.Contains("Massachusetts", Shown(record));
             }
         }
     }

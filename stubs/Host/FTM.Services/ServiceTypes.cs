@@ -205,15 +205,13 @@ namespace FTM.Services
         Endpoint GetEndpoint(Location location, byte[] data);
     }
 
-    /// <summary>The host's locator: a table of base addresses per location; the data (UTF-8 text) is appended to the address.</summary>
+    /// <summary>The host's locator: the base address of each location, read from the "locations" section of the record file (stubs/data/records.json); the data (UTF-8 text) is appended to the address.</summary>
     public class LocatorService : ILocatorService
     {
-        public System.Collections.Generic.IDictionary<Location, string> Addresses { get; } = new System.Collections.Generic.Dictionary<Location, string>();
-
         public Endpoint GetEndpoint(Location location, byte[] data)
         {
-            string address;
-            if (!Addresses.TryGetValue(location, out address)) return null;
+            var address = (string)WebServiceProxies.RecordStore.Data["locations"]?[location.ToString()];
+            if (address == null) return null;
             return new Endpoint { Location = address + (data == null ? string.Empty : System.Text.Encoding.UTF8.GetString(data)) };
         }
     }

@@ -175,11 +175,13 @@ namespace WebServiceProxies.SearchService
         /// <summary>
         /// Answers the record as JSON text, as person container and as the contract record (see RecordStore.ToRecordType).
         /// An unknown id fails with a tuple of nulls, which the caller repackages. The last item is the record's full gid (matched against the hints).
+        /// A moniker with more parts than the record's id ("record:collection:database") finds the record whose id leads it, as GetSearchRecordResponse matches ids.
         /// </summary>
         public void FetchRecord(int timeout, string moniker, Action<bool, Tuple<string, GetPersonResponse, FTM.Services.RecordType, string>> callback) =>
             Answer<Tuple<string, GetPersonResponse, FTM.Services.RecordType, string>>((ok, value) => callback(ok, value ?? Tuple.Create<string, GetPersonResponse, FTM.Services.RecordType, string>(null, null, null, null)), () =>
             {
-                var r = RecordStore.Get(AncestryRecords.Provider, moniker);
+                var r = RecordStore.Records(AncestryRecords.Provider).Where(x => (moniker + ":").StartsWith(x.Id + ":", StringComparison.OrdinalIgnoreCase))
+                    .OrderByDescending(x => x.Id.Length).FirstOrDefault();
                 if (r == null) return null;
                 var container = new GetPersonResponse { Container = new PersonContainer { Persons = new List<Sync.ATM3.Model.Person> { new Sync.ATM3.Model.Person { Gid = new Gid(r.Id), Ep = new List<Citation>() } }, Citations = new List<Citation>() } };
                 return Tuple.Create(JObject.FromObject(r).ToString(), container, RecordStore.ToRecordType(r), r.Id);

@@ -293,23 +293,28 @@ namespace RecordLinkingFramework
                 .Where(s => s != null && !s.Equals(person.Source)).Select(table.GetPerson)
                 .Where(p => p != null && p.Attributes.OfType<NameAttribute>().Any()).ToList();
 
-        /// <summary>Best similarity (0..1) of any two names of the people, null when either has none.</summary>
+        /// <summary>Best similarity (0..1) of any two names of the people, null when no two of their names have a part known on both sides.</summary>
         protected static double? NameSimilarity(Person a, Person b)
         {
             var n1 = a.Attributes.OfType<NameAttribute>().ToList();
             var n2 = b.Attributes.OfType<NameAttribute>().ToList();
-            if (n1.Count == 0 || n2.Count == 0) return null;
-            return n1.SelectMany(x => n2.Select(y => GivenNamesDiffer(x, y) ? 0 : 0.55 * PartSimilarity(x.Surname, y.Surname, true) + 0.45 * PartSimilarity(x.GivenName, y.GivenName, false))).Max();
+            return n1.SelectMany(x => n2.Select(y => GivenNamesDiffer(x, y) ? 0 : Weighted(PartSimilarity(x.Surname, y.Surname, true), PartSimilarity(x.GivenName, y.GivenName, false))))
+                .Max();
         }
+
+        /// <summary>Surname and given name weighed 55:45 over the parts known on both sides; null when neither is.</summary>
+        private static double? Weighted(double? surname, double? given) =>
+            surname.HasValue && given.HasValue ? 0.55 * surname + 0.45 * given : surname ?? given;
 
         /// <summary>Two known given names with nothing in common (first name, sound, initial) name different people.</summary>
         private static bool GivenNamesDiffer(NameAttribute x, NameAttribute y) =>
             !string.IsNullOrWhiteSpace(x.GivenName) && !string.IsNullOrWhiteSpace(y.GivenName) && PartSimilarity(x.GivenName, y.GivenName, false) == 0;
 
-        private static double PartSimilarity(string a, string b, bool surname)
+        /// <summary>Similarity (0..1) of two name parts; null when either is empty, which is no evidence either way.</summary>
+        private static double? PartSimilarity(string a, string b, bool surname)
         {
             a = (a ?? string.Empty).Trim(); b = (b ?? string.Empty).Trim();
-            if (a.Length == 0 || b.Length == 0) return 0.5;
+            if (a.Length == 0 || b.Length == 0) return null;
             if (string.Equals(a, b, StringComparison.OrdinalIgnoreCase)) return 1;
             var first1 = a.Split(' ')[0]; var first2 = b.Split(' ')[0];
             if (!surname && string.Equals(first1, first2, StringComparison.OrdinalIgnoreCase)) return 0.8;

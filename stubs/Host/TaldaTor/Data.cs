@@ -85,7 +85,10 @@ namespace TaldaTor.Shared.Data {
 		public void SetPreferredRelationship(IRelationship relationship) => _preferredRelationship = relationship;
 
 		public override string ToString() => Name?.ToString() ?? "";
-		public string ToString(string format) => Name?.ToString(format) ?? "";
+		public string ToString(string format) => format == "ls" ? LifeSpan() : Name?.ToString(format) ?? "";
+
+		/// <summary>The birth and death years ("1820-1890", "1846-", "-1910"); empty when neither is known.</summary>
+		private string LifeSpan() => Birth?.Date?.Year == null && Death?.Date?.Year == null ? "" : Birth?.Date?.Year + "-" + Death?.Date?.Year;
 	}
 
 	public class Child : IChild {

@@ -197,7 +197,7 @@ namespace TaldaTor.Shared.Interfaces {
 		IList<IRelationship> GetRelationships(bool all = true);
 		IRelationship GetPreferredRelationship();
 		void SetPreferredRelationship(IRelationship relationship);
-		/// <summary>The person's name in that name format ("LFM", "ls", "nf"...).</summary>
+		/// <summary>The person's name in that name format ("LFM", "nf"...); "ls" gives the life span (birth and death years).</summary>
 		string ToString(string format);
 	}
 
@@ -251,7 +251,9 @@ namespace TaldaTor.Shared.Interfaces {
 
 	public class FactTypeData {
 		public FactTypeData() { }
-		public FactTypeData(FactTypeID id) { ID = id; Name = Label = NameOf(id); Info = DefaultInfoOf(id); }
+		public FactTypeData(FactTypeID id) { ID = id; Name = NameOf(id); Label = LabelOf(id); Info = DefaultInfoOf(id); }
+		/// <summary>A basic name reads as the person's Name; CitationCount, the fact that holds a record person's FamilySearch id, carries the FSID label (which the web merge leaves out).</summary>
+		private static string LabelOf(FactTypeID id) => id == FactTypeID.BasicName ? NameOf(FactTypeID.Name) : id == FactTypeID.CitationCount ? TaldaTor.Shared.Properties.Resources.FactLabel_FSID : NameOf(id);
 		/// <summary>The id's first declared name ("Name", not its alias "FTM_NAME").</summary>
 		private static string NameOf(FactTypeID id) => System.Linq.Enumerable.FirstOrDefault(typeof(FactTypeID).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static), f => (FactTypeID) f.GetValue(null) == id)?.Name ?? id.ToString();
 		public FactTypeData(IFactType type) { if (type != null) { ID = type.ID; Name = type.Name; Label = type.Label; Info = type.Info; } }
@@ -263,13 +265,13 @@ namespace TaldaTor.Shared.Interfaces {
 		/// <summary>The built-in fact type of that id (its name is the id's name).</summary>
 		public static FactTypeData GetDefault(FactTypeID id) => new FactTypeData(id);
 		private static readonly FactTypeInfo DefaultInfo = FactTypeInfo.Date | FactTypeInfo.Place | FactTypeInfo.Text;
-		/// <summary>Couple events are relationship-class spouse facts; name and sex carry text only; the rest are person events.</summary>
+		/// <summary>Couple events are relationship-class spouse facts; names, sex and the FamilySearch id carry text only; the rest are person events.</summary>
 		private static FactTypeInfo DefaultInfoOf(FactTypeID id) {
 			switch (id) {
 				case FactTypeID.Marriage: return DefaultInfo | FactTypeInfo.Relationship | FactTypeInfo.Spouse | FactTypeInfo.Marriage;
 				case FactTypeID.Anniversary: case FactTypeID.SealingToSpouse: case FactTypeID.SecondarySpouseEvent: case FactTypeID.SealingOfParttakersOfMarriage:
 					return DefaultInfo | FactTypeInfo.Relationship | FactTypeInfo.Spouse;
-				case FactTypeID.Name: case FactTypeID.Sex: return FactTypeInfo.Text | FactTypeInfo.InPersonOnly;
+				case FactTypeID.Name: case FactTypeID.BasicName: case FactTypeID.Sex: case FactTypeID.CitationCount: return FactTypeInfo.Text | FactTypeInfo.InPersonOnly;
 				default: return DefaultInfo | FactTypeInfo.InPersonOnly;
 			}
 		}

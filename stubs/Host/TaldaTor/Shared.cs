@@ -142,7 +142,7 @@ namespace TaldaTor.Shared {
 		internal static string Format(IPersonName name, PersonFormatInfo formatInfo) => formatInfo == null ? Format(name, (string) null) : formatInfo.Format(Format(name, (string) null));
 
 		internal static string Format(IPersonName name, string format) {
-			if (format == "LFM" || format == "ls")
+			if (format == "LFM")
 				return string.Join(", ", new[] { name.FamilyName, string.Join(" ", new[] { name.GivenName, name.NameSuffix }.Where(x => !string.IsNullOrEmpty(x))) }.Where(x => !string.IsNullOrEmpty(x)));
 			if (!string.IsNullOrEmpty(format) && Regex.IsMatch(format, @"\bn[gfs]\b"))
 				return Regex.Replace(format, @"\bn([gfs])\b", m => (m.Groups[1].Value == "g" ? name.GivenName : m.Groups[1].Value == "f" ? name.FamilyName : name.NameSuffix) ?? "");
@@ -210,9 +210,10 @@ namespace TaldaTor.Shared {
 			if (s.Count(c => c == '/') % 2 == 1)
 				ParseFailure?.Invoke(this, new FTM.Shared.Models.NameParseEventArgs(new FTM.Shared.Models.NameParseError(text, "Unmatched '/' around the family name.")));
 			var m = Regex.Match(s, @"^(.*?)/(.*)/(.*)$");
-			if (m.Success) return new PersonName(m.Groups[1].Value.Trim(), m.Groups[2].Value.Trim(), m.Groups[3].Value.Trim());
+			// A name without suffix has none (null), as a contact's name has.
+			if (m.Success) return new PersonName(m.Groups[1].Value.Trim(), m.Groups[2].Value.Trim(), m.Groups[3].Value.Trim() is var rest && rest != "" ? rest : null);
 			var words = s.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).ToList();
-			string suffix = "";
+			string suffix = null;
 			if (words.Count > 2 && Regex.IsMatch(words[words.Count - 1], @"^(Jr\.?|Sr\.?|I{1,3}|IV|V)$", RegexOptions.IgnoreCase)) { suffix = words[words.Count - 1]; words.RemoveAt(words.Count - 1); }
 			if (words.Count == 0) return new PersonName("", "", suffix);
 			var family = words.Count > 1 ? words[words.Count - 1] : "";

@@ -248,7 +248,7 @@ namespace FTM.Data
 		public StickyNoteManager StickyNoteManager => _dm.StickyNoteManager;
 		public int GetStickyNoteCount() => GetStickyNotes().Count;
 		public IList<StickyNote> GetStickyNotes() => _dm.StickyNoteManager.GetForPerson(Row.ID);
-		public string ToString(string format) => Name.ToString(format);
+		public string ToString(string format) => format == "ls" ? TaldaTor.Shared.Data.Person.LifeSpan(this) : Name.ToString(format);
 		public override string ToString() => Name.ToString();
 	}
 

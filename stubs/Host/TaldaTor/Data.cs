@@ -85,10 +85,11 @@ namespace TaldaTor.Shared.Data {
 		public void SetPreferredRelationship(IRelationship relationship) => _preferredRelationship = relationship;
 
 		public override string ToString() => Name?.ToString() ?? "";
-		public string ToString(string format) => format == "ls" ? LifeSpan() : Name?.ToString(format) ?? "";
+		public string ToString(string format) => format == "ls" ? LifeSpan(this) : Name?.ToString(format) ?? "";
 
-		/// <summary>The birth and death years ("1820-1890", "1846-", "-1910"); empty when neither is known.</summary>
-		private string LifeSpan() => Birth?.Date?.Year == null && Death?.Date?.Year == null ? "" : Birth?.Date?.Year + "-" + Death?.Date?.Year;
+		/// <summary>A person's birth and death years ("1820-1890", "1846-", "-1910"), the "ls" format; empty when neither is known.</summary>
+		internal static string LifeSpan(IPerson person) =>
+			person.Birth?.Date?.Year == null && person.Death?.Date?.Year == null ? "" : person.Birth?.Date?.Year + "-" + person.Death?.Date?.Year;
 	}
 
 	public class Child : IChild {

@@ -149,12 +149,12 @@ namespace FTM.Research
 
         public void SetCurrentRecordCanMerged(bool canMerged)
         {
-            _mergeButton.Enabled = _mergeButton.Enabled && canMerged;
+            _mergeButton.Enabled = canMerged && _presenter.WorkItem.Commands["WebMerge"].Status == Microsoft.Practices.CompositeUI.Commands.CommandStatus.Enabled;
         }
 
         public void SetCurrentRecordCanMatched(bool canMatched)
         {
-            _matchButton.Enabled = _matchButton.Enabled && canMatched;
+            _matchButton.Enabled = canMatched && _presenter.WorkItem.Commands["WebMatch"].Status == Microsoft.Practices.CompositeUI.Commands.CommandStatus.Enabled;
         }
 
         private void Display(Control view, ActiveBottomView which)

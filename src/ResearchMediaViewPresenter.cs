@@ -157,6 +157,7 @@ namespace FTM.Research
 
             MediaCountChanging?.Invoke(this, EventArgs.Empty);
             _record.Media.Detach(media);
+            _record.FocusPerson?.Media.Detach(media);
             MergeItemRemoved?.Invoke(this, EventArgs.Empty);
         }
 
@@ -183,6 +184,8 @@ namespace FTM.Research
                 Caption = string.IsNullOrEmpty(caption) ? Path.GetFileNameWithoutExtension(fileName) : caption,
             });
             _record.Media.Attach(media);
+            // The merge takes media from the record's person.
+            _record.FocusPerson?.Media.Attach(media);
             View.AddImage(media);
             MergeItemAdded?.Invoke(this, EventArgs.Empty);
             return true;

@@ -165,7 +165,7 @@ namespace FTM.Research.Services {
 		}
 
 		protected override bool HasHintsInSerialized(string hintEntry) {
-			var hint = JsonConvert.DeserializeObject<Hint>(hintEntry);
+			var hint = Convert(JsonConvert.DeserializeObject<string>(hintEntry));
 			return (hint != null && (hint.RecordCount + hint.TreeCount > 0));
 		}
 

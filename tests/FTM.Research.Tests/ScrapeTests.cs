@@ -143,5 +143,49 @@ namespace FTM.Research.Tests
                 Assert.Single(Record(run).Media.GetAll());
             }
         }
+
+        [Fact]
+        public void AnArchivedPageMergedAloneBecomesMediaOfTheTreePerson()
+        {
+            using (var run = OnProviderPage())
+            {
+                SetDocument(run, "<html><body>Edward Harlow, born 1820</body></html>");
+                ResearchMenu(run, "menuCreateArchive").PerformClick();
+                var person = run.Root.Services.Get<IDataService>().CurrentPerson;
+                run.Answer<Form>(f => ((Button)f.Controls.Find("buttonOK", true)[0]).PerformClick(), f => f is Views.WebMergeProgressDialog && f.Controls.Find("buttonOK", true)[0].Enabled);
+                run.Answer<Form>(f => f.Close(), f => f.Modal && !(f is Views.WebMergeProgressDialog)); // "The merge is complete."
+                ResearchMenu(run, "menuMerge").PerformClick();
+
+                Shell.Program.CloseTree(run.Root);
+                using (var tree = new FTM.Data.DataManager(run.TreeFile))
+                {
+                    Assert.Contains(tree.People.Get(person).Media.GetAll(), m => m.Filename.EndsWith(".mht") && File.Exists(m.Filename));
+                    Directory.Delete(tree.MediaDirectory, true);
+                }
+            }
+        }
+
+        [Fact]
+        public void UnignoringARecordEnablesMergeAndMatchAgain()
+        {
+            Settings.Default.UseChromium = false;
+            using (var run = OnProviderPage())
+            {
+                WebServiceProxies.FamilySearch.FamilySearchSecurity.Login();
+                var list = ShellRun.Find<ListView>(ShellRun.Find<SearchLocationsView>(run.Form));
+                list.Items.Cast<ListViewItem>().First(i => (i.Tag as BusinessEntities.SearchProvider)?.Name == "FamilySearch").Selected = true;
+                ShellRun.PumpUntil(() => Browser(run).Url?.LocalPath.EndsWith("FamilySearch_Find.html") == true);
+                ((FamilySearchSearchAdaptor)((MyWebBrowser)Browser(run)).ObjectForScripting).FsSendIdForResultsDetail("KW1H-001");
+                System.Collections.Generic.IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => All(x).Prepend(x));
+                ToolStripButton Button(string text) => All(run.Form).OfType<ToolStrip>().SelectMany(t => t.Items.OfType<ToolStripButton>()).Single(b => b.Text == text);
+                var (merge, match, ignore) = (Button(GlobalStrings.Merge), Button("Match Record"), Button(GlobalStrings.IgnoredRecords));
+                ShellRun.PumpUntil(() => merge.Enabled && ignore.Enabled);
+                ignore.PerformClick();
+                Assert.False(merge.Enabled || match.Enabled);
+                ignore.PerformClick();
+                ShellRun.PumpUntil(() => merge.Enabled && match.Enabled);
+                Assert.True(merge.Enabled && match.Enabled);
+            }
+        }
     }
 }

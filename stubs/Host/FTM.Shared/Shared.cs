@@ -319,7 +319,7 @@ namespace FTM.Shared
         public static string ExistingFamilyLabel => "Existing family";
         public static string FSDownloadSourceAuthor => "FamilySearch";
         public static string FSDownloadSourceTitle => "FamilySearch Family Tree";
-        public static string FSWebMergeDefaultCitationPageFormat => "Fsweb merge default citation page format: {0}";
+        public static string FSWebMergeDefaultCitationPageFormat => "Entry for {0}";
         public static string FactTypeDesc => "Description";
         public static string FailedToOpenFile => "Failed to open file: {0}";
         public static string FamilyToAddPersonTo => "Family to add person to";
@@ -382,7 +382,7 @@ namespace FTM.Shared
         public static string PossibleMatches => "Possible matches";
         public static string PreferredInformation => "Preferred information";
         public static string Print => "Print";
-        public static string ProductName => "Product name";
+        public static string ProductName => "Genealogy";
         public static string RematchToFamilySearchPerson => "Rematch to family search person";
         public static string RepositoryNone => "(none)";
         public static string SaveButton => "Save";
@@ -410,7 +410,7 @@ namespace FTM.Shared
         public static string WebSearchOtherSites => "Web search other sites";
         public static string WebSearchSOLMEROSites => "Web search partner sites";
         public static string Welcome => "Welcome";
-        public static string WindowTitleBlank => "Window title blank";
+        public static string WindowTitleBlank => "";
     }
 
     /// <summary>Images of the host program (blank placeholders of icon size).</summary>

@@ -384,8 +384,8 @@ namespace FTM.Research
 
         private void _address_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.KeyCode == Keys.Enter && !string.IsNullOrWhiteSpace(_address.Text))
-                _presenter.Navigate(ToAbsoluteUri(_address.Text));
+            if (e.KeyCode == Keys.Enter)
+                _goButton_Click(sender, e);
         }
 
         private void _backButton_Click(object sender, EventArgs e)

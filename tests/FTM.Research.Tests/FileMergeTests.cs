@@ -336,17 +336,15 @@ namespace FTM.Research.Tests
 
             /// <summary>Clicks the button whose caption is text (mnemonic ampersands ignored).</summary>
             public static void Click(Control form, string text) =>
-                All(form).OfType<Button>().First(b => b.Text.Replace("&", "") == text).PerformClick();
+                ShellRun.All(form).OfType<Button>().First(b => b.Text.Replace("&", "") == text).PerformClick();
 
             /// <summary>Clicks the form's button of that name.</summary>
             public static void Press(Form form, string name) => ((Button)form.Controls.Find(name, true).Single()).PerformClick();
 
-            public static IEnumerable<Control> All(Control c) => new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(All));
-
             /// <summary>Types the path into the open-file dialog's file name box and presses Open.</summary>
             public static void ChooseFile(Form dialog, string path)
             {
-                All(dialog).OfType<ComboBox>().First(b => b.GetType() == typeof(ComboBox) && b.DropDownStyle != ComboBoxStyle.DropDownList).Text = path;
+                ShellRun.All(dialog).OfType<ComboBox>().First(b => b.GetType() == typeof(ComboBox) && b.DropDownStyle != ComboBoxStyle.DropDownList).Text = path;
                 Click(dialog, "Open");
             }
 

@@ -176,8 +176,7 @@ namespace FTM.Research.Tests
                 list.Items.Cast<ListViewItem>().First(i => (i.Tag as BusinessEntities.SearchProvider)?.Name == "FamilySearch").Selected = true;
                 ShellRun.PumpUntil(() => Browser(run).Url?.LocalPath.EndsWith("FamilySearch_Find.html") == true);
                 ((FamilySearchSearchAdaptor)((MyWebBrowser)Browser(run)).ObjectForScripting).FsSendIdForResultsDetail("KW1H-001");
-                System.Collections.Generic.IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => All(x).Prepend(x));
-                ToolStripButton Button(string text) => All(run.Form).OfType<ToolStrip>().SelectMany(t => t.Items.OfType<ToolStripButton>()).Single(b => b.Text == text);
+                ToolStripButton Button(string text) => ShellRun.ToolButtons(run.Form).Single(b => b.Text == text);
                 var (merge, match, ignore) = (Button(GlobalStrings.Merge), Button("Match Record"), Button(GlobalStrings.IgnoredRecords));
                 ShellRun.PumpUntil(() => merge.Enabled && ignore.Enabled);
                 ignore.PerformClick();

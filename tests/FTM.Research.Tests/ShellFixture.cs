@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using FTM.Data;
 using Microsoft.Practices.CompositeUI;
 using Shell;
@@ -64,15 +65,15 @@ namespace FTM.Research.Tests
         }
 
         /// <summary>The first control of that type inside the given one (itself included).</summary>
-        public static T Find<T>(System.Windows.Forms.Control control) where T : System.Windows.Forms.Control
-        {
-            if (control is T found)
-                return found;
-            foreach (System.Windows.Forms.Control child in control.Controls)
-                if (Find<T>(child) is T inner)
-                    return inner;
-            return null;
-        }
+        public static T Find<T>(System.Windows.Forms.Control control) where T : System.Windows.Forms.Control => All(control).OfType<T>().FirstOrDefault();
+
+        /// <summary>The control and every control inside it, parents before their children.</summary>
+        public static System.Collections.Generic.IEnumerable<System.Windows.Forms.Control> All(System.Windows.Forms.Control control) =>
+            new[] { control }.Concat(control.Controls.Cast<System.Windows.Forms.Control>().SelectMany(All));
+
+        /// <summary>The buttons of every tool strip inside the control.</summary>
+        public static System.Collections.Generic.IEnumerable<System.Windows.Forms.ToolStripButton> ToolButtons(System.Windows.Forms.Control control) =>
+            All(control).OfType<System.Windows.Forms.ToolStrip>().SelectMany(t => t.Items.OfType<System.Windows.Forms.ToolStripButton>());
 
         /// <summary>Runs the UI message loop, as the shell does, until the condition holds (ten seconds at most).</summary>
         public static void PumpUntil(Func<bool> condition)

@@ -73,8 +73,8 @@ namespace FTM.Research.Tests
             {
                 OpenResearch(run, HarlowTree);
                 // The record's note, typed in the Notes tab; with nothing else to merge, Merge adds it without the wizard.
-                AllControls(run.Form).OfType<ToolStrip>().SelectMany(t => t.Items.OfType<ToolStripButton>()).Single(b => b.Text == FTM.Shared.GlobalStrings.Notes).PerformClick();
-                AllControls(ShellRun.Find<ResearchNotesView>(run.Form)).OfType<RichTextBox>().Single(b => !b.ReadOnly).Text = "Kept the Salem lighthouse.";
+                ShellRun.ToolButtons(run.Form).Single(b => b.Text == FTM.Shared.GlobalStrings.Notes).PerformClick();
+                ShellRun.All(ShellRun.Find<ResearchNotesView>(run.Form)).OfType<RichTextBox>().Single(b => !b.ReadOnly).Text = "Kept the Salem lighthouse.";
                 using (var user = new User(form => ClickText(form, "OK")))
                 {
                     ClickMerge(run);
@@ -237,7 +237,7 @@ namespace FTM.Research.Tests
         }
 
         static ToolStripButton MatchButton(ShellRun run) =>
-            AllControls(run.Form).OfType<ToolStrip>().SelectMany(t => t.Items.OfType<ToolStripButton>()).Single(b => b.Text.EndsWith("atch Record"));
+            ShellRun.ToolButtons(run.Form).Single(b => b.Text.EndsWith("atch Record"));
 
         [Fact]
         public void WebMatchOnTheMatchedPersonRunsUnMatchPersonWithoutAsking()
@@ -262,7 +262,7 @@ namespace FTM.Research.Tests
             // FamilySearch chosen in the locations list, its record page shown in the search view's browser.
             collection.EventTopics["SearchProviderChanged"].Fire(null, new FTM.Shared.EventArgs<SearchProvider>(new SearchProvider(6, "FamilySearch", "FamilySearch", SearchProvider.ProviderType.Other)), collection, PublicationScope.WorkItem);
             var page = System.IO.Path.GetTempFileName();
-            AllControls(run.Form).OfType<FTM.Shared.IMyWebBrowser>().First().Navigate(new Uri(page).AbsoluteUri);
+            ShellRun.All(run.Form).OfType<FTM.Shared.IMyWebBrowser>().First().Navigate(new Uri(page).AbsoluteUri);
             ShowRecord(collection, HarlowRecord(withSpouse: false, focusId: "KW1H-001"));
             (string, string) ran = (null, null);
             run.Root.Commands["MatchPerson"].ExecuteAction += (s, e) => ran = ("MatchPerson", (e as FTM.Shared.EventArgs<string>)?.Data);
@@ -465,12 +465,10 @@ namespace FTM.Research.Tests
 
         static Action ClickText(Form form, string text)
         {
-            var button = AllControls(form).OfType<Button>().FirstOrDefault(b => b.Text == text);
+            var button = ShellRun.All(form).OfType<Button>().FirstOrDefault(b => b.Text == text);
             return button == null ? (Action)null : () => button.PerformClick();
         }
 
-        static IEnumerable<Control> AllControls(Control control) =>
-            control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(AllControls(c)));
 
         /// <summary>Plays the user at the module's modal forms: every tick, the answer for the topmost modal form runs
         /// (posted, so the tick returns first).</summary>

@@ -384,6 +384,10 @@ namespace FTM.Research
                         {
                             HandleViewPersonHints(person, hint as BusinessEntities.Hint);
                         }
+                        else
+                        {
+                            _presenter.CompletePageLoad();
+                        }
                     });
                 }
             }
@@ -537,14 +541,14 @@ namespace FTM.Research
                     try
                     {
                         pr.View.Browser.InvokeScript(param1, param2);
-
-                        if (completePageLoad)
-                        {
-                            pr.CompletePageLoad();
-                        }
                     }
                     catch (Exception)
                     {
+                    }
+
+                    if (completePageLoad)
+                    {
+                        pr.CompletePageLoad();
                     }
                 };
 
@@ -1403,11 +1407,12 @@ namespace FTM.Research
         {
             var cip = new CacheItemPolicy();
             cip.AbsoluteExpiration = DateTimeOffset.Now.AddHours(1);
+            var placeholderPath = new Uri(Search.SearchHTMLCreator.Instance.GetAncestryPageImage(JSAncestry404Image)).LocalPath;
 
             cip.RemovedCallback = (arguments) =>
             {
                 var objectInMemoryCache = arguments.CacheItem.Value as Uri;
-                if (IO.File.Exists(objectInMemoryCache.LocalPath))
+                if (!string.Equals(objectInMemoryCache.LocalPath, placeholderPath, StringComparison.OrdinalIgnoreCase) && IO.File.Exists(objectInMemoryCache.LocalPath))
                 {
                     IO.File.Delete(objectInMemoryCache.LocalPath);
                 }
@@ -1476,11 +1481,12 @@ namespace FTM.Research
         {
             var cip = new CacheItemPolicy();
             cip.AbsoluteExpiration = DateTimeOffset.Now.AddHours(1);
+            var placeholderPath = new Uri(Search.SearchHTMLCreator.Instance.GetAncestryPageImage(JSAncestry404ImageThumbnail)).LocalPath;
 
             cip.RemovedCallback = (arguments) =>
             {
                 var objectInMemoryCache = arguments.CacheItem.Value as Uri;
-                if (IO.File.Exists(objectInMemoryCache.LocalPath))
+                if (!string.Equals(objectInMemoryCache.LocalPath, placeholderPath, StringComparison.OrdinalIgnoreCase) && IO.File.Exists(objectInMemoryCache.LocalPath))
                 {
                     IO.File.Delete(objectInMemoryCache.LocalPath);
                 }
@@ -2160,6 +2166,13 @@ namespace FTM.Research
             if (disposing && _workItem != null)
             {
                 _workItem.Items.Remove(this);
+            }
+            if (disposing)
+            {
+                _imagesCache.Dispose();
+                _previewImagesCache.Dispose();
+                _requestHistory.Dispose();
+                _resultsHistory.Dispose();
             }
         }
         #endregion

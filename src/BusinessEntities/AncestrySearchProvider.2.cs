@@ -148,7 +148,10 @@ namespace FTM.Research.BusinessEntities
 
                     if (!uri.Query.Contains("ftm=1"))
                     {
-                        pstrURLOut = string.Format("{0}{1}ftm=1", strURLIn, delimiter);
+                        int hashIndex = strURLIn.IndexOf('#');
+                        string baseUrl = hashIndex >= 0 ? strURLIn.Substring(0, hashIndex) : strURLIn;
+                        string fragment = hashIndex >= 0 ? strURLIn.Substring(hashIndex) : string.Empty;
+                        pstrURLOut = string.Format("{0}{1}ftm=1{2}", baseUrl, delimiter, fragment);
                         return HResult.S_OK;
                     }
                 }

@@ -173,7 +173,10 @@ namespace FTM.Research.BusinessEntities
 
                     if (!uri.Query.Contains("ftm=1"))
                     {
-                        pstrURLOut = string.Format("{0}{1}ftm=1", strURLIn, moreParams);
+                        int hashIndex = strURLIn.IndexOf('#');
+                        string fragment = hashIndex >= 0 ? strURLIn.Substring(hashIndex) : string.Empty;
+                        string baseUrl = hashIndex >= 0 ? strURLIn.Substring(0, hashIndex) : strURLIn;
+                        pstrURLOut = string.Format("{0}{1}ftm=1{2}", baseUrl, moreParams, fragment);
                         return HResult.S_OK;
                     }
                 }

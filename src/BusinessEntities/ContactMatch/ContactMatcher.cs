@@ -70,15 +70,20 @@ namespace FTM.Research.BusinessEntities.ContactMatch
                 return;
             }
 
-            _compositeContactPersonManager.PersonManager.DataService = dataService;
+            try
+            {
+                _compositeContactPersonManager.PersonManager.DataService = dataService;
 
-            _compositeContactPersonManager.ContactManager.SetContacts(contactToMatch);
+                _compositeContactPersonManager.ContactManager.SetContacts(contactToMatch);
 
-            BruteForceMatch(peopleToMatch, progressDlg, CancellationToken.None);
-
-            // Clearing after the run means the next run starts from an empty table, even if it
-            // brings another data service or other contacts.
-            _ct.Clear();
+                BruteForceMatch(peopleToMatch, progressDlg, CancellationToken.None);
+            }
+            finally
+            {
+                // Clearing after the run means the next run starts from an empty table, even if it
+                // brings another data service or other contacts.
+                _ct.Clear();
+            }
         }
 
         public void FindMatches(IDataService dataService, IList<PersonID> peopleToMatch, IContactWithGender contactToMatch, IMatchProgress progressDlg, CancellationToken token)

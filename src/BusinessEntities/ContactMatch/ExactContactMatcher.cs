@@ -94,7 +94,7 @@ namespace FTM.Research.BusinessEntities.ContactMatch
                     _ctsInternal.Cancel();
                     _ctsInternal.Dispose();
                 }
-                _ctsInternal = new CancellationTokenSource();
+                _ctsInternal = CancellationTokenSource.CreateLinkedTokenSource(ct);
 
                 LoadContacts(contactToMatch);
 

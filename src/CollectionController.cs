@@ -340,7 +340,7 @@ namespace FTM.Research
                             }
                         }
                         _tooltipShowing = false;
-                        this.tooltip.Hide(this._view.splitContainer2);
+                        this.tooltip.Hide(this._view.splitContainer1);
                         this.tooltipType = SliderTooltipType.NONE;
                     }
                     finally
@@ -397,7 +397,7 @@ namespace FTM.Research
                     {
                         Settings.Default.BottomPanelPanelSize = this._view.splitContainer3.Panel2.Height;
                     }
-                    this._view.splitContainer3.SplitterDistance = _view.splitContainer3.Height - (-_view.splitContainer3.Panel2MinSize);
+                    this._view.splitContainer3.SplitterDistance = _view.splitContainer3.Height - _view.splitContainer3.Panel2MinSize;
                     _view.Invalidate();
                 }
                 else
@@ -627,6 +627,10 @@ namespace FTM.Research
                     {
                         _view.splitContainer3.SplitterDistance = val;
                     }
+                }
+                else
+                {
+                    this.SetBottomPanelToDefaultSize();
                 }
                 _view.splitContainer3.Invalidate();
 

@@ -157,6 +157,9 @@ namespace FTM.Research.EntityTranslators
 							{
 								SourceID sourceID = evidenceType.CitationReference;
 								ICitation citation = retVal.Citations.Get(sourceID);
+
+								if (citation == null)
+									continue;
 								
 								var evidence = new TaldaTor.Shared.Data.SourceCitationReference((TaldaTor.Shared.Data.SourceCitation) citation);
 								evidence.PID = evidenceType.PID;

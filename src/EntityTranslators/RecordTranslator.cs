@@ -143,8 +143,11 @@ namespace FTM.Research.EntityTranslators
                                 // Each evidence entry's citation is looked up among the record's
                                 // citations and wrapped in a new reference that carries the
                                 // entry's PID.
+                                ICitation cit = record.Citations.Get(cref);
+                                if (cit == null)
+                                    continue;
                                 SourceCitationReference citRef = new SourceCitationReference(
-                                    (SourceCitation) record.Citations.Get(cref));
+                                    (SourceCitation) cit);
                                 citRef.PID = e.PID;
                                 cfact.Citations.Attach(citRef);
                             }

@@ -137,7 +137,7 @@ namespace FTM.Research
 
         /// <summary>
         /// Full-size images, keyed by ImageIDDescriptor.MakeKey(). Evicting an entry deletes the
-        /// file behind it (see AddImageToCache).
+        /// file behind it unless it is the shared placeholder (see AddImageToCache).
         /// </summary>
         private MemoryCache _imagesCache;
         /// <summary>
@@ -795,9 +795,9 @@ namespace FTM.Research
 
         /// <summary>
         /// Queues a script call until the presenter reports that the page has finished loading,
-        /// then runs it on the browser's UI thread. Script errors are swallowed. Because
-        /// CompletePageLoad follows InvokeScript inside the same try, it is skipped when the script
-        /// call throws. Pass completePageLoad only from the reply that finishes a page's loading.
+        /// then runs it on the browser's UI thread. Script errors are swallowed, and CompletePageLoad
+        /// still runs when completePageLoad is true. Pass completePageLoad only from the reply that
+        /// finishes a page's loading.
         /// </summary>
         private void SendDataBackToJSMethod(object[] jsMethodParams, string jsMethodName, bool completePageLoad = false)
         {
@@ -808,13 +808,13 @@ namespace FTM.Research
                             try
                             {
                                 pr.View.Browser.InvokeScript(param1, param2);
-                                if (completePageLoad)
-                                {
-                                    pr.CompletePageLoad();
-                                }
                             }
                             catch (Exception)
                             {
+                            }
+                            if (completePageLoad)
+                            {
+                                pr.CompletePageLoad();
                             }
                         };
 
@@ -1869,8 +1869,9 @@ namespace FTM.Research
         }
 
         /// <summary>
-        /// Entries expire after one hour. The removal callback deletes the file behind the URI
-        /// whenever an entry leaves the cache, whether it expired, was trimmed or was replaced.
+        /// Entries expire after one hour. The removal callback deletes the file behind the URI,
+        /// unless it is the shared large placeholder, whenever an entry leaves the cache, whether
+        /// it expired, was trimmed or was replaced.
         /// Trimming follows the same rule as AddSearchResultToCache: over 50 entries, 20% are
         /// evicted.
         /// </summary>
@@ -1880,7 +1881,7 @@ namespace FTM.Research
             cachePolicy.AbsoluteExpiration = DateTimeOffset.Now.AddHours(1);
             cachePolicy.RemovedCallback = (arguments) => { 
                                                             var uri = (Uri)arguments.CacheItem.Value; 
-                                                            if(System.IO.File.Exists(uri.LocalPath)) 
+                                                            if(System.IO.File.Exists(uri.LocalPath) && !string.Equals(uri.LocalPath, new Uri(SearchHTMLCreator.Instance.GetAncestryPageImage(JSAncestry404Image)).LocalPath, StringComparison.OrdinalIgnoreCase)) 
                                                             { 
                                                                 System.IO.File.Delete(uri.LocalPath); 
                                                             } 
@@ -1956,7 +1957,9 @@ namespace FTM.Research
 
         private void AddImagePreviewToCache(string imageId, Uri imageUri)
         {
-            _thumbnailsCache?.AddToCache(imageId, imageUri.AbsoluteUri);
+            // The shared placeholder gets a policy without the cache's file-deleting callback.
+            bool isPlaceholder = string.Equals(imageUri.LocalPath, new Uri(SearchHTMLCreator.Instance.GetAncestryPageImage(JSAncestry404ImageThumbnail)).LocalPath, StringComparison.OrdinalIgnoreCase);
+            _thumbnailsCache?.AddToCache(imageId, imageUri.AbsoluteUri, isPlaceholder ? new CacheItemPolicy() : null);
         }
 
         /// <summary>
@@ -2746,7 +2749,8 @@ namespace FTM.Research
         }
 
         /// <summary>
-        /// When disposing, removes this adaptor from its work item if one is set.
+        /// When disposing, removes this adaptor from its work item if one is set and disposes its
+        /// memory caches.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -2756,6 +2760,9 @@ namespace FTM.Research
                 {
                     _workItem.Items.Remove(this);
                 }
+                _imagesCache.Dispose();
+                _requestHistory.Dispose();
+                _resultsHistory.Dispose();
             }
         }
 

@@ -314,8 +314,8 @@ namespace FTM.Research
         /// <summary>
         /// Script calls are queued until the presenter reports the page loaded, so an early call is
         /// not lost. Inside, the call is marshalled to the browser's thread when needed. Any
-        /// exception from the script call is swallowed, and then CompletePageLoad is not reached
-        /// even when completePageLoad is true.
+        /// exception from the script call is swallowed, and CompletePageLoad still runs when
+        /// completePageLoad is true.
         /// </summary>
         private void SendDataBackToJSMethod(object[] jsMethodParams,  // Holds the parameters to call the JS method with
                                             string jsMethodName,      // Holds the name of the invoked JS method
@@ -328,14 +328,14 @@ namespace FTM.Research
                                                                                                        try
                                                                                                        {
                                                                                                            pr.View.Browser.InvokeScript(param1, param2);
-                                                                                                           if (completePageLoad)
-                                                                                                           {
-                                                                                                               pr.CompletePageLoad();
-                                                                                                           }
                                                                                                        }
                                                                                                        catch (Exception)
                                                                                                        {
                                                                                                            // do nothing
+                                                                                                       }
+                                                                                                       if (completePageLoad)
+                                                                                                       {
+                                                                                                           pr.CompletePageLoad();
                                                                                                        }
                                                                                                    };
                                                      // Service callbacks and code after
@@ -759,7 +759,7 @@ namespace FTM.Research
                     // request, to decide whether a match comparison is needed. The person is
                     // assumed to implement IFamilySearchPerson.
                     var personObtained = _presenter.DataManager.People.Get(_presenter.DataManager.CurrentPerson);
-                    if ((personObtained as IFamilySearchPerson).Id == null)
+                    if ((personObtained as IFamilySearchPerson)?.Id == null)
                     {
                         this.SendSetResults(responseMessage, SearchTypeByName);
                     }
@@ -828,7 +828,8 @@ namespace FTM.Research
         /// <summary>
         /// Fetches the _moniker person with relatives and sends the earlier search response
         /// together with that person's XML. BadRequest shows the invalid-ID error. NotFound and
-        /// Forbidden, and any other failure, send empty results. Before sending, the XML gains a
+        /// Forbidden send the search response without person XML, and any other failure sends
+        /// empty results. Before sending, the XML gains a
         /// historicalRecords element when the record count is positive, and a searchInfo element
         /// holding the tree person's given and family names.
         /// </summary>
@@ -867,7 +868,7 @@ namespace FTM.Research
                             {
                                 case HttpStatusCode.NotFound:
                                 case HttpStatusCode.Forbidden:
-                                    SendSetResults(string.Empty, SearchTypeByName, string.Empty);
+                                    SendSetResults(requestResult, SearchTypeByName, string.Empty);
                                     return;
                             }
                         }
@@ -1148,7 +1149,7 @@ namespace FTM.Research
             {
                 nameValueCollection.Add("ln", person.Name.FamilyName);
             }
-            if (person.Death != null)
+            if (person.Death?.Date != null)
             {
                 nameValueCollection.Add("dd", person.Death.Date.ToString());
             }
@@ -1177,7 +1178,7 @@ namespace FTM.Research
                 nameValueCollection.Add("ss", "true");
             }
             // Keys appear in the order they were added; with no keys the query part is empty.
-            var targetOrdinanceRequestUrl = "https://familysearch.org/ask/OrdinanceRequest?" + String.Join("&", nameValueCollection.Select(x => x.Key + "=" + x.Value));
+            var targetOrdinanceRequestUrl = "https://familysearch.org/ask/OrdinanceRequest?" + String.Join("&", nameValueCollection.Select(x => x.Key + "=" + Uri.EscapeDataString(x.Value)));
             _presenter.Navigate(targetOrdinanceRequestUrl);
         }
 
@@ -1272,9 +1273,8 @@ namespace FTM.Research
                     }
 
                     string responseContent = null;
-                    // BadRequest, Gone, NotFound, Forbidden and outright failure all send an empty
-                    // hints result. Any other unsuccessful status leaves responseContent null and
-                    // sends nothing.
+                    // BadRequest, Gone, NotFound, Forbidden, any other unsuccessful status and
+                    // outright failure all send an empty hints result.
                     if (success && result != null)
                     {
                         var restResponse = result as RestResponse;
@@ -1295,6 +1295,11 @@ namespace FTM.Research
                         else if (restResponse != null &&
                                  (restResponse.StatusCode == HttpStatusCode.NotFound ||
                                   restResponse.StatusCode == HttpStatusCode.Forbidden))
+                        {
+                            SendSetHintsResults(string.Empty, ignoredHints, string.Empty);
+                            return;
+                        }
+                        else
                         {
                             SendSetHintsResults(string.Empty, ignoredHints, string.Empty);
                             return;
@@ -1785,8 +1790,8 @@ namespace FTM.Research
 
         /// <summary>
         /// Builds local fact data from a remote fact: type, value text, date and place. For the
-        /// date, the first normalized form is tried first and a parse failure leaves no date.
-        /// Otherwise the original text is parsed, and on failure it is kept as a raw Date. The
+        /// date, the first normalized form is tried first. When that gives no date, the
+        /// original text is parsed, and on failure it is kept as a raw Date. The
         /// place comes from the original place text.
         /// </summary>
         private FactData GetFactDataFromFSFact(Gx.Conclusion.Fact fsFact)
@@ -1807,7 +1812,7 @@ namespace FTM.Research
                     try { date = s_dauth.ParseDate(fsFact.Date.NormalizedExtensions.FirstOrDefault().Value); }
                     catch { }
                 }
-                else if (fsFact.Date.Original != null)
+                if (date == null && fsFact.Date.Original != null)
                 {
                     // Unlike the normalized branch, a failed parse here still keeps the text as a
                     // raw Date, so the user-entered value is not lost.
@@ -2782,11 +2787,14 @@ namespace FTM.Research
                             return;
                         // Returns null when the response lists no persons.
                         TaldaTor.Shared.Data.Record searchRecord = GetRecordFromFSPerson(fs);
-                        GetParentsForPersonWithID(gid, searchRecord, ct);
-                        // Success means only that the chain has started. Later failures in the
-                        // chain do not call OnFetchRecordFailed; they leave less data in the
-                        // record.
-                        fetchSuccess = true;
+                        if (searchRecord != null)
+                        {
+                            GetParentsForPersonWithID(gid, searchRecord, ct);
+                            // Success means only that the chain has started. Later failures in the
+                            // chain do not call OnFetchRecordFailed; they leave less data in the
+                            // record.
+                            fetchSuccess = true;
+                        }
                     }
                 }
 

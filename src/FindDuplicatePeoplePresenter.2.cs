@@ -64,7 +64,7 @@ namespace FTM.Research
         ProgressDialog2 progressDlg2;
 
         /// <summary>
-        /// Counts matcher ticks across calls and drives both progress bars.
+        /// Counts matcher ticks for the current search and drives both progress bars.
         /// </summary>
         int _mpValue = 0;
         #endregion
@@ -122,6 +122,8 @@ namespace FTM.Research
 			if (_dataManager == null)
 				_dataManager = WorkItem.Services.Get<IDataService>();
 
+			_matcher?.Dispose();
+			_mpValue = 0;
 			_matcher = new MergeMatch(_dataManager, _dataManager);
 			if (!useLightSearch)
 			    _matcher.PeopleToMatch = _dataManager.People.GetAll();
@@ -179,6 +181,7 @@ namespace FTM.Research
         private void GetMatchedListThreaded(object objArgs)
         {
             bool retVal = false;
+            bool completed = false;
             try
             {
                 // Keeps the previous cleanup setting, turns cleanup off for the search and
@@ -193,6 +196,7 @@ namespace FTM.Research
                 getMatchedListData.MatchScores.AddRange(_matcher.Matches.Values);
                 progressDlg2.TopIncrementPosition();
                 Thread.Sleep(500); //let user see the 100% complete & results
+                completed = true;
             }
             catch (Exception)
             {
@@ -200,7 +204,7 @@ namespace FTM.Research
             finally
             {
                 //To avoid link errors we force close of the progressDialog if the matching ends ok
-                progressDlg2.CloseDialog(true);
+                progressDlg2.CloseDialog(completed);
                 // Restores the setting saved before the search, whatever happened.
                 WeakEventManagerHelper.DisableCleanup(retVal);
             }

@@ -56,6 +56,7 @@ namespace FTM.Research
         /// Tick count: each matcher tick moves the bottom bar to this value and then adds one.
         /// </summary>
         private int _mpValue;
+        private volatile bool _searchFailed;
 
         [EventPublication("PersonSelected", PublicationScope.Global)]
         public event EventHandler<EventArgs<Tuple<IPerson, bool>>> PersonSelected;
@@ -77,6 +78,12 @@ namespace FTM.Research
                 _dataManager = WorkItem.Services.Get<IDataService>();
             }
 
+            if (_matcher != null)
+            {
+                _matcher.MatchTickEvent -= _matcher_MatchTickEvent;
+                _matcher.Dispose();
+            }
+            _mpValue = 0;
             _matcher = new MergeMatch(_dataManager, _dataManager);
             if (useLightSearch == false)
             {
@@ -249,6 +256,7 @@ namespace FTM.Research
             progressDlg2.StartPosition = FormStartPosition.CenterParent;
             GetMatchedListArgs args = new GetMatchedListArgs();
             args.MatchScores = new List<MatchScore>();
+            _searchFailed = false;
             // The worker fills args.MatchScores; the UI thread reads the list only after
             // ShowDialog returns.
             mt.Start(args);
@@ -256,9 +264,11 @@ namespace FTM.Research
             progressDlg2.TopSetText(GlobalStrings.TotalMatchProgress);
             // Blocks until a worker calls CloseDialog(true) in its finally block.
             progressDlg2.ShowDialog(FTMApplicationContext.Instance.MainForm);
-            // If the dialog reports the work as not completed, the form is closed and an empty
-            // list is returned.
-            if (!progressDlg2.WorkCompleted)
+            bool workCompleted = progressDlg2.WorkCompleted && !_searchFailed;
+            progressDlg2.Dispose();
+            // If the dialog reports the work as not completed or the full search failed, the form
+            // is closed and an empty list is returned.
+            if (!workCompleted)
             {
                 View.CloseForm();
                 return new List<MatchScore>();
@@ -281,7 +291,7 @@ namespace FTM.Research
             }
             catch (System.Exception)
             {
-                // def background task; ignore error proceed;
+                _searchFailed = true;
             }
             finally
             {

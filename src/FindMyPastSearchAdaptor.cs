@@ -145,9 +145,9 @@ namespace FTM.Research
             var searchService = _presenter.WorkItem.Services.Get<ISearchService>(true);
             searchService.FindMyPastSearchService.GetMatchPersonResponse(new Tuple<string, string>(null, request), (success, result) =>
             {
-                if (success)
+                var hintrequestId = success ? ParseHintsListRequestId(result) : null;
+                if (!string.IsNullOrEmpty(hintrequestId))
                 {
-                    var hintrequestId = ParseHintsListRequestId(result);
                     GetHintsList(hintrequestId);
                 }
                 else

@@ -135,9 +135,9 @@ namespace FTM.Research
         {
             _fileToImport = fileToImport;
 
-            // The file name comes from the current time and goes in the shared temp directory, so
-            // each dialog gets its own database file.
-            _dbStorage = DbProviderFactory.Default.CreateStorageProvider(Path.Combine(FileUtils.TempDirectory, DateTime.Now.ToString("yyMMddhhmmss") + ".ftm.tmp"));
+            // The file name comes from the current time and a unique identifier and goes in the
+            // shared temp directory, so each dialog gets its own database file.
+            _dbStorage = DbProviderFactory.Default.CreateStorageProvider(Path.Combine(FileUtils.TempDirectory, DateTime.Now.ToString("yyMMddHHmmss") + "_" + Guid.NewGuid().ToString("N") + ".ftm.tmp"));
             _dbStorage.Create(false, true, true, false, false);
             _dbProvider = DbProviderFactory.Default.CreateDataProvider(_dbStorage, true);
 

@@ -76,12 +76,12 @@ namespace FTM.Research
 			indsLabel.Text = numInds.ToString("N0");
 			familiesLabel.Text = numFamilies.ToString("N0");
 			mediaLabel.Text = numMedia.ToString("N0");
-			sourcesLabel.Text = numSources.ToString();
+			sourcesLabel.Text = numSources.ToString("N0");
 			recordsLabel.Text = numRecords.ToString("N0");
 			errorsLabel.Text = numErrors.ToString("N0");
 			// The label's designer text is the format string, so this works only once per window;
 			// for example, 12,000 records in 4.0 seconds shows as 3,000.
-			recordsRateLabel.Text = String.Format( recordsRateLabel.Text, ((int)(numRecords / importTime)).ToString("N0") );
+			recordsRateLabel.Text = String.Format( recordsRateLabel.Text, (importTime > 0 ? (int)(numRecords / importTime) : numRecords).ToString("N0") );
 
             // A day count goes first only when it is non-zero: 1 day, 2 h, 3 min, 4.005 s reads
             // 1.02:03:04.005, and without the day it reads 02:03:04.005.

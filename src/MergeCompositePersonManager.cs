@@ -65,7 +65,7 @@ namespace FTM.Research
 		/// </summary>
 		public void Dispose ()
 		{
-			foreach (PersonManager manager in managerTable.Values)
+			foreach (PersonManager manager in managerList)
 				((IDisposable)manager).Dispose();
 		}
 

@@ -189,7 +189,7 @@ namespace FTM.Research
             if (sourceFact.Type.ID == FactTypeID.Name)
             {
                 NameFact name = sourceFact as NameFact;
-                if (string.IsNullOrEmpty(name.GivenName + name.FamilyName + name.NameSuffix))
+                if (name != null && string.IsNullOrEmpty(name.GivenName + name.FamilyName + name.NameSuffix))
                 {
                     rbDoNothing.Checked = true;
                     rbDoNothing.Enabled = false;
@@ -235,8 +235,8 @@ namespace FTM.Research
                 tbPrefResult.Text = _resultFact.fact.ToString();
                 tbAltResult.Text = _hostFact == null ? "" : _hostFact.ToString();
                 _resultFact.flag = MergeFlag.Preferred | MergeFlag.KeepSources | MergeFlag.KeepMedia | MergeFlag.KeepNotes;
+                optionChanged();
             }
-            optionChanged();
         }
 
         /// <summary>

@@ -135,6 +135,7 @@ namespace FTM.Research
     private IPlace CreatePlace(IPlaceName name)
     {
       IPlace p = null;
+      _placeCacheThread.Join();
       PlaceID id = new PlaceID();
       if (_placeLookup.TryGetValue(name.ToString().ToLower(), out id))
         return _dbManagerRead.Places.Get(id);
@@ -733,6 +734,8 @@ namespace FTM.Research
                           {
                             foundRelationship = true;
                             dbHostRelationship.Person2ID = secondary.ID;
+                            dbHostRelationship.Save();
+                            dbHostRel = dbHostRelationship;
                             break;
                           }
                         }
@@ -762,6 +765,8 @@ namespace FTM.Research
                           {
                             foundRelationship = true;
                             dbHostRelationship.Person1ID = primary.ID;
+                            dbHostRelationship.Save();
+                            dbHostRel = dbHostRelationship;
                             break;
                           }
                         }
@@ -935,8 +940,8 @@ namespace FTM.Research
       using (IDQTransaction transaction = _dbOutput.BeginTransaction())
       {
         MergePerson mPerson = new MergePerson();
-        if (_people.Count == 1)
-          mPerson = _people[SourcePerson.ID];
+        if (!_people.TryGetValue(SourcePerson.ID, out mPerson))
+          throw new InvalidOperationException("No merge record exists for the source person.");
         while (SourcePerson.GetParents().Count > 0)
         {
           IRelationship hostRel = SourcePerson.GetParents()[0];
@@ -1214,7 +1219,7 @@ namespace FTM.Research
                   if (ftmFact.Place != null && ftmFact.Place.ReferenceCount == 1)
                     oldPlace = ftmFact.Place;
                   if (oldPlace != null)
-                    _dbMerge.DbPlaceManager.RemoveObject(oldPlace);
+                    _dbOutput.DbPlaceManager.RemoveObject(oldPlace);
                   ftmRelationship.Remove(ftmFact);
                   oldFact = null;
                   break;
@@ -1261,6 +1266,7 @@ namespace FTM.Research
       bool changedFact = false;
       foreach (MergeFact mFact in mPerson.facts)
       {
+        changedFact = false;
         try
         {
           FactData factData = new FactData(mFact.fact);
@@ -1617,6 +1623,7 @@ namespace FTM.Research
       {
         dbRepository = _dbOutput.DbRepositoryManager.CreateRepository();
         dbRepository.Address = mergeDbRepository.Address;
+        dbRepository.Contact = mergeDbRepository.Contact;
         dbRepository.Email = mergeDbRepository.Email;
         dbRepository.Name = mergeDbRepository.Name;
         dbRepository.Phone = mergeDbRepository.Phone;
@@ -1932,6 +1939,7 @@ namespace FTM.Research
             FTM.Data.DB.IDbNote toNote = _dbOutput.DbNoteManager.CreateNote(mergeDbMediaFileNote);
             toNote.Text = mergeDbMediaFileNote.Text;
             toNote.LinkedDataObject = dbMediaFile;
+            toNote.Save();
           }
           newID = dbMediaFile.ID;
           mergeMediaFilesProcessed.Add(mergeDbMediaFile.ID, newID);
@@ -2034,7 +2042,7 @@ namespace FTM.Research
               }
               ftmMasterSource = masterSources.Find(m => 
                 {
-                  if (c.PID.IsValid)
+                  if (c.Master.PID.IsValid)
                     return m.PID == c.Master.PID;
                   return m.Title == c.Master.Title;
                 });
@@ -2369,6 +2377,7 @@ namespace FTM.Research
             if (mPerson.FTMPerson != null)
             {
               primary = ReadDbPerson((int)mPerson.FTMPerson.ID);
+              primID = (int)mPerson.FTMPerson.ID;
             }
             else
             {
@@ -2383,6 +2392,7 @@ namespace FTM.Research
             if (mPerson.FTMPerson != null)
             {
               secondary = ReadDbPerson((int)mPerson.FTMPerson.ID);
+              secID = (int)mPerson.FTMPerson.ID;
             }
             else
             {

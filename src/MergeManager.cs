@@ -274,6 +274,7 @@ namespace FTM.Research
 		{
 			IPlace result = null;
 			PlaceID placeID = default;
+			_placeCacheThread.Join();
 			if (_placeLookup.TryGetValue(name.ToString().ToLower(), out placeID))
 			{
 				return _dbManagerRead.Places.Get(placeID);
@@ -1125,7 +1126,7 @@ namespace FTM.Research
 								// relationship. Otherwise, if they share a merged child, the host
 								// relationship is completed. Example: host (P, none) with child C
 								// and merge (P, S) with child C sets the host's Person2ID to S's
-								// output ID. In that branch dbRelationship stays null.
+								// output ID, saves it and uses it as dbRelationship.
 								if (hostSecondaryId == 0)
 								{
 									if (secondaryId == 0)
@@ -1146,6 +1147,8 @@ namespace FTM.Research
 												{
 													found = true;
 													hostRelationship.Person2ID = secondary.ID;
+													hostRelationship.Save();
+													dbRelationship = hostRelationship;
 													break;
 												}
 											}
@@ -1173,6 +1176,8 @@ namespace FTM.Research
 											{
 												found = true;
 												hostRelationship.Person1ID = primary.ID;
+												hostRelationship.Save();
+												dbRelationship = hostRelationship;
 												break;
 											}
 										}
@@ -1211,6 +1216,7 @@ namespace FTM.Research
 						}
 						else if (dbRelationship != null)
 						{
+							relationshipLookup[dbMrgRelationship.ID] = dbRelationship.ID;
 							var facts = dbRelationship.Facts;
 							if (facts == null || facts.Count == 0)
 							{
@@ -1871,7 +1877,7 @@ namespace FTM.Research
 									}
 									if (dbPlace != null)
 									{
-										((IDbManagersProvider) _dbMerge).DbPlaceManager.RemoveObject(dbPlace);
+										((IDbManagersProvider) _dbOutput).DbPlaceManager.RemoveObject(dbPlace);
 									}
 									dbRelationship.Remove(dbPFact);
 									targetFact = null;
@@ -1946,6 +1952,7 @@ namespace FTM.Research
 			{
 				try
 				{
+					nameChanged = false;
 					var factData = new FactData(mPersonFact.fact);
 					factData.ID = (FactID) 0;
 					if ((int) factData.Type.ID >= 1000)
@@ -2173,6 +2180,7 @@ namespace FTM.Research
 			var mergeFacts = ((IDbManagersProvider) _dbMerge).DbPersonManager.Get((int) mPerson.MrgPerson.ID).Facts;
 			var ftmFacts = new List<IDbFact>(dbFPerson.Facts);
 			IDbFact sexFact = null;
+			var copiedMergeFactIds = new HashSet<int>();
 			foreach (var mPersonFact in mPerson.facts)
 			{
 				var mergeFlag = MergeFact.GetMergeAction(mPersonFact.flag);
@@ -2226,7 +2234,7 @@ namespace FTM.Research
 								{
 									matchingFact = dbfactTempMerge;
 								}
-								if ((FactID) mergeFact.ID != mPersonFact.fact.ID && mergeFlag != MergeFlag.Discard)
+								if ((FactID) mergeFact.ID != mPersonFact.fact.ID && mergeFlag != MergeFlag.Discard && dbfactTempMerge == null && !mPerson.facts.Exists(f => f.fact.ID == (FactID) mergeFact.ID) && copiedMergeFactIds.Add(mergeFact.ID))
 								{
 									var newFact = CreateNewDbFact(dbFPerson, thFact.Place, mergeFact, (FactTypeID) factTypeId);
 									MergeDbAttachments(mergeFact, newFact, mPersonFact.flag);
@@ -2296,7 +2304,7 @@ namespace FTM.Research
 								{
 									AttachNotes(hostPreferredFact, targetFact, _dbRead);
 								}
-								if ((mPersonFact.flag & MergeFlag.KeepMedia) != 0)
+								if ((mPersonFact.flag & MergeFlag.KeepMedia) != 0 && hostPreferredFact != null)
 								{
 									foreach (IDbMediaFile dbMediaFile in hostPreferredFact.MediaFiles)
 									{
@@ -2449,6 +2457,7 @@ namespace FTM.Research
 			{
 				iDbRepository = ((IDbManagersProvider) _dbOutput).DbRepositoryManager.CreateRepository(mergeDbRepository.Name);
 				iDbRepository.Address = mergeDbRepository.Address;
+				iDbRepository.Contact = mergeDbRepository.Contact;
 				iDbRepository.Email = mergeDbRepository.Email;
 				iDbRepository.Name = mergeDbRepository.Name;
 				iDbRepository.Phone = mergeDbRepository.Phone;
@@ -2824,7 +2833,7 @@ namespace FTM.Research
 								}
 								iMasterSource = _masterSources.Find(delegate(IMasterSource ms)
 								{
-									if (iCitation.PID.IsValid)
+									if (iCitation.Master.PID.IsValid)
 									{
 										return ms.PID == iCitation.Master.PID;
 									}
@@ -3200,6 +3209,7 @@ namespace FTM.Research
 						if (primaryResult.FTMPerson != null)
 						{
 							primary = ReadDbPerson((int) primaryResult.FTMPerson.ID);
+							primaryId = (int) primaryResult.FTMPerson.ID;
 						}
 						else
 						{
@@ -3214,6 +3224,7 @@ namespace FTM.Research
 						if (secondaryResult.FTMPerson != null)
 						{
 							secondary = ReadDbPerson((int) secondaryResult.FTMPerson.ID);
+							secondaryId = (int) secondaryResult.FTMPerson.ID;
 						}
 						else
 						{
@@ -3221,9 +3232,9 @@ namespace FTM.Research
 							secondary = secondaryId > 0 ? ReadDbPerson(secondaryId) : null;
 						}
 					}
-					// primaryId and secondaryId are set only when a parent came through
-					// dictMergeIDtoNewID, and a value of 0 accepts any host relationship on that
-					// side. Example: primaryId 10 and secondaryId 0 against a host parent
+					// primaryId and secondaryId are the output IDs of the parents, and a value of 0
+					// (no parent on that side) accepts any host relationship on that side.
+					// Example: primaryId 10 and secondaryId 0 against a host parent
 					// relationship (10, 22) sets parentsFound.
 					var parentsFound = false;
 					var primaryMatches = false;
@@ -3234,6 +3245,7 @@ namespace FTM.Research
 					}
 					foreach (var dbRelationship in hostParentRelationships)
 					{
+						primaryMatches = false;
 						if (dbRelationship.Person1ID <= 0 && dbRelationship.Person2ID <= 0)
 						{
 							continue;
@@ -3246,7 +3258,7 @@ namespace FTM.Research
 						{
 							continue;
 						}
-						parentsFound = primaryMatches;
+						parentsFound = parentsFound || primaryMatches;
 					}
 					if (!parentsFound)
 					{

@@ -202,7 +202,7 @@ namespace FTM.Research
             var range = mergepeople.Count;
             progressDlg2.BottomSetRange(0, range);
 
-            IPerson tempPerson = PeopleToMatch[0];
+            IPerson tempPerson = PeopleToMatch.FirstOrDefault();
 
             var factors = new Dictionary<int, IPerson>();
             for (int i = 0; i < mergepeople.Count; i++)
@@ -227,7 +227,7 @@ namespace FTM.Research
             range = PeopleToMatch.Count;
             progressDlg2.BottomSetRange(0, PeopleToMatch.Count);
             progressStep = 0;
-            var gender1 = _ftmDBManager.People.Get(mergepeopleIDs[0]).Sex;
+            var gender1 = mergepeopleIDs.Count > 0 ? _ftmDBManager.People.Get(mergepeopleIDs[0]).Sex : Sex.Other;
 
             if (_matchPeopleInSameFile)               // compare the people of a single file against itself
             {

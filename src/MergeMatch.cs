@@ -283,7 +283,7 @@ namespace FTM.Research
 
             // Sex of the first sorted row; the engine caches are cleared whenever the outer
             // person's sex moves to a new run.
-            var currentGender = cache[sdb[0].Item1].PersonSex;
+            var currentGender = sdb.Count > 0 ? cache[sdb[0].Item1].PersonSex : Sex.Unknown;
             if (_matchPeopleInSameFile)
             {
                 var visited = new List<long>(capacity);

@@ -21,6 +21,8 @@ namespace FTM.Research
         private readonly IList<string> _exceptions;
         private readonly bool _dbMergeIsInTemp;
         private MergeMediaFileOriginalManager _mediaFileOriginalManager;
+        private IFtmDatabaseNext _dbFrom;
+        private readonly Dictionary<string, IDbTag> _tagsByName = new Dictionary<string, IDbTag>();
         private readonly Dictionary<int, int> _mergeMediaFilesProcessed = new Dictionary<int, int>();
         private readonly Lazy<IList<IDbMediaFile>> _dbMediaFiles;
         private readonly Lazy<IDictionary<int, IDbTag>> _dbTags;
@@ -53,6 +55,7 @@ namespace FTM.Research
 
                 _mediaFileOriginalManager =
                     new MergeMediaFileOriginalManager(dbFrom, _dbOutput, _exceptions);
+                _dbFrom = dbFrom;
                 try
                 {
                     CreateMediaDirectory(_dbRead.MediaDirectory);
@@ -67,6 +70,7 @@ namespace FTM.Research
                 finally
                 {
                     _mediaFileOriginalManager = null;
+                    _dbFrom = null;
                 }
 
                 if (UpdateProfilePhoto(fromObject, toObject))
@@ -328,17 +332,32 @@ namespace FTM.Research
 
         private void ProcessMediaTags(IDbDataObject mergeDbMediaFile, IDbDataObject dbMedia)
         {
-            var mergeDbTags = _dbMerge.DbTagManager.GetTags(mergeDbMediaFile);
+            var dbFrom = _dbFrom ?? _dbMerge;
+            var mergeDbTags = dbFrom.DbTagManager.GetTags(mergeDbMediaFile);
             if (mergeDbTags == null || mergeDbTags.Count == 0) return;
 
             foreach (var mergeDbTag in mergeDbTags)
             {
-                if (!_dbTags.Value.TryGetValue(mergeDbTag.ID, out var dbTag)) continue;
+                var dbTag = dbFrom == _dbMerge
+                    ? (_dbTags.Value.TryGetValue(mergeDbTag.ID, out var mappedTag) ? mappedTag : null)
+                    : GetOrCreateTagByName(mergeDbTag.Name);
+                if (dbTag == null) continue;
 
                 AttachMediaTag(dbMedia, dbTag);
             }
 
             dbMedia.Save();
+        }
+
+        private IDbTag GetOrCreateTagByName(string name)
+        {
+            if (_tagsByName.TryGetValue(name, out var dbTag)) return dbTag;
+
+            dbTag = _dbTags.Value.Values.FirstOrDefault(tag => tag.Name == name)
+                ?? _dbRead.DbTagManager.GetAllTags(NextDbMediaFileMetaData.Table.LinkTableID).FirstOrDefault(tag => tag.Name == name)
+                ?? _dbOutput.DbTagManager.CreateTag(0, name, false, null, false, NextDbMediaFileMetaData.Table.LinkTableID);
+            _tagsByName.Add(name, dbTag);
+            return dbTag;
         }
 
         private void AttachMediaTag(IDbDataObject dbMedia, IDbTag dbTag)

@@ -321,29 +321,29 @@ namespace FTM.Research
 			// resize raised then finds the buttons null.
 			if (childNode != null)
 			{
-				childNode.Location = new Point(this.Location.X + 2, this.Location.Y + 10);
+				childNode.Location = new Point(2, 10);
 				childNode.Size = new Size((int)((this.Width - 17) / 3) - (FindButtonWidth / 3), 19);
 			}
 			if (selectedPersonNode != null)
 			{
 				// Later positions read the child's and person's new bounds, so these assignments
 				// must stay in this order.
-				selectedPersonNode.Location = new Point(childNode.Right + 5, this.Location.Y + 10);
+				selectedPersonNode.Location = new Point(childNode.Right + 5, 10);
 				selectedPersonNode.Size = new Size((int)((this.Width - 17) / 3) - (FindButtonWidth / 3), 19);
 			}
 			if (spouseNode != null)
 			{
-				spouseNode.Location = new Point(childNode.Right + 15, this.Location.Y + 29);
+				spouseNode.Location = new Point(childNode.Right + 15, 29);
 				spouseNode.Size = new Size((int)((this.Width - 17) / 3) - 21 - (FindButtonWidth / 3), 18);
 			}
 			if (parent1Node != null)
 			{
-				parent1Node.Location = new Point(selectedPersonNode.Right + 7, this.Location.Y + 2);
+				parent1Node.Location = new Point(selectedPersonNode.Right + 7, 2);
 				parent1Node.Size = new Size((int)((this.Width - 17) / 3) - (FindButtonWidth / 3), 19);
 			}
 			if (parent2Node != null)
 			{
-				parent2Node.Location = new Point(selectedPersonNode.Right + 7, this.Location.Y + 24);
+				parent2Node.Location = new Point(selectedPersonNode.Right + 7, 24);
 				parent2Node.Size = new Size((int)((this.Width - 17) / 3) - (FindButtonWidth / 3), 19);
 			}
 
@@ -397,6 +397,7 @@ namespace FTM.Research
 			g.DrawLine(p, p1.X + 5, p1.Y, p1.X + 5, p3.Y);
 			g.DrawLine(p, p1.X + 5, p2.Y, p2.X, p2.Y);
 			g.DrawLine(p, p1.X + 5, p3.Y, p3.X, p3.Y);
+			p.Dispose();
 		}
 
 		/// <summary>
@@ -707,7 +708,7 @@ namespace FTM.Research
 
 				foreach (IChild c in childrens)
 				{
-					if (c.Person.ID != _child.ID)
+					if (_child == null || c.Person.ID != _child.ID)
 					{
 						tsi = new System.Windows.Forms.ToolStripMenuItem();
 						tsi.Text = c.Person.Name.ToString();

@@ -143,9 +143,9 @@ namespace FTM.Research
 
         void _matcher_MatchTickEvent()
         {
-            if (progressDlg != null)
+            if (progressDlg2 != null)
             {
-                if (mpValue == 4)
+                if (mpValue == 4 && progressDlg != null)
                 {
                     progressDlg.RestartEstimatedTime();
                 }
@@ -354,6 +354,10 @@ namespace FTM.Research
             _mergeManager.PerformMerge(this._mergeDataService, ((DataManager)_ftmDataService).NextDB);
             result = true;
           }
+          catch (Exception ex)
+          {
+            Debug.WriteLine(ex);
+          }
           finally
           {
             WeakEventManagerHelper.DisableCleanup(prevState);
@@ -475,8 +479,10 @@ namespace FTM.Research
                 {
                   var h = _ftmDataService.Facts.Get((FactID) hostFact.ID);
                   var m = _mergeDataService.Facts.Get((FactID) f.ID);
+                  bool factConflicts;
                   fc_MergeFact.flag = MergeFact.SetMergeFlag(
-                    m, h, useSource, out conflicts);
+                    m, h, useSource, out factConflicts);
+                  if (factConflicts) conflicts = true;
                 }
                 else
                 {

@@ -2,7 +2,7 @@
 
 namespace FTM.Research
 {
-    public class ModuleComponent : System.ComponentModel.Component
+    public partial class ModuleComponent : System.ComponentModel.Component
     {
         /// <summary> 
         /// Required designer variable.

@@ -508,14 +508,16 @@ namespace FTM.Research
 								messages.AppendLine(String.Format(GlobalStrings.FailedToOpenFile, dialog.FileName) +
 									"\r\n\r\nEarlier file versions must be opened and converted to the new format" +
 									" before they can be merged.");
-								dbProvider.Close();
+								if (dbProvider != null)
+									dbProvider.Close();
 							}
 							catch (Exception x)
 							{
 								Cursor.Current = Cursors.Arrow;
 								messages.AppendLine(String.Format(GlobalStrings.FailedToOpenFile, dialog.FileName) + "\r\n\r\n" +
 									x.Message + "\r\nEarlier file versions must be opened and converted to the new format before they can be merged.");
-								dbProvider.Close();
+								if (dbProvider != null)
+									dbProvider.Close();
 							}
 						}
 
@@ -662,14 +664,16 @@ namespace FTM.Research
 								messages.AppendLine(String.Format(GlobalStrings.FailedToOpenFile, fileDlg.FileName) +
 									"\r\n\r\nEarlier file versions must be opened and converted to the new format" +
 									" before they can be merged.");
-								dbProvider.Close();
+								if (dbProvider != null)
+									dbProvider.Close();
 							}
 							catch (Exception x)
 							{
 								Cursor.Current = Cursors.Arrow;
 								messages.AppendLine(String.Format(GlobalStrings.FailedToOpenFile, fileDlg.FileName) + "\r\n\r\n" +
 									x.Message + "\r\nEarlier file versions must be opened and converted to the new format before they can be merged.");
-								dbProvider.Close();
+								if (dbProvider != null)
+									dbProvider.Close();
 							}
 						}
 
@@ -692,6 +696,8 @@ namespace FTM.Research
 								MessageBox.Show(GlobalStrings.FileAccessError + ": " + fileDlg.FileName + "\r\n\r\n" +
 									ex.Message, GlobalStrings.ErrorCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
 								fileAccessError = true;
+								((DataManager)mergeData).NextDB.Storage.Close();
+								((DataManager)mergeData).NextDB.Close();
 							}
 
 							if (!fileAccessError)
@@ -811,14 +817,16 @@ namespace FTM.Research
 					messages.AppendLine(String.Format(GlobalStrings.FailedToOpenFile, e.Data) +
 						"\r\n\r\nEarlier file versions must be opened and converted to the new format" +
 						" before they can be merged.");
-					dbProvider.Close();
+					if (dbProvider != null)
+						dbProvider.Close();
 				}
 				catch (Exception x)
 				{
 					Cursor.Current = Cursors.Arrow;
 					messages.AppendLine(String.Format(GlobalStrings.FailedToOpenFile, e.Data) + "\r\n\r\n" +
 						x.Message + "\r\nEarlier file versions must be opened and converted to the new format before they can be merged.");
-					dbProvider.Close();
+					if (dbProvider != null)
+						dbProvider.Close();
 				}
 			}
 

@@ -344,6 +344,8 @@ namespace FTM.Research
             // Held true across the provider refresh and the hint fetch, and reset at the end of
             // the method.
             SuppressTemplate = true;
+            try
+            {
             
             // ensure the correct provider gets chosen later on
             await UpdateSearchProviders();
@@ -384,7 +386,15 @@ namespace FTM.Research
                 }
             }
 
-            SuppressTemplate = false;
+            }
+            catch (Exception ex)
+            {
+                Trace.TraceError(ex.ToString());
+            }
+            finally
+            {
+                SuppressTemplate = false;
+            }
             InstrumentationTracer.TraceEvent(TraceEventType.Information, (int)EditTypes.Search, "WebSearch.ViewHints", null);
         }
 
@@ -869,7 +879,7 @@ namespace FTM.Research
                                     string.Format(GlobalStrings.FailedToOpenFile, dlg.FileName) +
                                     "\r\n\r\n" +
                                     "Earlier file versions must be opened and converted to the new format before they can be merged.");
-                                ftmDatabase.Close();
+                                ftmDatabase?.Close();
                             }
                             catch (Exception ex)
                             {
@@ -879,7 +889,7 @@ namespace FTM.Research
                                     "\r\n\r\n" +
                                     ex.Message + "\r\n" +
                                     "Earlier file versions must be opened and converted to the new format before they can be merged.");
-                                ftmDatabase.Close();
+                                ftmDatabase?.Close();
                             }
 
                         }
@@ -1058,7 +1068,7 @@ namespace FTM.Research
                                     string.Format(GlobalStrings.FailedToOpenFile, dlg.FileName) +
                                     "\r\n\r\n" +
                                     "Earlier file versions must be opened and converted to the new format before they can be merged.");
-                                ftmDatabase.Close();
+                                ftmDatabase?.Close();
                             }
                             catch (Exception ex)
                             {
@@ -1068,7 +1078,7 @@ namespace FTM.Research
                                     "\r\n\r\n" +
                                     ex.Message + "\r\n" +
                                     "Earlier file versions must be opened and converted to the new format before they can be merged.");
-                                ftmDatabase.Close();
+                                ftmDatabase?.Close();
                             }
                         }
 
@@ -1123,6 +1133,12 @@ namespace FTM.Research
                                     // restore read/write attributes
                                     try { File.SetAttributes(dlg.FileName, origFileAttributes); } catch (Exception) { }
                                 }
+                            }
+                            else
+                            {
+                                (dataService as DataManager).NextDB.Storage.Close();
+                                (dataService as DataManager).NextDB.Close();
+                                dataService = null;
                             }
                         }
                         else if (!String.IsNullOrEmpty(sbError.ToString().Trim()))
@@ -1231,7 +1247,7 @@ namespace FTM.Research
                     string.Format(GlobalStrings.FailedToOpenFile, e.Data) +
                     "\r\n\r\n" +
                     "Earlier file versions must be opened and converted to the new format before they can be merged.");
-                ftmDatabase.Close();
+                ftmDatabase?.Close();
             }
             catch (Exception ex)
             {
@@ -1241,7 +1257,7 @@ namespace FTM.Research
                     "\r\n\r\n" +
                     ex.Message + "\r\n" +
                     "Earlier file versions must be opened and converted to the new format before they can be merged.");
-                ftmDatabase.Close();
+                ftmDatabase?.Close();
             }
 
             if (dataService != null)

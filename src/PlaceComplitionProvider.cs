@@ -192,7 +192,15 @@ namespace FTM.Research
                 try
                 {
                     if (_findPlaces != null)
-                        await _findPlaces;
+                    {
+                        try
+                        {
+                            await _findPlaces;
+                        }
+                        catch (Exception)
+                        {
+                        }
+                    }
                     if (!cancellationTokenSource.IsCancellationRequested)
                     {
                         List<string> placeNameList =
@@ -262,6 +270,10 @@ namespace FTM.Research
             }
             else if (IncludePlacesInFile)
             {
+                _findPlacesTaskCancelSource?.Cancel();
+                _completionPrefix = null;
+                _placenameList = null;
+                _placenameFindList = null;
                 UpdatePlaceCompletionList(findStringFormated,
                     uncompletedString, completion);
             }

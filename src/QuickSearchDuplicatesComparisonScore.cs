@@ -170,10 +170,10 @@ namespace FTM.Research
             int score = 0;
             IDate date1 = fact1 == null ? null : fact1.Date;
             IDate date2 = fact2 == null ? null : fact2.Date;
-            // A missing fact or date turns every part into 0, but a present date with a null Year
-            // keeps null, which compares unequal to 0.
-            int? year1 = date1 == null ? 0 : date1.Year;
-            int? year2 = date2 == null ? 0 : date2.Year;
+            // A missing fact or date turns every part into 0, and a present date with a null Year
+            // gets a year of 0.
+            int? year1 = date1 == null ? 0 : (date1.Year ?? 0);
+            int? year2 = date2 == null ? 0 : (date2.Year ?? 0);
             int? month1 = date1 == null ? 0 : date1.Month;
             int? month2 = date2 == null ? 0 : date2.Month;
             int? day1 = date1 == null ? 0 : date1.Day;

@@ -399,7 +399,21 @@ namespace FTM.Research
       // starts over from a blank record.
       _isShow = e.Data.Item2 && !(bool)WorkItem.State["ScreenScrapeEnabled"];
       if (_isShow)
+      {
         _record = CreateBlankRecord();
+
+        if (_notesView != null)
+          _notesView.Record = _record;
+
+        if (_factsView != null)
+        {
+          _factsView.Record = _record;
+          _factsView.LoadRecord();
+        }
+
+        if (_mediaView != null)
+          _mediaView.Record = _record;
+      }
     }
 
     /// <summary>
@@ -915,9 +929,10 @@ namespace FTM.Research
           _countCts?.Cancel();
           _countCts?.Dispose();
           _countCts = new CancellationTokenSource();
+          var token = _countCts.Token;
           try
           {
-            c = await Task.Run(() => dm.NextDB.DbMediaFileManager.GetCountOfAllMediaLinkedToObject(dbPerson, _countCts.Token));
+            c = await Task.Run(() => dm.NextDB.DbMediaFileManager.GetCountOfAllMediaLinkedToObject(dbPerson, token));
             _lastMediaCount.ID = (PersonID)dbPerson.ID;
             _lastMediaCount.Count = c;
             _isDirtyCount = false;

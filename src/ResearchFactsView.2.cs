@@ -353,7 +353,7 @@ namespace FTM.Research
 
             try
             {
-                foreach (var disposable in tlpProjectPersonData.Controls)
+                foreach (var disposable in tlpProjectPersonData.Controls.Cast<Control>().ToList())
                 {
                     var d = disposable as IDisposable;
                     d?.Dispose();
@@ -594,7 +594,7 @@ namespace FTM.Research
             }
 
             // turn off edit button click events in our facts before we kill the facts.
-            foreach (var disposable in tlpScrapedData.Controls)
+            foreach (var disposable in tlpScrapedData.Controls.Cast<Control>().ToList())
             {
                 var fact = disposable as SingleFact;
                 fact.EditButtonClickedEvent -= fact_EditButtonClickedEvent;
@@ -677,6 +677,12 @@ namespace FTM.Research
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                popup?.Dispose();
+                wbVeiled?.Dispose();
+                scrapeInstructions?.Dispose();
             }
             base.Dispose(disposing);
         }

@@ -461,7 +461,7 @@ namespace FTM.Research
             {
                 // Old rows are disposed before Clear, because Clear takes controls out of the
                 // table but does not dispose them.
-                foreach (var c in this.tlpProjectPersonData.Controls)
+                foreach (var c in this.tlpProjectPersonData.Controls.Cast<Control>().ToList())
                 {
                     (c as IDisposable)?.Dispose();
                 }
@@ -822,7 +822,7 @@ namespace FTM.Research
                 ctlWait.SendToBack();
             }
 
-            foreach (var c in tlpScrapedData.Controls)
+            foreach (var c in tlpScrapedData.Controls.Cast<Control>().ToList())
             {
                 SingleFact fact = c as SingleFact;
                 fact.EditButtonClickedEvent -= this.fact_EditButtonClickedEvent;
@@ -928,14 +928,20 @@ namespace FTM.Research
         private System.Windows.Forms.Label lblCopyrightWarning;
 
         /// <summary>
-        /// Only designer components are disposed here; popups, the hidden-page browser and the
-        /// merge control are not in components.
+        /// Designer components are disposed here, and so are the popup, the hidden-page browser
+        /// and the instructions control, which are not in components.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                DestroyPopup();
+                wbVeiled?.Dispose();
+                scrapeInstructions?.Dispose();
             }
             base.Dispose(disposing);
         }

@@ -346,6 +346,7 @@ namespace FTM.Research
         public void HandleFactTypeDeleted(object sender, FTM.Shared.EventArgs<IFactType> e)
         {
             View.UpdateFocusPerson(_person);
+            if (_record != null && _record.FocusPerson != null)
             foreach(var f in _record.FocusPerson.Facts.FindAll(e.Data.ID))
             {
                 _record.FocusPerson.Facts.Delete(f);
@@ -454,7 +455,7 @@ namespace FTM.Research
                             infoBits |= FactTypeInfo.Text;
 
                         // bug 1565 Use detail instead of type description as fact description for scraped names
-                        fd1 = new FactData(new FactTypeData( GetFactType(dialog._fact.ID) ));
+                        fd1 = new FactData(new FactTypeData( GetFactType(dialog._fact.ID) )) { Date = fd1.Date, Place = fd1.Place };
                         fd1.Text = new TaldaTor.Shared.Text(fact.Text);
                     }
                     _dbManager.FactTypes.Get(fd1.Type.ID).Info |= infoBits;

@@ -596,7 +596,10 @@ namespace FTM.Research
                             todos |= FactTypeInfo.Text;
                         }
 
+                        var oldFt = ft;
                         ft = new FactData(new FactTypeData(GetFactType(addFact._fact.ID)));
+                        ft.Date = oldFt.Date;
+                        ft.Place = oldFt.Place;
                         ft.Text = new Text(fact.Text);
                     }
 
@@ -792,7 +795,7 @@ namespace FTM.Research
                     // opposite to the focus person, placed in a new clan under role "E", and the
                     // fact is attached to that clan. Example: a focus person whose Sex is not Male
                     // gets a Male partner. Needs _person.
-                    var ev = _record.People.Create(new PersonData() { ID = new Guid() });
+                    var ev = _record.People.Create(new PersonData() { ID = Guid.NewGuid() });
                     ev.Sex = _person.Sex != Sex.Male ? Sex.Male : Sex.Female;
                     var newClan = _record.AddClan();
                     newClan.AddMember(new ClanMember("E", ev.ID));

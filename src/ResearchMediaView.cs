@@ -335,6 +335,8 @@ namespace FTM.Research
                 ScrapeInstructionsVisible = true;
             }
             _presenter.RemoveImage(thumb.MediaData.ID);
+            thumb.removeThumbEvent -= thumb_removeThumbEvent;
+            BeginInvoke(new Action(thumb.Dispose));
         }
 
         /// <summary>
@@ -355,12 +357,14 @@ namespace FTM.Research
         {
             // SourceControl is the control the menu was opened over.
             ImageThumbnail thumb = contextMenuStrip1.SourceControl as ImageThumbnail;
-            RenameFileDialog rename = new RenameFileDialog(thumb.MediaData.Filename);
-            if (rename.ShowDialog(ParentForm) == DialogResult.OK)
+            using (RenameFileDialog rename = new RenameFileDialog(thumb.MediaData.Filename))
             {
-                // Only the Filename in this thumbnail's MediaData changes. The presenter is not
-                // told here.
-                thumb.MediaData.Filename = rename.FileName;
+                if (rename.ShowDialog(ParentForm) == DialogResult.OK)
+                {
+                    // Only the Filename in this thumbnail's MediaData changes. The presenter is not
+                    // told here.
+                    thumb.MediaData.Filename = rename.FileName;
+                }
             }
         }
 

@@ -45,9 +45,9 @@ namespace FTM.Research
 #region user interface event handlers
 
         /// <summary>
-        /// Starter edition always gets its own help. Otherwise, the help buddy's navigator and
-        /// keyword registered with helpProvider choose the topic, and this control is used when no
-        /// buddy is set.
+        /// Starter edition always gets its own help. Otherwise, this control's navigator and
+        /// keyword registered with helpProvider choose the topic, shown for the help buddy, and
+        /// this control is used when no buddy is set.
         /// </summary>
         private void ScrapeInstructions_Click(object sender, EventArgs e)
         {
@@ -56,7 +56,7 @@ namespace FTM.Research
             else
             {
                 Control ctrlHelpBuddy = (this._helpControl == null ? this : this._helpControl);
-                Help.ShowHelp(ctrlHelpBuddy, helpProvider.HelpNamespace, helpProvider.GetHelpNavigator(ctrlHelpBuddy), helpProvider.GetHelpKeyword(ctrlHelpBuddy));
+                Help.ShowHelp(ctrlHelpBuddy, helpProvider.HelpNamespace, helpProvider.GetHelpNavigator(this), helpProvider.GetHelpKeyword(this));
             }
         }
 

@@ -170,6 +170,7 @@ namespace FTM.Research
             // Drops empty tab-separated pieces and joins the rest with single spaces; for example
             // "John\t\tSmith\t" becomes "John Smith".
             string dateIndicatedText = string.Join(" ", _scrapedFact.Text.Split(new char[]{'\t'}).Where(b=> b.Length > 0));
+            bool nameCancelled = false;
             // The branch is picked by the clicked item's display text, so a top-level name entry
             // reaches this branch only when its label equals GlobalStrings.Name.
             if (dropDownItem.Text == GlobalStrings.Name)
@@ -190,6 +191,10 @@ namespace FTM.Research
                     if (pneVM.Result != System.Windows.Forms.DialogResult.Cancel) {
                         persName = pneVM.PersonName;
                         _nameFixes = pneVM.Fixes;
+                    }
+                    else
+                    {
+                        nameCancelled = true;
                     }
                 }
                 else
@@ -256,7 +261,7 @@ namespace FTM.Research
                 Visible = false;
                 return;
             }
-            if (dropDownItem.Tag != null)
+            if (dropDownItem.Tag != null && !nameCancelled)
             {
                 // The form's Tag reports which menu entry was chosen, next to ResultFact.
                 this.Tag = dropDownItem.Tag;

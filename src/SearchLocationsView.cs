@@ -268,7 +268,7 @@ namespace FTM.Research
         {
             Rectangle rItem = e.Bounds;
             rItem.Width -= SystemInformation.VerticalScrollBarWidth;
-            rItem.X += rItem.X + 5;
+            rItem.X += 5;
 
             listView1.FillRectangle(e.Graphics, rItem, e.BackColor);
             listView1.DrawText(e.Graphics, rItem, e.ForeColor, e.Item.Text);

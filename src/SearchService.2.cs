@@ -211,13 +211,14 @@ namespace FTM.Research
                 if (success)
                 {
                     providers = Translator.Translate<ResearchBusinessEntities.SearchProvider[]>(returnValue);
-                    _providers = new Dictionary<int, ResearchBusinessEntities.SearchProvider>();
+                    var providerTable = new Dictionary<int, ResearchBusinessEntities.SearchProvider>();
                     foreach (ResearchBusinessEntities.SearchProvider provider in providers)
                     {
                         // Dictionary.Add throws on a repeated key, so the provider IDs in one
                         // response must be distinct.
-                        _providers.Add(provider.ID, provider);
+                        providerTable.Add(provider.ID, provider);
                     }
+                    _providers = providerTable;
                 }
                 callback(success, providers);
             });
@@ -241,11 +242,12 @@ namespace FTM.Research
                         if (success)
                         {
                             providers = Translator.Translate<ResearchBusinessEntities.SearchProvider[]>(returnValue);
-                            _providers = new Dictionary<int, ResearchBusinessEntities.SearchProvider>();
+                            var providerTable = new Dictionary<int, ResearchBusinessEntities.SearchProvider>();
                             foreach (ResearchBusinessEntities.SearchProvider provider in providers)
                             {
-                                _providers.Add(provider.ID, provider);
+                                providerTable.Add(provider.ID, provider);
                             }
+                            _providers = providerTable;
                         }
                         providersResult = new Tuple<bool, SearchProvider[]>(success, providers);
                         taskCompletion.TrySetResult(providersResult);
@@ -801,6 +803,12 @@ namespace FTM.Research
                             _hintTaskCompletion.TrySetResult(hintResult);
                         });
                     }
+                    // A call that ended without answering and without a pending fetch never calls
+                    // back, so the task completes with a null result as in the catch below.
+                    if (!_hintTaskCompletion.Task.IsCompleted && !IsHintPending(providerId, personIn))
+                    {
+                        _hintTaskCompletion.TrySetResult(null);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -811,6 +819,29 @@ namespace FTM.Research
             });
 
             return _hintTaskCompletion.Task;
+        }
+
+        /// <summary>
+        /// True when a fetch for this provider and person is waiting in the matching pending
+        /// table.
+        /// </summary>
+        private bool IsHintPending(int providerId, TaldaTor.Shared.Interfaces.IPerson person)
+        {
+            if (providerId == 1)
+            {
+                lock (_inProcess)
+                {
+                    return _inProcess.ContainsKey(GenerateHintKey(1, person));
+                }
+            }
+            if (providerId == 2)
+            {
+                lock (_inProcess2)
+                {
+                    return _inProcess2.ContainsKey(GenerateHintKey(2, person));
+                }
+            }
+            return false;
         }
 
         /// <summary>

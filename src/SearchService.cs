@@ -91,11 +91,12 @@ namespace FTM.Research
                     // A fresh dictionary is built rather than updated in place, so providers
                     // missing from the new list drop out. Two providers with the same ID would
                     // make Add throw ArgumentException.
-                    _providers = new Dictionary<int, BusinessEntities.SearchProvider>();
+                    var providers = new Dictionary<int, BusinessEntities.SearchProvider>();
                     foreach (var provider in businessEntities)
                     {
-                        _providers.Add(provider.ID, provider);
+                        providers.Add(provider.ID, provider);
                     }
+                    _providers = providers;
                 }
 
                 callback(success, businessEntities);
@@ -128,12 +129,14 @@ namespace FTM.Research
                         {
                             businessEntities = Translator.Translate<BusinessEntities.SearchProvider[]>(returnValue);
 
-                            _providers = new Dictionary<int, BusinessEntities.SearchProvider>();
+                            var providers = new Dictionary<int, BusinessEntities.SearchProvider>();
 
                             foreach (var provider in businessEntities)
                             {
-                                _providers.Add(provider.ID, provider);
+                                providers.Add(provider.ID, provider);
                             }
+
+                            _providers = providers;
                         }
 
                         // The callback's result is recorded here, before the task is completed, so

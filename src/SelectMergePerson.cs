@@ -144,7 +144,7 @@ namespace FTM.Research
             panel1.SuspendLayout();
             if (_currentMergeOption != MergePersonOption.Ignore && _currentMergeOption != MergePersonOption.Merge)
             {
-                panel1.Controls.Clear();
+                clearPanel();
             }
             PersonDisplay selectedPersonPD = null;
 
@@ -285,7 +285,7 @@ namespace FTM.Research
             }
         }
         /// <summary>
-        /// Under None, a Relationship instance sets NewRelationshipID and zeroes FTMRelationshipID,
+        /// Under New, a Relationship instance sets NewRelationshipID and zeroes FTMRelationshipID,
         /// and any other relationship does the reverse. Under Merge, the display's person becomes
         /// FTMPerson, and other options record nothing. Every other display is then unselected, so
         /// at most the clicked one stays selected.
@@ -294,7 +294,7 @@ namespace FTM.Research
         {
             switch (mergeOptions.SelectedOption)
             {
-                case MergePersonOption.None:
+                case MergePersonOption.New:
                     if (display.Relationship is Relationship)
                     {
                         _ftmRelationshipID = (RelationshipID)0;
@@ -330,6 +330,24 @@ namespace FTM.Research
             }
         }
 
+        private void clearPanel()
+        {
+            var removed = new List<Control>();
+            foreach (Control c in panel1.Controls)
+            {
+                removed.Add(c);
+            }
+            panel1.Controls.Clear();
+            foreach (var c in removed)
+            {
+                var pd = c as PersonDisplay;
+                if (pd == null || !_personDisplayCache.ContainsValue(pd))
+                {
+                    c.Dispose();
+                }
+            }
+        }
+
         private void mergeOptions_RadioButtonChangedEvent(object sender, EventArgs e)
         {
             switch (mergeOptions.SelectedOption)
@@ -341,7 +359,7 @@ namespace FTM.Research
                     break;
 
                 case MergePersonOption.New:
-                    panel1.Controls.Clear();
+                    clearPanel();
                     label9.Text = GlobalStrings.FamilyToAddPersonTo;
                     displayRelationships();
                     break;

@@ -179,7 +179,7 @@ namespace FTM.Research.Services
 
         public virtual void FlushHints()
         {
-            Cache.FlushHints();
+            Cache?.FlushHints();
         }
 
         protected virtual string GenerateHintKey(IPerson p)
@@ -389,12 +389,12 @@ namespace FTM.Research.Services
                     _dataService = null;
                 }
 
-                Cache.IsCacheReadyChanged -= CacheOnIsCacheReadyChanged;
+                if (Cache != null) Cache.IsCacheReadyChanged -= CacheOnIsCacheReadyChanged;
 
                 Cache?.Dispose();
                 Cache = null;
 
-                HintQueue.Dispose();
+                HintQueue?.Dispose();
                 HintQueue = null;
             }
         }

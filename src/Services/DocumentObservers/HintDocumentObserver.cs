@@ -320,6 +320,7 @@ class HintDocumentObserver : IDisposable
     {
         // Null unsubscribes from the current work item and subscribes to nothing.
         WorkItem = null;
+        OnFtmDatabaseClosed(this, EventArgs.Empty);
     }
 
     #endregion

@@ -166,6 +166,9 @@ namespace FTM.Research.Services {
 			if (restResult?.Item1 == true && response != null && response.StatusCode == System.Net.HttpStatusCode.OK && !string.IsNullOrWhiteSpace(response.Content)) {
 				try {
 					var feed = Convert(person.ID, response.Content);
+					if (feed == null) {
+						return ErrorWebResult();
+					}
 					return new WebResult {
 						HasError = false,
 						Response = JsonConvert.SerializeObject(response.Content),
@@ -256,7 +259,7 @@ namespace FTM.Research.Services {
                 FamilySearchSecurity.LoginChanged -= FamilySearchSecurityOnLoginChanged;
 
                 WorkItem = null;
-                _familySearchHistoryRecordHintProvider.Dispose();
+                _familySearchHistoryRecordHintProvider?.Dispose();
                 _familySearchHistoryRecordHintProvider = null;
             }
 

@@ -355,6 +355,10 @@ namespace FTM.Research.Services
         {
             var matched = otherPerson.Names?.Select(name => name?.NameForm).Any(nameForm =>
             {
+                if (nameForm == null)
+                {
+                    return false;
+                }
                 var otherName = nameForm.Parts.FirstOrDefault(p => p.Type == "http://gedcomx.org/Given")?.Value ?? string.Empty;
                 var otherSurname = nameForm.Parts.FirstOrDefault(p => p.Type == "http://gedcomx.org/Surname")?.Value ?? string.Empty;
                 return person.Name.GivenName == otherName && person.Name.FamilyName == otherSurname;
@@ -429,7 +433,7 @@ namespace FTM.Research.Services
             {
                 yield break;
             }
-            if (gedcomx.Persons.Count < 1)
+            if (gedcomx.Persons.Count < 1 || gedcomx.Relationships == null)
             {
                 yield break;
             }
@@ -725,7 +729,7 @@ namespace FTM.Research.Services
                 FamilySearchSecurity.LoginChanged -= FamilySearchSecurityOnLoginChanged;
                 WorkItem = null;
 
-                _familySearchHistoryRecordHintProvider.Dispose();
+                _familySearchHistoryRecordHintProvider?.Dispose();
                 _familySearchHistoryRecordHintProvider = null;
             }
 

@@ -77,7 +77,22 @@ namespace FTM.Research.Services
         internal Task<BaseHintProvider.WebResult> AddRequest(BaseHintProvider.HintWebRequest request)
         {
             var taskCompletionSource = new TaskCompletionSource<BaseHintProvider.WebResult>();
-            Task.Factory.StartNew(() => PlaceToQueue(request, taskCompletionSource), GetDisposingCancellationToken(), TaskCreationOptions.None, _inputTaskScheduler);
+            var sessionSource = _sessionCancellationSource;
+            Task.Factory.StartNew(
+                () =>
+                {
+                    lock (_lockModify)
+                    {
+                        if (sessionSource == null || sessionSource != _sessionCancellationSource)
+                        {
+                            taskCompletionSource.TrySetCanceled();
+                            return;
+                        }
+
+                        PlaceToQueue(request, taskCompletionSource);
+                    }
+                },
+                GetDisposingCancellationToken(), TaskCreationOptions.None, _inputTaskScheduler);
             return taskCompletionSource.Task;
         }
 
@@ -117,6 +132,11 @@ namespace FTM.Research.Services
             }
             catch (Exception)
             {
+                if (_disposingCancellationSource?.IsCancellationRequested == false)
+                {
+                    CancelAllHintRequests();
+                    Task.Run(() => Run());
+                }
             }
         }
 
@@ -164,22 +184,25 @@ namespace FTM.Research.Services
                             _sessionCancellationSource?.Token ?? new CancellationToken(true),
                             timeoutCancellationSource.Token);
 
-                    runningTasks.Add(
-                        taskKey,
-                        (Task.Run(
-                            () =>
-                            {
-                                var task = GetHintFromWebFuncAsyncWithDelay(request.Request, linkedCancellationSource.Token);
-                                task.ContinueWith(completedTask =>
+                    lock (_lockModify)
+                    {
+                        runningTasks.Add(
+                            taskKey,
+                            (Task.Run(
+                                () =>
                                 {
-                                    linkedCancellationSource.Dispose();
-                                    timeoutCancellationSource.Dispose();
-                                }, CancellationToken.None);
+                                    var task = GetHintFromWebFuncAsyncWithDelay(request.Request, linkedCancellationSource.Token);
+                                    task.ContinueWith(completedTask =>
+                                    {
+                                        linkedCancellationSource.Dispose();
+                                        timeoutCancellationSource.Dispose();
+                                    }, CancellationToken.None);
 
-                                return task;
-                            },
-                            GetDisposingCancellationToken()),
-                            linkedCancellationSource));
+                                    return task;
+                                },
+                                GetDisposingCancellationToken()),
+                                linkedCancellationSource));
+                    }
                 }
 
                 lock (_lockModify)
@@ -236,6 +259,10 @@ namespace FTM.Research.Services
             }
 
             var taskKeysToSend = requestsToSend.Select(x => x.Request.Key).ToList();
+            if (!requestsToSend.Any())
+            {
+                return;
+            }
 
             var timeoutCancellationSource = new CancellationTokenSource(_timeout);
             var linkedCancellationSource = CancellationTokenSource.CreateLinkedTokenSource(
@@ -403,18 +430,20 @@ namespace FTM.Research.Services
 
         private void PlaceToQueue(BaseHintProvider.HintWebRequest request, TaskCompletionSource<BaseHintProvider.WebResult> taskCompletionSource)
         {
-            var sessionToken = _sessionCancellationSource.GetHashCode();
+            var sessionToken = _sessionCancellationSource?.GetHashCode();
 
             lock (_lockModify)
             {
-                if (sessionToken != _sessionCancellationSource.GetHashCode())
+                if (sessionToken != _sessionCancellationSource?.GetHashCode())
                 {
                     taskCompletionSource.TrySetCanceled();
                     return;
                 }
 
-                if (!TryGetRequestsByTaskKey(request.Key, out var requests))
+                if (!TryGetRequestsByTaskKey(request.Key, out var requests) || !requests.Any())
                 {
+                    RemoveRequest(request.Key);
+                    RemoveTask(request.Key);
                     requests = new List<HintRequestInfo> { new HintRequestInfo { Request = request, TaskCompletionSources = new List<TaskCompletionSource<BaseHintProvider.WebResult>> { taskCompletionSource } } };
                     AddRequests(request.Key, requests);
                     AddTask(request.Priority, request.Key);

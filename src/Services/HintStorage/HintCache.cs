@@ -24,6 +24,10 @@ namespace FTM.Research.Services.HintStorage
         /// </summary>
         private MyCache<string> _cache;
 
+        private readonly object _cacheLock = new object();
+
+        private bool _disposed;
+
         private readonly string _cacheKey;
 
         public HintCache(string cacheKey)
@@ -60,7 +64,15 @@ namespace FTM.Research.Services.HintStorage
                 {
                     // The manager name is the key plus a fixed suffix, so cacheKey "Web" asks
                     // CacheFactory for "Web Hint Cache" from the caching configuration.
-                    _cache = new EnterpriseLibraryCache<string>(CacheFactory.GetCacheManager($@"{_cacheKey} Hint Cache"));
+                    MyCache<string> cache = new EnterpriseLibraryCache<string>(CacheFactory.GetCacheManager($@"{_cacheKey} Hint Cache"));
+
+                    lock (_cacheLock)
+                    {
+                        if (_disposed)
+                            return;
+
+                        _cache = cache;
+                    }
 
                     IsCacheReadyChanged?.Invoke(this, EventArgs.Empty);
                 }
@@ -202,7 +214,11 @@ namespace FTM.Research.Services.HintStorage
         {
             if (disposing)
             {
-                _cache = null;
+                lock (_cacheLock)
+                {
+                    _disposed = true;
+                    _cache = null;
+                }
                 IsCacheReadyChanged?.Invoke(this, EventArgs.Empty);
             }
         }

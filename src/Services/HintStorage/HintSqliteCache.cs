@@ -20,6 +20,8 @@ namespace FTM.Research.Services.HintStorage
     {
         private EnterpriseLibraryCache<string> _cache;
         private readonly string _cacheKey;
+        private readonly object _cacheLock = new object();
+        private bool _disposed;
 
         public event EventHandler<EventArgs> IsCacheReadyChanged;
 
@@ -60,7 +62,13 @@ namespace FTM.Research.Services.HintStorage
                     // The manager is looked up by configuration name; for example, cacheKey
                     // "Person" selects the entry named "Person Sql Hint Cache". Any failure is
                     // caught below and leaves _cache as it was.
-                    _cache = new EnterpriseLibraryCache<string>(CacheFactory.GetCacheManager(_cacheKey + " Sql Hint Cache"));
+                    var cache = new EnterpriseLibraryCache<string>(CacheFactory.GetCacheManager(_cacheKey + " Sql Hint Cache"));
+                    lock (_cacheLock)
+                    {
+                        if (_disposed)
+                            return;
+                        _cache = cache;
+                    }
                     IsCacheReadyChanged?.Invoke(this, EventArgs.Empty);
                 }
                 catch
@@ -133,7 +141,8 @@ namespace FTM.Research.Services.HintStorage
         {
             // Only a SqliteStorageHintBackStore can report durations; any other backing store, or
             // an absent key, yields null.
-            if (_cache.ContainsKey(key) && _cache.GetBackingStore() is SqliteStorageHintBackStore store)
+            var cache = _cache;
+            if (cache != null && cache.ContainsKey(key) && cache.GetBackingStore() is SqliteStorageHintBackStore store)
             {
                 return store?.GetCacheDuration(key);
             }
@@ -174,8 +183,12 @@ namespace FTM.Research.Services.HintStorage
             // Free any other managed objects here.
             if (disposing)
             {
-                _cache?.Dispose();
-                _cache = null;
+                lock (_cacheLock)
+                {
+                    _disposed = true;
+                    _cache?.Dispose();
+                    _cache = null;
+                }
                 // Raised after _cache is cleared, so listeners read IsCacheReady as false.
                 IsCacheReadyChanged?.Invoke(this, EventArgs.Empty);
             }

@@ -40,7 +40,15 @@ namespace FTM.Research.Services.HintStorage
         {
             _fileName = GetHintPath();
             _connection = GetConnection();
-            Initialize();
+            try
+            {
+                Initialize();
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         private void Initialize()

@@ -124,12 +124,15 @@ namespace FTM.Research.Services
             // Example: after a successful send at 10:00, a call at 10:30 returns, and a call at
             // 11:00 goes on to send. _prevSendTime only moves on "ok", so after a failure every
             // call retries.
-            if (DateTime.Now.Subtract(_prevSendTime) < LOG_SEND_MIN_PERIOD)
-                return;
+            lock (sServiceMutex)
+            {
+                if (DateTime.Now.Subtract(_prevSendTime) < LOG_SEND_MIN_PERIOD)
+                    return;
 
-            SetupTimerIfNeeded();
+                SetupTimerIfNeeded();
 
-            SendFSLog();
+                SendFSLog();
+            }
         }
 
         private void SetupTimerIfNeeded()
@@ -190,12 +193,14 @@ namespace FTM.Research.Services
             }
 
             List<EventStatDataRequestEvents> events = new List<EventStatDataRequestEvents>();
+            long maxId = long.MinValue;
             // At most 100 rows go out per send.
-            q = string.Format("SELECT * FROM {0} WHERE `{1}` <= {2} LIMIT {3}", TABLE_FS_LOG, FS_LOG_TIME, currentTime, MAX_EVENTS_TO_SEND);
+            q = string.Format("SELECT * FROM {0} WHERE `{1}` <= {2} ORDER BY `{4}` LIMIT {3}", TABLE_FS_LOG, FS_LOG_TIME, currentTime, MAX_EVENTS_TO_SEND, FS_LOG_ID);
             using (var r = Database.QueryResponse(q))
             {
                 foreach (IDataRecord row in r)
                 {
+                    maxId = Math.Max(maxId, (long)row[FS_LOG_ID]);
                     var entry = CreateEvent(row);
 	                if (entry != null)
 	                {
@@ -220,7 +225,7 @@ namespace FTM.Research.Services
             if (result?.Message.Equals("ok") ?? false)
             {
                 _prevSendTime = DateTime.Now;
-                q = string.Format("DELETE FROM {0} WHERE `{1}` <= {2}", TABLE_FS_LOG, FS_LOG_TIME, currentTime);
+                q = string.Format("DELETE FROM {0} WHERE `{1}` <= {2} AND `{3}` <= {4}", TABLE_FS_LOG, FS_LOG_TIME, currentTime, FS_LOG_ID, maxId);
                 Database.Query(q);
             }
         }

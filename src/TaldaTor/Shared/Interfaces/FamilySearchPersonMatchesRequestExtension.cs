@@ -20,21 +20,17 @@ namespace TaldaTor.Shared.Interfaces {
 			if (ftmPerson == null || ftmPerson is TaldaTor.Shared.Data.Person)
 				return request;
 
-			try {
-				var mainPerson = ConvertPerson(ftmPerson, true);
+			var mainPerson = ConvertPerson(ftmPerson, true);
 
-				request.persons.Add(mainPerson);
+			request.persons.Add(mainPerson);
 
-				AddParents(request, ftmPerson, mainPerson);
+			AddParents(request, ftmPerson, mainPerson);
 
-				AddSpouse(request, ftmPerson, mainPerson);
+			AddSpouse(request, ftmPerson, mainPerson);
 
-				AddChildren(request, ftmPerson, mainPerson);				
-				
-				AddSourceDescription(request, ftmPerson.ID);
-				
-			}
-			catch (Exception) {}
+			AddChildren(request, ftmPerson, mainPerson);				
+			
+			AddSourceDescription(request, ftmPerson.ID);
 
 			return request;
 		}

@@ -122,6 +122,7 @@ namespace FTM.Research.Views
                     this.flowLayoutPanelImport.BackColor = SystemColors.Window;
                     // Checkboxes are refreshed only in the Preferred case. While discarding, the
                     // panel is disabled and greyed instead.
+                    this.HandleAttachmentOptions();
                     this.UpdateAttachementPanel();
                     break;
                case MergeFlag.Discard:

@@ -168,6 +168,7 @@ namespace FTM.Research.Views
                     flowLayoutPanelImport.Enabled = true;
                     flowLayoutPanelImport.BackColor = SystemColors.Window;
 
+                    HandleAttachmentOptions();
                     UpdateAttachementPanel();
                     break;
 

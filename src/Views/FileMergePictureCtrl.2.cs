@@ -92,6 +92,7 @@ namespace FTM.Research.Views
         {
             ResultFlag = MergeFlag.Discard;
             UpdateUI();
+            MergeImageModified();
         }
 
         private void ClearUIElements()

@@ -28,6 +28,16 @@ namespace FTM.Research.Views
             // Runs after the chained constructor, so InitializeComponent has already created both
             // picture boxes.
             SetImages(mergeImage, defaultImage);
+
+            Image hostImage = this.hostPicture.Image;
+            Image importImage = this.importPicture.Image;
+            this.Disposed += (s, e) =>
+            {
+                if (hostImage != defaultImage)
+                    hostImage?.Dispose();
+                if (importImage != defaultImage)
+                    importImage?.Dispose();
+            };
         }
 
         /// <summary>
@@ -129,12 +139,13 @@ namespace FTM.Research.Views
         }
 
         /// <summary>
-        /// Sets the flag and redraws, but raises no MergePictureModified event.
+        /// Sets the flag, redraws and raises MergePictureModified, as the host radio button does.
         /// </summary>
         private void discardToolStripMenuItem_Click(object sender, EventArgs e)
         {
             this.ResultFlag = MergeFlag.Discard;
             this.UpdateUI();
+            this.MergeImageModified();
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace FTM.Research.Views.MergeFSHistoricalRecords
         {
             get { return _fsLinkCommand; }
         }
-        private static RelayCommand _fsIdLinkCommand;
+        private RelayCommand _fsIdLinkCommand;
         public ICommand FsIdLinkCommand
         {
             get { return _fsIdLinkCommand; }

@@ -119,6 +119,12 @@ namespace FTM.Research.Views
         Dictionary<ListViewMergePeopleGroup, int> headers = new Dictionary<ListViewMergePeopleGroup, int>();  //used to track group header placement.
 
         /// <summary>
+        /// Bold font shared by all group header rows. It is created on first use and disposed
+        /// with the form.
+        /// </summary>
+        Font _headerFont;
+
+        /// <summary>
         /// Structure to hold both the person object and it's group id.  Allows the Sort method to avoid costly Person manager lookups
         /// </summary>
         internal struct PeopleListItem
@@ -854,13 +860,15 @@ namespace FTM.Research.Views
             {
                 int index = RemoveOffset(listViewMergePeople.SelectedIndices[0]);
                 MatchScore mScore = GetMatchScoreFromIndex(index);
-                // The row's entry and one virtual slot are taken away, and the person's record is
-                // removed from the merge manager, so the person is not merged.
+                // The row's entry, its list entry and one virtual slot are taken away, and the
+                // person's record is removed from the merge manager, so the person is not merged.
                 virtualItems.Remove(mScore.MergePerson.ID);
+                _peopleList.RemoveAt(index);
                 this.listViewMergePeople.VirtualListSize--;
                 listViewMergePeople.Invalidate();
 
                 _presenter.mergeManager.RemoveMergePerson(_currentMergePerson.MergePerson.ID);
+                SortPeopleList(_formatString);
             }
         }
 
@@ -1481,7 +1489,11 @@ namespace FTM.Research.Views
                         e.Item = new ListViewItem(FormatGroupString(group));
                         e.Item.BackColor = Settings.Default.ControlColor;
                         e.Item.ForeColor = Settings.Default.ControlTextColor;
-                        e.Item.Font = new Font(e.Item.Font, FontStyle.Bold);
+                        if (_headerFont == null)
+                        {
+                            _headerFont = new Font(e.Item.Font, FontStyle.Bold);
+                        }
+                        e.Item.Font = _headerFont;
                         break;  //message computed
                     }
                     else if (headers[group] < e.ItemIndex)
@@ -1764,6 +1776,11 @@ namespace FTM.Research.Views
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing && _headerFont != null)
+            {
+                _headerFont.Dispose();
+                _headerFont = null;
             }
             base.Dispose(disposing);
         }

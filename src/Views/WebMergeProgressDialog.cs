@@ -78,7 +78,12 @@ namespace FTM.Research.Views
 		    // already be marshalled with Invoke.
 		    if (_action != null)
 		    {
-		        Task.Run(_action);
+		        Task.Run(_action).ContinueWith(t =>
+		        {
+		            // a failed action raises no completion event, so enable closing here
+		            if (t.Exception != null)
+		                _manager_MergeComplete(this, EventArgs.Empty);
+		        }, TaskContinuationOptions.OnlyOnFaulted);
 		    }
 		    else
 		    {

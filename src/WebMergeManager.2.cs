@@ -1065,6 +1065,7 @@ namespace FTM.Research
         {
             IPlace place = null;
             PlaceID placeID;
+            _placeCacheThread.Join();
             if (_placeLookup.TryGetValue(name.ToString().ToLower(), out placeID))
             {
                 return _dbManager.Places.Get(placeID);
@@ -1109,7 +1110,7 @@ namespace FTM.Research
 
                 if (toContainer.Media.Get(recordMedia.ID) != null)
                 {
-                    return;
+                    continue;
                 }
 
                 if (recordMedia.PID.IsValid)
@@ -1870,14 +1871,20 @@ namespace FTM.Research
                     }
                 }
 
-                _mostLikelyPeople.Add(recordPerson, bestMatch);
+                lock (_mostLikelyPeople)
+                {
+                    _mostLikelyPeople.Add(recordPerson, bestMatch);
+                }
             }
         }
 
         internal IPerson MostLikelyPerson(IPerson mergePerson)
         {
             IPerson mostLikelyPerson = null;
-            _mostLikelyPeople.TryGetValue(mergePerson, out mostLikelyPerson);
+            lock (_mostLikelyPeople)
+            {
+                _mostLikelyPeople.TryGetValue(mergePerson, out mostLikelyPerson);
+            }
             return mostLikelyPerson;
         }
 

@@ -142,8 +142,8 @@ namespace FTM.Research
         }
 
         /// <summary>
-        /// Runs LoadPlaceCache. Nothing here waits for it, so CreatePlace only sees the names it
-        /// has already added.
+        /// Runs LoadPlaceCache. CreatePlace waits for it to finish before using the names it
+        /// has added.
         /// </summary>
         Thread _placeCacheThread;
 
@@ -1357,8 +1357,9 @@ namespace FTM.Research
             // see if the place we want to create already exists in the db. If we can find it, return it so we don't create a duplicate.
 
             PlaceID lookupPlaceID = new PlaceID();
-            // Depends on LoadPlaceCache having loaded the existing names; a name it has not yet
-            // added leads to a new place.
+            // Depends on LoadPlaceCache having loaded the existing names, so it is waited for
+            // first; a name it did not add leads to a new place.
+            _placeCacheThread.Join();
             if (_placeLookup.TryGetValue(name.ToString().ToLower(), out lookupPlaceID))
             {
                 return _dbManager.Places.Get(lookupPlaceID);
@@ -1425,7 +1426,7 @@ namespace FTM.Research
 
                 if (toContainer.Media.Get(((IIdentifiable<MediaID>)mMedia).ID) != null)
                 {
-                    return;
+                    continue;
                 }
 
                 // look up the PID in our local FTM database.
@@ -2742,7 +2743,10 @@ namespace FTM.Research
 
                 // Keyed by the incoming person object. Add throws if the same object appears
                 // twice.
-                _mostLikelyPeople.Add(mergePerson, bestMatch);
+                lock (_mostLikelyPeople)
+                {
+                    _mostLikelyPeople.Add(mergePerson, bestMatch);
+                }
             }
         }
 
@@ -2753,7 +2757,10 @@ namespace FTM.Research
         internal IPerson MostLikelyPerson(IPerson mergePerson)
         {
             IPerson mostLikely = null;
-            _mostLikelyPeople.TryGetValue(mergePerson, out mostLikely);
+            lock (_mostLikelyPeople)
+            {
+                _mostLikelyPeople.TryGetValue(mergePerson, out mostLikely);
+            }
             return mostLikely;
         }
 

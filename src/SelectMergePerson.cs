@@ -234,8 +234,8 @@ namespace FTM.Research
 
         /// <summary>
         /// Setting this checks the matching radio button, which runs
-        /// mergeOptions_RadioButtonChangedEvent and rebuilds panel1; setting None only unchecks the
-        /// buttons.
+        /// mergeOptions_RadioButtonChangedEvent and rebuilds panel1; setting None unchecks the
+        /// buttons and reads back None, without a rebuild.
         /// </summary>
         public MergePersonOption MergeOption
         {

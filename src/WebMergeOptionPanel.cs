@@ -43,6 +43,7 @@ namespace FTM.Research
                         this.rbIgnore.Checked = false;
                         this.rbMerge.Checked = false;
                         this.rbNew.Checked = false;
+                        this._selectedOption = MergePersonOption.None;
                         break;
                 }
             }

@@ -349,6 +349,7 @@ namespace FTM.Research
 				foreach (var s in sources)
 				{
 					var newPan = GetSourceDisplayControl(_presenter.MergeRecord, s);
+					newPan.ListOrder = newControls.Count;
 
 					// Each control after the first is placed right under the one before it, using
 					// that control's preferred height.
@@ -363,7 +364,7 @@ namespace FTM.Research
 				panelCitations.Controls.AddRange(newControls.ToArray());
 				if (panelCitations.Controls.Count != 0)
 				{
-					var spc = panelCitations.Controls[selIndex] as SourceDisplayControl;
+					var spc = panelCitations.Controls[Math.Min(selIndex, panelCitations.Controls.Count - 1)] as SourceDisplayControl;
 					if (spc != null)
 					{
 						spc.DisplayAsSelected();
@@ -790,7 +791,7 @@ namespace FTM.Research
 						else
 						{
 							curr.Selected = true; // so it looks like it navigated
-							if (_selectPersonPanel.MergeOption != MergePersonOption.Merge)
+							if (_selectPersonPanel != null && _selectPersonPanel.MergeOption != MergePersonOption.Merge)
 							{
 								tabPagePeople.Controls.Remove(_selectPersonPanel);
 								_selectPersonPanel?.Dispose();

@@ -281,6 +281,7 @@ namespace FTM.Research {
 						sourceItemEx.Location = new Point(sourceItemEx.Location.X, prevSDC.Location.Y + prevSDC.PreferredSize.Height);
 					}
 
+					sourceItemEx.ListOrder = controlList.Count;
 					controlList.Add(sourceItemEx);
 					sourceItemEx.DisplayAsSelected(false);
 					// selectedIdx stays 0 when the old selection is absent, so the first citation
@@ -720,7 +721,7 @@ namespace FTM.Research {
 						listViewMergePeople.Items[currentIdx + 1].Selected = true;
 					} else {
 						current.Selected = true;
-						if (_selectPersonPanel.MergeOption != MergePersonOption.Merge) {
+						if (_selectPersonPanel != null && _selectPersonPanel.MergeOption != MergePersonOption.Merge) {
 							tabPagePeople.Controls.Remove(_selectPersonPanel);
 							if (_selectPersonPanel != null) _selectPersonPanel.Dispose();
 							_selectPersonPanel = null;

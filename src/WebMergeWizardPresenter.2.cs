@@ -464,7 +464,9 @@ namespace FTM.Research
                         {
                             Image origImg = await m.LazyThumbnail(_mergeRecord.ThumbnailManager);
                             origImg.Save(ms, ImageFormat.Jpeg);
-                            using (var ahiImage = new Bitmap(Image.FromStream(ms)))
+                            ms.Position = 0;
+                            using (var sourceImage = Image.FromStream(ms))
+                            using (var ahiImage = new Bitmap(sourceImage))
                             {
                                 using (var thumbnail = ImageUtils.CreateThumbnail(ahiImage, 50))
                                 {
@@ -492,6 +494,10 @@ namespace FTM.Research
                                 var match = foundMatches[foundMatches.Count - 1];
                                 var num = Convert.ToInt32(match.Value.Substring(1, match.Value.Length - 2));
                                 suggestedName = suggestedName.Replace(match.Value, string.Format("({0})", num + 1));
+                            }
+                            else
+                            {
+                                suggestedName = string.Format("{0}({1})", suggestedName, fileNames[suggestedName]);
                             }
 
                         }
@@ -522,9 +528,11 @@ namespace FTM.Research
                     var xmlNote = xmlDoc.CreateElement("note");
                     var xmlNoteText = xmlDoc.CreateElement("text");
 
-                    var rtb = new RichTextBox();
-                    rtb.Rtf = note.Text;
-                    xmlNoteText.InnerText = rtb.Text;
+                    using (var rtb = new RichTextBox())
+                    {
+                        rtb.Rtf = note.Text;
+                        xmlNoteText.InnerText = rtb.Text;
+                    }
                     var xmlNoteType = xmlDoc.CreateElement("type");
                     xmlNoteType.InnerText = note.Type.ToString();
 
@@ -925,27 +933,43 @@ namespace FTM.Research
 
             if (canAttachNormalMedia | _webMergeManager.CanAttachMedia(fromMCCitations, toMC))
             {
+                Exception failure = null;
                 try
                 {
                     using (Views.WebMergeProgressDialog whatever = new Views.WebMergeProgressDialog(_webMergeManager, () =>
                     {
-                        if (_mergeRecord.FocusPerson != null)
+                        try
                         {
-                            _webMergeManager.AttachMedia(fromMC, toMC, true);
-                        }
+                            if (_mergeRecord.FocusPerson != null)
+                            {
+                                _webMergeManager.AttachMedia(fromMC, toMC, true);
+                            }
 
-                        if (fromMCCitations != null)
-                        {
-                            _webMergeManager.AttachMedia(citation as IMediaContainer, _ftmFocusPerson as IMediaContainer, true);
+                            if (fromMCCitations != null)
+                            {
+                                _webMergeManager.AttachMedia(citation as IMediaContainer, _ftmFocusPerson as IMediaContainer, true);
+                            }
+                            _webMergeManager.DoComplete();
                         }
-                        _webMergeManager.DoComplete();
+                        catch (Exception e)
+                        {
+                            // the action runs on the thread pool: its failure is kept for the message below
+                            failure = e;
+                            throw;
+                        }
                     }))
                     {
                         whatever.ShowDialog();
                     }
                 }
-                catch
+                catch (Exception e)
                 {
+                    failure = e;
+                }
+                if (failure != null)
+                {
+                    MessageBox.Show(failure.Message);
+                    return;
                 }
             }
             MessageBox.Show(FTM.Shared.GlobalStrings.MergeComplete2);
@@ -958,9 +982,11 @@ namespace FTM.Research
                 Directory.CreateDirectory(_ftmDataService.MediaDirectory);
             }
             var destPath = Path.Combine(_ftmDataService.MediaDirectory, Path.GetFileName(FilePath));
+            bool copied = false;
             try
             {
                 File.Copy(FilePath, destPath, true);
+                copied = true;
                 if (Path.GetDirectoryName(FilePath) == Path.GetDirectoryName(Path.GetTempPath()))
                 {
                     File.Delete(FilePath);
@@ -968,6 +994,10 @@ namespace FTM.Research
             }
             catch
             {
+                if (!copied)
+                {
+                    throw;
+                }
             }
             return destPath;
 
@@ -997,12 +1027,21 @@ namespace FTM.Research
                         combinedNotes.Select(combinedNotes.TextLength, 0);
 
                         RichTextBox temp = new RichTextBox();
-                        temp.Rtf = fromNote.Text;
+                        try
+                        {
+                            temp.Rtf = fromNote.Text;
+                        }
+                        catch //failing in setting rtf in the incoming note should not throw an exception to top level
+                        {
+                            temp.Text = fromNote.Text;
+                        }
                         temp.SelectAll();
                         temp.Copy();
                         combinedNotes.Paste();
+                        temp.Dispose();
                         Clipboard.SetDataObject(saveClipboard);
                         toNote.Text = combinedNotes.Rtf;
+                        combinedNotes.Dispose();
                         PersonNoteChanged.Raise(this, new EventArgs<INote>(toNote));
                     }
                     else

@@ -498,10 +498,13 @@ namespace FTM.Research
 							if (mergePerson.FTMPersonID.IsValid)
 							{
 								IPerson ftmPerson = _ftmDataService.People.Get(mergePerson.FTMPersonID);
-								if (ftmPerson != null)
+								var factType = mergeFact.fact.Type;
+								if (factType.ID >= (FactTypeID)1000)
+									factType = WebMergeManager.mergeFactTypeToFtmFactType(_ftmDataService, factType);
+								if (ftmPerson != null && factType != null)
 								{
 
-									if ((mergeFact.fact.Type.Info & FactTypeInfo.Marriage) == FactTypeInfo.Marriage)
+									if ((factType.Info & FactTypeInfo.Marriage) == FactTypeInfo.Marriage)
 									{
 										// a spouse specific fact, need to look for the relationship fact for this spouse
 										if (KinshipRole.Match(MergeRecord.GetRole(mergePerson.RecordPersonID), "E"))
@@ -510,7 +513,7 @@ namespace FTM.Research
 											{
 												if (EqualityComparer<IPerson>.Default.Equals(relationship.Primary, ftmPerson) || EqualityComparer<IPerson>.Default.Equals(relationship.Secondary, ftmPerson))
 												{
-													ftmFact = relationship.Facts.GetPreferred(mergeFact.fact.Type.ID);
+													ftmFact = relationship.Facts.GetPreferred(factType.ID);
 													break;
 												}
 											}
@@ -518,7 +521,7 @@ namespace FTM.Research
 									}
 									else
 									{
-										ftmFact = ftmPerson.Facts.GetPreferred(mergeFact.fact.Type.ID);
+										ftmFact = ftmPerson.Facts.GetPreferred(factType.ID);
 									}
 								}
 							}
@@ -591,10 +594,13 @@ namespace FTM.Research
 						using (var thumbNailStream = new MemoryStream())
 						{
 							(await media.LazyThumbnail(_mergeRecord.ThumbnailManager)).Save(thumbNailStream, ImageFormat.Jpeg);
+							thumbNailStream.Position = 0;
 
 							// The thumbnail is first saved as JPEG to a memory stream and read
 							// back as a Bitmap before it is resized to 50.
-							using (Image img = ImageUtils.CreateThumbnail(new Bitmap(Image.FromStream(thumbNailStream)), 50))
+							using (Image streamImg = Image.FromStream(thumbNailStream))
+							using (var bmp = new Bitmap(streamImg))
+							using (Image img = ImageUtils.CreateThumbnail(bmp, 50))
 							{
 								img.Save(path); // save resized thumbnail to a temp file
 							}
@@ -617,8 +623,8 @@ namespace FTM.Research
 
 						// For a base name already used in this summary, the last "(number)" in it
 						// is bumped by one: "Photo (2)" becomes "Photo (3)". A name without such a
-						// counter stays the same.
-						if (fileNames.ContainsKey(thisMediaFile))
+						// counter gets " (1)" appended.
+						while (fileNames.ContainsKey(thisMediaFile))
 						{
 							// filename alread used, increment counter
 							fileNames[thisMediaFile] += 1;
@@ -632,11 +638,12 @@ namespace FTM.Research
 								int curVal = Convert.ToInt32(match.Value.Substring(1, match.Value.Length - 2));
 								thisMediaFile = thisMediaFile.Replace(match.Value, $"({curVal + 1})");
 							}
+							else
+							{
+								thisMediaFile = $"{thisMediaFile} (1)";
+							}
 						}
-						else
-						{
-							fileNames.Add(thisMediaFile, 0);
-						}
+						fileNames.Add(thisMediaFile, 0);
 
 						// Writes the new name back onto the record's media item, so the later
 						// merge uses it; RenameMediaFilename and UndoFileRenames also work on this
@@ -650,7 +657,7 @@ namespace FTM.Research
 					}
 					catch
 					{
-
+						try { System.IO.File.Delete(path); } catch { }
 					}
 				}
 
@@ -1145,26 +1152,43 @@ namespace FTM.Research
 			bool citationMedia = _webMergeManager.CanAttachMedia(mergeMediaContainerCitations, hostMediaContainer);
 			if (personMedia || citationMedia)
 			{
+				Exception failure = null;
 				try
 				{
 					using (WebMergeProgressDialog progressDlg = new WebMergeProgressDialog(_webMergeManager, new Action(() =>
 					{
-						if (_mergeRecord.FocusPerson != null) {
-							_webMergeManager.AttachMedia(mergeMediaContainer, hostMediaContainer, true);
-						}
-						
-						if (mergeMediaContainerCitations != null) {
-							_webMergeManager.AttachMedia(firstCitation as IMediaContainer, _ftmFocusPerson as IMediaContainer, true);
-						}
+						try
+						{
+							if (_mergeRecord.FocusPerson != null) {
+								_webMergeManager.AttachMedia(mergeMediaContainer, hostMediaContainer, true);
+							}
+							
+							if (mergeMediaContainerCitations != null) {
+								_webMergeManager.AttachMedia(firstCitation as IMediaContainer, _ftmFocusPerson as IMediaContainer, true);
+							}
 
-						_webMergeManager.DoComplete();
+							_webMergeManager.DoComplete();
+						}
+						catch (Exception ex)
+						{
+							// the action runs on the thread pool: its failure is kept for the message below
+							failure = ex;
+							throw;
+						}
 					})))
 					{
 						progressDlg.ShowDialog();
 					}
 				}
-				catch
+				catch (Exception ex)
 				{
+					failure = ex;
+				}
+
+				if (failure != null)
+				{
+					MessageBox.Show(failure.Message);
+					return;
 				}
 			}
 
@@ -1250,7 +1274,15 @@ namespace FTM.Research
 
 							using (RichTextBox mergeRtf = new BackgroundWorkerRichTextBox())							
 							{
-								mergeRtf.Rtf = mergeNote.Text;
+								try
+								{
+									// Record note text that is not valid RTF is loaded as plain text.
+									mergeRtf.Rtf = mergeNote.Text;
+								}
+								catch
+								{
+									mergeRtf.Text = mergeNote.Text;
+								}
 								mergeRtf.SelectAll();
 								mergeRtf.Copy();
 								rtf.Paste();

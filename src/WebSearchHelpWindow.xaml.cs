@@ -138,9 +138,9 @@ namespace FTM.Research
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             // With an owner set, closing is cancelled and the window is hidden; after
-            // ResetOwnerHandle the owner is zero, so Close really closes. With no helper, null !=
-            // Zero is true, so closing also becomes hiding.
-            if(_windowInteropHelper?.Owner != IntPtr.Zero)
+            // ResetOwnerHandle the owner is zero, so Close really closes. With no helper, Close
+            // also really closes.
+            if(_windowInteropHelper != null && _windowInteropHelper.Owner != IntPtr.Zero)
             {
                 e.Cancel = true;
                 Hide();

@@ -371,6 +371,60 @@ namespace FTM.Research.Tests
         }
 
         [Fact]
+        public void PlaceSuggestionsComeOnlyFromTheFileOnceThePlaceAuthorityIsTurnedOff()
+        {
+            var settings = FTM.Shared.Settings.Default;
+            var (usedAuthority, showedPlaces) = (settings.UsePlaceAuthority, settings.DisplayFastFieldsForPlaces);
+            var authorityPlace = new TaldaTor.Shared.PlaceName("Salzburg, Austria");
+            TaldaTor.Shared.PlaceAuthority.Known.Add(authorityPlace);
+            try
+            {
+                settings.DisplayFastFieldsForPlaces = true;
+                settings.UsePlaceAuthority = true;
+                using (var run = OpenResearch())
+                {
+                    Choose(run, "FamilySearch");
+                    var browser = (MyWebBrowser)Search(run).Browser;
+                    ShellRun.PumpUntil(() => browser.Url?.LocalPath.EndsWith("FamilySearch_Find.html") == true);
+                    var page = (FamilySearchSearchAdaptor)browser.ObjectForScripting;
+                    string Suggestions(string typed)
+                    {
+                        lock (browser.ScriptCalls) browser.ScriptCalls.Clear();
+                        page.FsGetPlaceSuggestions(typed);
+                        Await(() => browser.ScriptCalls.Any(c => c.Key == "updatePlaceAutocompleteList"));
+                        return (string)browser.ScriptCalls.Last(c => c.Key == "updatePlaceAutocompleteList").Value[0];
+                    }
+                    Assert.Contains("Salzburg", Suggestions("Sal"));
+                    settings.UsePlaceAuthority = false; // the user turns the place authority off
+                    var fromFile = Suggestions("Sal");
+                    Assert.Contains("Salem", fromFile);
+                    Assert.DoesNotContain("Salzburg", fromFile);
+                }
+            }
+            finally
+            {
+                TaldaTor.Shared.PlaceAuthority.Known.Remove(authorityPlace);
+                settings.UsePlaceAuthority = usedAuthority;
+                settings.DisplayFastFieldsForPlaces = showedPlaces;
+            }
+        }
+
+        [Fact]
+        public void AnOrdinanceRequestForAPersonWhoseDeathHasNoDateOpensWithoutADeathDate()
+        {
+            using (var run = OpenResearch())
+            {
+                run.Root.Services.Get<IDataService>().People.Get(1).Death.Date = null; // William Harlow's death, its date unknown
+                run.Root.EventTopics["ViewFamilySearchOrdinanceRequestSelected"].Fire(run, new EventArgs<PersonID>((PersonID)1), null, PublicationScope.Global);
+                ShellRun.PumpUntil(() => Search(run).Browser.Url?.AbsolutePath == "/ask/OrdinanceRequest");
+                var url = Uri.UnescapeDataString(Search(run).Browser.Url.ToString());
+                Assert.StartsWith("https://familysearch.org/ask/OrdinanceRequest?", url);
+                Assert.Contains("fn=William&ln=Harlow", url);
+                Assert.DoesNotContain("dd=", url);
+            }
+        }
+
+        [Fact]
         public void FindmypastSearchesTheSelectedPersonAndARecordOpensByItsCollection()
         {
             using (var run = OpenResearch())

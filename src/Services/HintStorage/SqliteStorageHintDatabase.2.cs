@@ -33,7 +33,15 @@ namespace FTM.Research.Services.HintStorage
             _fileName = GetHintPath();
 
             _connection = GetConnection();
-            Initialize();
+            try
+            {
+                Initialize();
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         #endregion

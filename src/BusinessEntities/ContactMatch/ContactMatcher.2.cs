@@ -61,10 +61,16 @@ namespace FTM.Research.BusinessEntities.ContactMatch
 				return;
 			}
 
-			_compositeContactPersonManager.PersonManager.DataService = dataService;
-			_compositeContactPersonManager.ContactManager.SetContacts(contactToMatch);
-			BruteForceMatch(peopleToMatch, progressDlg);
-			_ct.Clear();
+			try
+			{
+				_compositeContactPersonManager.PersonManager.DataService = dataService;
+				_compositeContactPersonManager.ContactManager.SetContacts(contactToMatch);
+				BruteForceMatch(peopleToMatch, progressDlg);
+			}
+			finally
+			{
+				_ct.Clear();
+			}
 		}
 
 		private void BruteForceMatch(IList<PersonID> peopleToMatch, IMatchProgress progress)

@@ -19,6 +19,10 @@ namespace FTM.Research.Services.HintStorage
 		/// </summary>
 		private MyCache<string> _cache;
 
+		private readonly object _cacheLock = new object();
+
+		private bool _disposed;
+
 		/// <summary>
 		/// Initializes a new instance of the <see cref="HintCache"/> class.
 		/// </summary>
@@ -175,7 +179,17 @@ namespace FTM.Research.Services.HintStorage
 				repeat = false;
 				try
 				{
-					_cache = new EnterpriseLibraryCache<string>(CacheFactory.GetCacheManager(_cacheKey + " Hint Cache"));
+					MyCache<string> cache = new EnterpriseLibraryCache<string>(CacheFactory.GetCacheManager(_cacheKey + " Hint Cache"));
+					lock (_cacheLock)
+					{
+						if (_disposed)
+						{
+							return;
+						}
+
+						_cache = cache;
+					}
+
 					IsCacheReadyChanged?.Invoke(this, EventArgs.Empty);
 				}
 				catch
@@ -209,7 +223,12 @@ namespace FTM.Research.Services.HintStorage
 				return;
 			}
 
-			_cache = null;
+			lock (_cacheLock)
+			{
+				_disposed = true;
+				_cache = null;
+			}
+
 			IsCacheReadyChanged?.Invoke(this, EventArgs.Empty);
 		}
 

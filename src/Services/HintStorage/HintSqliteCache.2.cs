@@ -20,6 +20,10 @@ namespace FTM.Research.Services.HintStorage
 
         private readonly string _cacheKey;
 
+        private readonly object _cacheLock = new object();
+
+        private bool _disposed;
+
         #endregion
 
         #region Constructors
@@ -56,9 +60,19 @@ namespace FTM.Research.Services.HintStorage
                 errorOccured = false;
                 try
                 {
-                    _cache =
+                    MyCache<string> cache =
                         new EnterpriseLibraryCache<string>(Microsoft.Practices.EnterpriseLibrary.Caching.CacheFactory
                             .GetCacheManager(_cacheKey + " Sql Hint Cache"));
+
+                    lock (_cacheLock)
+                    {
+                        if (_disposed)
+                        {
+                            return;
+                        }
+
+                        _cache = cache;
+                    }
 
                     //Fire event only if cache was initialized successfully
                     IsCacheReadyChanged?.Invoke(this, EventArgs.Empty);
@@ -164,11 +178,15 @@ namespace FTM.Research.Services.HintStorage
         {
             if (disposing)
             {
-                if (_cache is IDisposable disposable)
+                lock (_cacheLock)
                 {
-                    disposable.Dispose();
+                    _disposed = true;
+                    if (_cache is IDisposable disposable)
+                    {
+                        disposable.Dispose();
+                    }
+                    _cache = null;
                 }
-                _cache = null;
 
                 IsCacheReadyChanged?.Invoke(this, EventArgs.Empty);
             }

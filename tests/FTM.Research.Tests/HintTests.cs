@@ -246,6 +246,37 @@ namespace FTM.Research.Tests
             }
         }
 
+        [Fact]
+        public void HintQueueAnswersAPersonAskedForAgainAfterTheEarlierAskersAreGone()
+        {
+            var gate = new TaskCompletionSource<bool>();
+            using (var run = new ShellRun())
+            using (var queue = new HintQueue(10000) { OneTaskPreDelay = TimeSpan.Zero, MaxRunningTasks = 1 })
+            {
+                var tree = run.OpenTree();
+                var person = tree.People.Get(tree.CurrentPerson);
+                var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+                var request = typeof(BaseHintProvider).GetNestedType("HintWebRequest", BindingFlags.NonPublic);
+                var web = typeof(HintQueue).GetField("GetHintFromWebFuncAsync", flags);
+                Func<object, Task> answer = r => (string)request.GetProperty("Key").GetValue(r) == "first" ? gate.Task : Task.CompletedTask;
+                web.SetValue(queue, Delegate.CreateDelegate(web.FieldType, answer, typeof(HintTests).GetMethod(nameof(Answer), BindingFlags.NonPublic | BindingFlags.Static).MakeGenericMethod(request)));
+                Task Add(string key, IPerson asker)
+                {
+                    var r = Activator.CreateInstance(request, true);
+                    request.GetProperty("Key").SetValue(r, key);
+                    request.GetProperty("Priority").SetValue(r, HintPriority.Normal);
+                    request.GetProperty("Person").SetValue(r, new WeakReference<IPerson>(asker));
+                    return (Task)typeof(HintQueue).GetMethod("AddRequest", flags).Invoke(queue, new[] { r });
+                }
+                Add("first", person); // keeps the queue busy
+                Add("1", null); // asked for by a person object since collected (the tree was closed and opened again)
+                var again = Add("1", person);
+                gate.SetResult(true);
+                ShellRun.PumpUntil(() => again.IsCompleted);
+                Assert.Equal(TaskStatus.RanToCompletion, again.Status);
+            }
+        }
+
         private static async Task<BaseHintProvider.WebResult> Answer<TRequest>(Func<object, Task> answer, TRequest request, CancellationToken token)
         {
             await answer(request);

@@ -69,6 +69,27 @@ namespace FTM.Research.Tests
         }
 
         [Fact]
+        public void FileMergeIntoAnEmptyTreeAddsEveryPersonOfTheFileAsNew()
+        {
+            var branch = Sample("harlow-family-branch.ftm");
+            using (var run = new ShellRun())
+            using (var user = new User())
+            {
+                Shell.Program.OpenTree(run.Root, run.TreeFile);   // no file yet: a new, empty tree
+                var rows = new List<string>();
+                user.Then(User.IsMessage, f => User.Click(f, "No"))
+                    .Then(FileDialogForm, f => User.ChooseFile(f, branch))
+                    .Then(f => f is Views.MergeWizard, f => User.Press(f, "btnNext"))
+                    .Then(Reviewing, f => { rows.AddRange(Rows(f)); User.Press(f, "btnMerge"); });
+                try { run.Form.FileMenu.DropDownItems["FileMerge"].PerformClick(); }
+                finally { foreach (var s in user.Seen.Concat(rows)) _out.WriteLine(s); }
+
+                Assert.Equal(new[] { "George Mills -> new", "Henry Mills -> new", "Mary Kent -> new", "Sarah Harlow -> new", "William Harlow -> new" }, rows.OrderBy(r => r));
+                Assert.Equal(5, run.Root.Services.Get<IDataService>().People.Count);
+            }
+        }
+
+        [Fact]
         public void QuickFileMergeMatchesByQuickSearchAndMerges()
         {
             var branch = Sample("harlow-family-branch.ftm");
@@ -290,6 +311,27 @@ namespace FTM.Research.Tests
                 Assert.Equal("Henry Mills", sarah.GetChildren().Single().Person.Name.ToString());
                 Assert.Single(sarah.GetParents());
                 Assert.Single(Get(host, "William Harlow").GetRelationships());
+            }
+        }
+
+        [Fact]
+        public void MergeWithAPreferredChoiceAddsNoSecondCopyOfAnAlternateFactTheTreeHolds()
+        {
+            using (var host = new DataManager(Sample("harlow-family.ftm")))
+            using (var branch = new DataManager(Sample("harlow-family-branch.ftm")))
+            {
+                foreach (var tree in new[] { host, branch })
+                {
+                    var william = Get(tree, "William Harlow");
+                    william.Facts.Create(new FactData(william.Birth) { ID = (FactID)0, Date = new TaldaTor.Shared.Date(1821, null, null) });
+                }
+                var manager = new MergeManager(host);
+                var birth = new MergeFact { fact = Get(branch, "William Harlow").Birth, flag = MergeFlag.Preferred | MergeFlag.KeepAll };
+                manager.AddMergePerson(Get(branch, "William Harlow"), Get(host, "William Harlow"), new List<MergeFact> { birth }, new List<MergeNote>());
+                manager.PerformMerge(branch, host.NextDB);
+
+                Assert.True(manager.MergeResult);
+                Assert.Equal(2, Get(host, "William Harlow").Facts.FindAll(FactTypeID.Birth).Count);
             }
         }
 

@@ -204,10 +204,10 @@ namespace FTM.Research
         /// </summary>
         private void _matcher_MatchTickEvent()
         {
-            if (progressDlg != null)
+            if (progressDlg2 != null)
             {
                 // When the shared counter reaches 4 the time estimate on progressDlg is restarted.
-                if (mpValue == 4)
+                if (mpValue == 4 && progressDlg != null)
                     progressDlg.RestartEstimatedTime();
                 
                 progressDlg2.BottomSetPosition(mpValue++);
@@ -489,6 +489,10 @@ namespace FTM.Research
                     _mergeManager.PerformMerge(_mergeDataService, ((DataManager)_ftmDataService).NextDB);
                     success = true;
                 }
+                catch (Exception ex)
+                {
+                    Debug.WriteLine(ex);
+                }
                 finally
                 {
                     _ftmDataService.ResumeAutoSaveAllChanges();
@@ -657,7 +661,9 @@ namespace FTM.Research
                             IFact mff = _mergeDataService.Facts.Get((FactID)fact.ID);
                             // SetMergeFlag compares the merge fact with the host fact to choose
                             // the flag and reports whether they conflict.
-                            mf.flag = MergeFact.SetMergeFlag(mff, ff, preferPreferred, out conflicts);
+                            bool factConflicts;
+                            mf.flag = MergeFact.SetMergeFlag(mff, ff, preferPreferred, out factConflicts);
+                            if (factConflicts) conflicts = true;
                         }
                         else
                         {

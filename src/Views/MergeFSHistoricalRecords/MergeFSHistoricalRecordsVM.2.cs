@@ -17,7 +17,7 @@ namespace FTM.Research.Views.MergeFSHistoricalRecords
     {
         private string _familySearchID;
         private static RelayCommand _fsLinkCommand;
-        private static RelayCommand _fsIdLinkCommand;
+        private RelayCommand _fsIdLinkCommand;
         private static RelayCommand _hereLinkCommand;
 
         public PersonID PersonID { get; set; }

@@ -191,6 +191,38 @@ namespace FTM.Research.Tests
         }
 
         [Fact]
+        public void TwoRecordImagesOfOneFileNameGetTwoNamesInTheSummary()
+        {
+            using (var run = new ShellRun())
+            {
+                var collection = OpenResearch(run, HarlowTree);
+                var record = HarlowRecord(withSpouse: false);
+                foreach (var caption in new[] { "1850 census", "1860 census" })
+                    record.FocusPerson.Media.Attach(record.Media.Create(new MediaData { Filename = "census.png", Caption = caption }));
+                ShowRecord(collection, record);
+                System.Threading.Tasks.Task<string> summary = null;
+                using (new User(form =>
+                {
+                    // The summary with the images, taken from the presenter as in SummaryPageShowsTheFactsThatWillChange;
+                    // its thumbnails are made on the thread pool, so the wizard stays open until it is done.
+                    if (form is WebMergeWizard wizard && ((TabControl)form.Controls.Find("tabControl1", true)[0]).SelectedTab.Name == "tabPageSummary")
+                    {
+                        var get = typeof(WebMergeWizardPresenter).GetMethod("GetMergeSummary", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new[] { typeof(bool), typeof(bool) }, null);
+                        summary = summary ?? (System.Threading.Tasks.Task<string>)get.Invoke(wizard.Presenter, new object[] { true, false });
+                        return summary.IsCompleted ? Click(form, "btnCancel") : null;
+                    }
+                    return Wizard(form, relative: null);
+                }))
+                    ClickMerge(run);
+
+                // The summary names the files the images will be saved as: one name each.
+                var names = record.Media.GetAll().Select(m => m.Filename).ToList();
+                Assert.Equal(2, names.Distinct().Count());
+                Assert.All(names, name => Assert.Contains(name, summary.Result));
+            }
+        }
+
+        [Fact]
         public void EditingTheSourceCitationChangesWhatIsWritten()
         {
             using (var run = new ShellRun())

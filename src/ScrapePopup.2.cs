@@ -221,6 +221,7 @@ namespace FTM.Research
             this.TopMost = false;
 
             ToolStripItem item = sender as ToolStripItem;
+            bool nameCancelled = false;
 
                 #region assume name
 
@@ -243,6 +244,8 @@ namespace FTM.Research
                                     personName = dialog.PersonName;
                                     _nameFixes = dialog.Fixes;
                                 }
+                                else
+                                    nameCancelled = true;
                             }
                             else
                             {
@@ -334,7 +337,7 @@ namespace FTM.Research
                 return;
             }
             // The form's Tag tells the caller which entry was chosen, alongside ResultFact.
-            if (item.Tag != null)
+            if (item.Tag != null && !nameCancelled)
             {
                 this.Tag = item.Tag;
                 _resultFact = _facts[item.Tag];

@@ -94,6 +94,50 @@ namespace FTM.Research.Tests
         }
 
         [Fact]
+        public void EachClipRebuildsTheFactRowsAndDisposesEveryOldOne()
+        {
+            using (var run = OnProviderPage())
+            {
+                Clip(run, "Edward Harlow", "Name");
+                var table = ShellRun.Find<ResearchFactsView>(run.Form).Controls.Find("tlpScrapedData", true).Single();
+                var rows = table.Controls.Cast<Control>().ToList();
+                Clip(run, "14 Mar 1820", "Birth", "Date");
+
+                Assert.True(rows.Count > 1);
+                Assert.All(rows, row => Assert.True(row.IsDisposed));
+            }
+        }
+
+        [Fact]
+        public void AClippedFactTheTreePersonLacksOffersItsSourceToKeepInTheMergeWizard()
+        {
+            using (var run = OnProviderPage())
+            {
+                // Sarah Harlow has no death in the tree: the clipped death reaches the wizard without a tree fact beside it.
+                var sarah = run.Root.Services.Get<IDataService>().People.Get(19);
+                run.Root.EventTopics["PersonSelected"].Fire(run, new EventArgs<Tuple<IPerson, bool>>(Tuple.Create(sarah, false)), null, Microsoft.Practices.CompositeUI.EventBroker.PublicationScope.Global);
+                Clip(run, "1 Jan 1900", "Death", "Date");
+                CheckBox keepSources = null;
+                bool? kept = null;
+                run.Answer<Form>(f =>
+                {
+                    try
+                    {
+                        ((Button)f.Controls.Find("btnNext", true)[0]).PerformClick();
+                        var death = ShellRun.All(f).OfType<Views.FileMergeNullHostFactCtrl>().FirstOrDefault();
+                        keepSources = death?.Controls.Find("checkBoxSources", true).OfType<CheckBox>().FirstOrDefault();
+                        kept = keepSources?.Checked;
+                    }
+                    finally { ((Button)f.Controls.Find("btnCancel", true)[0]).PerformClick(); }
+                }, f => f is WebMergeWizard);
+                ResearchMenu(run, "menuMerge").PerformClick();
+
+                Assert.NotNull(keepSources); // the keep check box for the page's citation is shown...
+                Assert.True(kept);           // ...and starts checked
+            }
+        }
+
+        [Fact]
         public void AnEmptySelectionOrOneWithClippingOffOpensNoPopup()
         {
             using (var run = OnProviderPage())

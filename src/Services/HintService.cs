@@ -146,7 +146,7 @@ namespace FTM.Research.Services
 
         protected virtual void Dispose(bool disposing)
         {
-            if (disposing)
+            if (disposing && _providers != null)
             {
                 foreach (var provider in _providers.Values.ToList()) // copy to a list to avoid 'Collection was modified'-exceptions while disposing
                 {

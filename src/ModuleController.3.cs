@@ -1,8 +1,0 @@
-using Microsoft.Practices.SmartClient.Library;
-
-namespace FTM.Research
-{
-    public partial class ModuleController : WorkItemController
-    {
-    }
-}

@@ -293,9 +293,9 @@ namespace FTM.Research
             // from.
             this.dataGridView1.Rows.RemoveAt(this.dataGridView1.SelectedCells[0].RowIndex);
 
-            // Get the new Merged Person information
-            IPerson newMergedPerson = matchScore.MergePerson;
-            IPerson deletedPerson = matchScore.FTMPerson;
+            // The person merged away, and the one kept
+            IPerson removedPerson = matchScore.MergePerson;
+            IPerson keptPerson = matchScore.FTMPerson;
             List<string> matchedIDs = new List<string>();
 
             // Remove and Update
@@ -304,12 +304,12 @@ namespace FTM.Research
                 MatchScore mScore = (MatchScore)row.Tag;
                 IPerson testPerson = null;
 
-                // Filter to search on the new person, but not re-check with the person that was deleted
-                if (mScore.MergePerson.Equals(newMergedPerson) && !mScore.FTMPerson.Equals(deletedPerson))
+                // Re-check the rows that hold the removed person, but not its pair with the kept one
+                if (mScore.MergePerson.Equals(removedPerson) && !mScore.FTMPerson.Equals(keptPerson))
                 {
                     testPerson = mScore.FTMPerson;
                 }
-                else if (mScore.FTMPerson.Equals(newMergedPerson) && !mScore.MergePerson.Equals(deletedPerson))
+                else if (mScore.FTMPerson.Equals(removedPerson) && !mScore.MergePerson.Equals(keptPerson))
                 {
                     testPerson = mScore.MergePerson;
                 }
@@ -324,7 +324,7 @@ namespace FTM.Research
                 else if (testPerson != null)
                 {
                     // Re-score the person we're re-checking against the other person of the merged pair.
-                    MatchScore compareScore = this._presenter.ComparePeople(testPerson, deletedPerson);
+                    MatchScore compareScore = this._presenter.ComparePeople(testPerson, keptPerson);
                     // Any positive score is accepted here, so a re-scored row can show a value
                     // below the 400 that InitForm requires.
                     if (compareScore.Score > 0 && 
@@ -339,7 +339,7 @@ namespace FTM.Research
                 }
                 else
                 {
-                    // Rows not involving the survivor stay as they are; their pair is recorded in
+                    // Rows not involving the removed person stay as they are; their pair is recorded in
                     // both orders so later repeats are caught.
                     matchedIDs.Add(string.Format("{0}:{1}", mScore.FTMPerson.ID, mScore.MergePerson.ID));
                     matchedIDs.Add(string.Format("{1}:{0}", mScore.FTMPerson.ID, mScore.MergePerson.ID));

@@ -2515,6 +2515,7 @@ namespace FTM.Research.Views
             resources.ApplyResources(this.listViewMergePeople, "listViewMergePeople");
             this.listViewMergePeople.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
             this.columnHeader1});
+            this.listViewMergePeople.ContextMenuStrip = this.contextMenuStrip1;
             this.listViewMergePeople.FullRowSelect = true;
             this.listViewMergePeople.HeaderStyle = System.Windows.Forms.ColumnHeaderStyle.None;
             this.helpProvider.SetHelpKeyword(this.listViewMergePeople, resources.GetString("listViewMergePeople.HelpKeyword"));

@@ -255,45 +255,6 @@ namespace FTM.Research.Tests
             }
         }
 
-        /// <summary>The merge wizard's review list as the user sees it: each person row with the tree person it was matched to.</summary>
-        static List<string> ReviewRows(ListView list) =>
-            Enumerable.Range(0, list.VirtualListSize).Select(i => list.Items[i].Tag).OfType<MatchScore>()
-                .Select(m => m.MergePerson.Name + " -> " + (m.FTMPerson?.Name.ToString() ?? "new")).ToList();
-
-        [Fact]
-        public void APersonRemovedFromAFileMergeLeavesTheReviewListAndTheOthersStay()
-        {
-            var branch = Path.Combine(Path.GetTempPath(), "merge-" + Guid.NewGuid().ToString("N") + ".ftm");
-            try
-            {
-                using (var run = new ShellRun())
-                {
-                    run.OpenSampleTree();
-                    var dir = Path.GetDirectoryName(run.TreeFile);
-                    for (var up = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); !File.Exists(Path.Combine(dir, "harlow-family-branch.ftm")); up = up.Parent)
-                        dir = Path.Combine(up.FullName, "stubs", "data");
-                    File.Copy(Path.Combine(dir, "harlow-family-branch.ftm"), branch);
-                    List<string> rows = null;
-                    run.Answer<Form>(f => ShellRun.All(f).OfType<Button>().First(b => b.Text.Replace("&", "") == "No").PerformClick(), f => f.GetType().Name == "MessageBoxForm");
-                    run.Answer<Views.MergeWizard>(w => ((Button)w.Controls.Find("btnNext", true).Single()).PerformClick());
-                    run.Answer<Views.MergeWizard>(w =>
-                    {
-                        var list = (ListView)w.Controls.Find("listViewMergePeople", true).Single();
-                        list.SelectedIndices.Add(Enumerable.Range(0, list.VirtualListSize).First(i => list.Items[i].Tag is MatchScore m && m.MergePerson.Name.ToString() == "Mary Kent"));
-                        ((ToolStripMenuItem)typeof(Views.MergeWizard).GetField("removePersonFromMergeToolStripMenuItem", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(w)).PerformClick();
-                        rows = ReviewRows(list);
-                        ((Button)w.Controls.Find("btnMerge", true).Single()).PerformClick();
-                    }, w => w.Controls.Find("btnMerge", true).Single().Visible);
-                    run.Root.EventTopics["MergeFileFromTreeDownload"].Fire(this, new EventArgs<string>(branch), null, PublicationScope.Global);
-                    ShellRun.PumpUntil(() => rows != null);
-
-                    Assert.Equal(new[] { "Sarah Harlow -> Sarah Harlow", "William Harlow -> William Harlow", "George Mills -> new", "Henry Mills -> new" }, rows);
-                    Assert.Equal(10, run.Root.Services.Get<IDataService>().People.Count);
-                }
-            }
-            finally { File.Delete(branch); }
-        }
-
         [Fact]
         public void DuplicateScoresRankTheSamePersonAboveRelativesAndStrangers()
         {

@@ -170,6 +170,34 @@ namespace FTM.Research.Tests
         }
 
         [Fact]
+        public void APersonRemovedFromAFileMergeLeavesTheReviewListAndTheOthersStay()
+        {
+            var branch = Sample("harlow-family-branch.ftm");
+            using (var run = new ShellRun())
+            using (var user = new User())
+            {
+                run.OpenSampleTree();
+                var rows = new List<string>();
+                user.Then(User.IsMessage, f => User.Click(f, "No"))
+                    .Then(FileDialogForm, f => User.ChooseFile(f, branch))
+                    .Then(f => f is Views.MergeWizard, f => User.Press(f, "btnNext"))
+                    .Then(Reviewing, f =>
+                    {
+                        var list = (ListView)f.Controls.Find("listViewMergePeople", true).Single();
+                        list.SelectedIndices.Add(Enumerable.Range(0, list.VirtualListSize).First(i => list.Items[i].Tag is MatchScore m && m.MergePerson.Name.ToString() == "Mary Kent"));
+                        list.ContextMenuStrip.Items["removePersonFromMergeToolStripMenuItem"].PerformClick();
+                        rows.AddRange(Rows(f));
+                        User.Press(f, "btnMerge");
+                    });
+                try { run.Form.FileMenu.DropDownItems["FileMerge"].PerformClick(); }
+                finally { foreach (var s in user.Seen.Concat(rows)) _out.WriteLine(s); }
+
+                Assert.Equal(new[] { "Sarah Harlow -> Sarah Harlow", "William Harlow -> William Harlow", "George Mills -> new", "Henry Mills -> new" }, rows);
+                Assert.Equal(10, run.Root.Services.Get<IDataService>().People.Count);
+            }
+        }
+
+        [Fact]
         public void FileMergeInAppendModeAddsEveryPersonOfTheFileUnmatched()
         {
             var branch = Sample("harlow-family-branch.ftm");

@@ -241,6 +241,7 @@ namespace FTM.Research
             thumb.Thumbnail = media.Thumbnail;
             thumb.Caption = media.Caption;
             thumb.removeThumbEvent += thumb_removeThumbEvent;
+            thumb.ContextMenuStrip = contextMenuStrip1;
             if (flpScrapedMedia.InvokeRequired)
             {
                 flpScrapedMedia.BeginInvoke(new Action<ImageThumbnail>(flpScrapedMedia.Controls.Add), thumb);

@@ -756,8 +756,7 @@ namespace FTM.Research
                     }
 
                     // Looks at the presenter's current person, not at anything in the search
-                    // request, to decide whether a match comparison is needed. The person is
-                    // assumed to implement IFamilySearchPerson.
+                    // request, to decide whether a match comparison is needed.
                     var personObtained = _presenter.DataManager.People.Get(_presenter.DataManager.CurrentPerson);
                     if ((personObtained as IFamilySearchPerson)?.Id == null)
                     {

@@ -316,8 +316,8 @@ namespace FTM.Research
 		/// Lays the buttons out in three columns. Each standard button is (Width - 17) / 3 - 3
 		/// pixels wide and 19 high; the spouse is 21 pixels narrower and 18 high. For Width 317
 		/// that gives 300 / 3 - 3 = 97 for most buttons and 76 for the spouse. The child starts at
-		/// x + 2, the person 5 pixels right of the child, the spouse 15 pixels right of the child's
-		/// edge one row lower, and both parents 7 pixels right of the person at y + 2 and y + 24.
+		/// x = 2, the person 5 pixels right of the child, the spouse 15 pixels right of the child's
+		/// edge one row lower, and both parents 7 pixels right of the person at y = 2 and y = 24.
 		/// </summary>
 		private void PeopleDetailsMiniNav_OnResize(object sender, EventArgs e)
 		{
@@ -370,8 +370,8 @@ namespace FTM.Research
 		/// Draws the tree lines from the buttons' current bounds, so it relies on the resize
 		/// layout. A straight line joins child and person at mid-height. A bracket then runs 5
 		/// pixels right from the person's right edge, up and down to each parent's mid-height, and
-		/// across to each parent. With the layout above, the person's middle is y + 19 (10 + 19 /
-		/// 2), the first parent's is y + 11 and the second's is y + 33.
+		/// across to each parent. With the layout above, the person's middle is y = 19 (10 + 19 /
+		/// 2), the first parent's is y = 11 and the second's is y = 33.
 		/// </summary>
 		private void DrawLines(Graphics g)
 		{

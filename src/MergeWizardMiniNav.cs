@@ -312,8 +312,8 @@ namespace FTM.Research
 		/// <summary>
 		/// Places the buttons in three columns. Standard buttons are (Width - 17) / 3 - 3 wide and
 		/// 19 high; the spouse is 21 narrower and 18 high. For Width 290 that gives 273 / 3 - 3 =
-		/// 88 and 67. Child at x + 2, person 5 pixels past the child, spouse one row lower 15
-		/// pixels past the child's edge, and parents 7 pixels past the person at y + 2 and y + 24.
+		/// 88 and 67. Child at x = 2, person 5 pixels past the child, spouse one row lower 15
+		/// pixels past the child's edge, and parents 7 pixels past the person at y = 2 and y = 24.
 		/// </summary>
 		private void PeopleDetailsMiniNav_OnResize(object sender, EventArgs e)
 		{
@@ -366,8 +366,8 @@ namespace FTM.Research
 		/// Uses the buttons' current bounds, so it depends on the resize layout. One straight line
 		/// joins child and person at mid-height. From the person's right edge a 5-pixel stub leads
 		/// to a vertical that reaches each parent's mid-height, and horizontals then run to each
-		/// parent. With tops at y + 10, y + 2 and y + 24 and heights of 19, the midpoints are y +
-		/// 19, y + 11 and y + 33.
+		/// parent. With tops at y = 10, y = 2 and y = 24 and heights of 19, the midpoints are y =
+		/// 19, y = 11 and y = 33.
 		/// </summary>
 		private void DrawLines(Graphics g)
 		{

@@ -2172,8 +2172,9 @@ namespace FTM.Research
 		/// Database-level person fact pass for the file merge. Unless in append mode, merge facts
 		/// of the choice's type are compared with host facts by their text, ignoring case; host
 		/// preferred facts are excluded unless the action is Preferred. A match becomes
-		/// matchingFact, and other same-type merge facts are copied as new facts. The action then
-		/// sets the host's facts as in the relationship pass.
+		/// matchingFact, and other same-type merge facts with no host match and no choice of their
+		/// own are copied once as new facts. The action then sets the host's facts as in the
+		/// relationship pass.
 		/// </summary>
 		private MergePerson MergePersonFacts(MergePerson mPerson, bool newPerson, IDbPerson dbFPerson)
 		{

@@ -499,7 +499,7 @@ namespace FTM.Research
 							{
 								IPerson ftmPerson = _ftmDataService.People.Get(mergePerson.FTMPersonID);
 								var factType = mergeFact.fact.Type;
-								if (factType.ID >= (FactTypeID)1000)
+								if (factType.ID >= FactTypeID.FirstCustomFactType)
 									factType = WebMergeManager.mergeFactTypeToFtmFactType(_ftmDataService, factType);
 								if (ftmPerson != null && factType != null)
 								{

@@ -614,9 +614,9 @@ namespace FTM.Research
             {
 
 
-                using (Views.WebMergeProgressDialog whatever = new Views.WebMergeProgressDialog(_webMergeManager))
+                using (Views.WebMergeProgressDialog progressDlg = new Views.WebMergeProgressDialog(_webMergeManager))
                 {
-                    whatever.ShowDialog(View as IWin32Window);
+                    progressDlg.ShowDialog(View as IWin32Window);
                 }
 
                 foreach (var keyValue in _webMergeManager.ChangedPeople)
@@ -936,7 +936,7 @@ namespace FTM.Research
                 Exception failure = null;
                 try
                 {
-                    using (Views.WebMergeProgressDialog whatever = new Views.WebMergeProgressDialog(_webMergeManager, () =>
+                    using (Views.WebMergeProgressDialog progressDlg = new Views.WebMergeProgressDialog(_webMergeManager, () =>
                     {
                         try
                         {
@@ -959,7 +959,7 @@ namespace FTM.Research
                         }
                     }))
                     {
-                        whatever.ShowDialog();
+                        progressDlg.ShowDialog();
                     }
                 }
                 catch (Exception e)

@@ -205,15 +205,13 @@ namespace FTM.Research
             int score = 0;
             IPersonName p1Name = person1 == null ? null : person1.Name;
             IPersonName p2Name = person2 == null ? null : person2.Name;
-            // Only name lengths are compared, not the letters, so "Smith" and "Jones" match fully.
             int len1 = p1Name == null || string.IsNullOrEmpty(p1Name.FamilyName) ? 0 : p1Name.FamilyName.Length;
-            int len2 = p2Name == null || string.IsNullOrEmpty(p2Name.FamilyName) ? 0 : p2Name.FamilyName.Length;
-            // A first family name shorter than two characters adds nothing. Otherwise equal
-            // lengths add 500 and different lengths add 250; for example, "Ann" against "Anna"
-            // gives 250.
+            // A first family name shorter than two characters adds nothing. Otherwise the same
+            // name, ignoring case, adds 500 and a different one adds 250; for example, "Smith"
+            // against "Jones" gives 250.
             if (1 < len1)
             {
-                if (len1 == len2)
+                if (string.Equals(p1Name.FamilyName, p2Name?.FamilyName, StringComparison.CurrentCultureIgnoreCase))
                 {
                     score += 500;
                 }
@@ -223,12 +221,11 @@ namespace FTM.Research
                 }
             }
             int gNameLen1 = p1Name == null || string.IsNullOrEmpty(p1Name.GivenName) ? 0 : p1Name.GivenName.Length;
-            int gNameLen2 = p2Name == null || string.IsNullOrEmpty(p2Name.GivenName) ? 0 : p2Name.GivenName.Length;
             // Given names follow the same rule, so the most a pair of names can score is 1000. A
             // null person or name scores 0.
             if (1 < gNameLen1)
             {
-                if (gNameLen1 == gNameLen2)
+                if (string.Equals(p1Name.GivenName, p2Name?.GivenName, StringComparison.CurrentCultureIgnoreCase))
                 {
                     score += 500;
                 }

@@ -116,6 +116,28 @@ namespace FTM.Research.Tests
         }
 
         [Fact]
+        public void QuickFindDuplicatesScoresWivesOfOtherNamesBelowWivesOfOneName()
+        {
+            int Quick(string otherWife)
+            {
+                using (var run = new ShellRun())
+                {
+                    var tree = run.OpenSampleTree();
+                    foreach (var (id, wife) in new[] { (Thomas, "Jane Smith"), (OtherThomas, otherWife) })
+                    {
+                        var name = wife.Split(' ');
+                        var person = tree.People.Create(new PersonData { Name = new TaldaTor.Shared.PersonName(name[0], name[1], ""), Sex = Sex.Female });
+                        tree.Relationships.Create(new RelationshipData { Primary = tree.People.Get(id), Secondary = person });
+                    }
+                    var rows = Grid(OpenFindDuplicates(run, "QuickFindDuplicatePeople")).Rows.Cast<DataGridViewRow>().Select(r => (MatchScore)r.Tag);
+                    return rows.Single(m => m.FTMPerson.ID == Thomas).Score;
+                }
+            }
+            // Rose Jones has as many letters as Jane Smith in each name, but not the same ones.
+            Assert.True(Quick("Rose Jones") < Quick("Jane Smith"));
+        }
+
+        [Fact]
         public void RemovingARowAndGoingToAPersonWork()
         {
             using (var run = new ShellRun())

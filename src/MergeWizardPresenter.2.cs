@@ -603,58 +603,70 @@ namespace FTM.Research
         private void GetQuickMatchedListThreaded(object objArgs)
         {
           var args = objArgs as GetMatchedListArgs;
-          var personManager = ((DataManager)this._ftmDataService).NextDB.DbPersonManager;
-          if (personManager == null)
-            throw new ApplicationException("IExtendedDbPersonManager is not implemented");
-
-          progressDlg2.BottomSetText(GlobalStrings.LoadingPeople, ProgressBarStyle.Marquee);
-          var matchScore = new Dictionary<PersonID, MatchScore>();
-          var scoreCalc = new QuickSearchDuplicatesComparisonScore(this._ftmDataService, this._mergeDataService);
-          var counter = 0;
-
-          var quickSearchParameters = new QuickSearchParameters();
-          var findTask = personManager.QuickFindDuplicates(quickSearchParameters, (long person1ID, long person2ID) =>
-            {
-              MatchScore score = scoreCalc.CreateQuickScore(person1ID, person2ID);
-              matchScore.Add(score.MergePerson.ID, score);
-              return !progressDlg2.IsCancelled;
-            },
-            View.SourceFileName, NextDbUtil.GetB(NextDbFlags.DISABLE_DB_WS_IDX));
-          findTask.Start();
-          findTask.Wait();
-
-          progressDlg2.BottomSetText(GlobalStrings.MatchingPeople, ProgressBarStyle.Blocks);
-          progressDlg2.BottomSetRange(0, matchScore.Count);
-          progressDlg2.BottomSetPosition(matchScore.Count);
-          _matcher.PeopleToMatch = args.SelectedPeople;
-          if (!progressDlg2.IsCancelled)
+          bool completed = false;
+          try
           {
-            progressDlg2.BottomSetText(GlobalStrings.Matching, ProgressBarStyle.Blocks);
-            int fullCount = args.SelectedPeople.Count;
-            progressDlg2.BottomSetRange(0, fullCount);
-            counter = 0;
-            foreach (IPerson person in args.SelectedPeople)
+            var personManager = ((DataManager)this._ftmDataService).NextDB.DbPersonManager;
+            if (personManager == null)
+              throw new ApplicationException("IExtendedDbPersonManager is not implemented");
+
+            progressDlg2.BottomSetText(GlobalStrings.LoadingPeople, ProgressBarStyle.Marquee);
+            var matchScore = new Dictionary<PersonID, MatchScore>();
+            var scoreCalc = new QuickSearchDuplicatesComparisonScore(this._ftmDataService, this._mergeDataService);
+            var counter = 0;
+
+            var quickSearchParameters = new QuickSearchParameters();
+            var findTask = personManager.QuickFindDuplicates(quickSearchParameters, (long person1ID, long person2ID) =>
+              {
+                MatchScore score = scoreCalc.CreateQuickScore(person1ID, person2ID);
+                MatchScore kept;
+                if (!matchScore.TryGetValue(score.MergePerson.ID, out kept) || kept.Score < score.Score)
+                  matchScore[score.MergePerson.ID] = score;
+                return !progressDlg2.IsCancelled;
+              },
+              View.SourceFileName, NextDbUtil.GetB(NextDbFlags.DISABLE_DB_WS_IDX));
+            findTask.Start();
+            findTask.Wait();
+
+            progressDlg2.BottomSetText(GlobalStrings.MatchingPeople, ProgressBarStyle.Blocks);
+            progressDlg2.BottomSetRange(0, matchScore.Count);
+            progressDlg2.BottomSetPosition(matchScore.Count);
+            _matcher.PeopleToMatch = args.SelectedPeople;
+            if (!progressDlg2.IsCancelled)
             {
-              if (progressDlg2.IsCancelled)
+              progressDlg2.BottomSetText(GlobalStrings.Matching, ProgressBarStyle.Blocks);
+              int fullCount = args.SelectedPeople.Count;
+              progressDlg2.BottomSetRange(0, fullCount);
+              counter = 0;
+              foreach (IPerson person in args.SelectedPeople)
               {
-                break;
+                if (progressDlg2.IsCancelled)
+                {
+                  break;
+                }
+                progressDlg2.BottomSetPosition(counter++);
+                progressDlg2.TopSetPosition(Convert.ToInt32(75 + Convert.ToDecimal(counter) / Convert.ToDecimal(fullCount) * 25));
+                MatchScore m = new MatchScore();
+                matchScore.TryGetValue(person.ID, out m);
+                if (m.MergePerson == null)
+                {
+                  m = new MatchScore(person, null, 0);
+                }
+                View.SetupPersonListViewItem(m);
+                args.MatchScores.Add(m);
               }
-              progressDlg2.BottomSetPosition(counter++);
-              progressDlg2.TopSetPosition(Convert.ToInt32(75 + Convert.ToDecimal(counter) / Convert.ToDecimal(fullCount) * 25));
-              MatchScore m = new MatchScore();
-              matchScore.TryGetValue(person.ID, out m);
-              if (m.MergePerson == null)
-              {
-                m = new MatchScore(person, null, 0);
-              }
-              View.SetupPersonListViewItem(m);
-              args.MatchScores.Add(m);
             }
+            completed = true;
+          }
+          catch (Exception)
+          {
+            MessageBox.Show(string.Format(GlobalStrings.MergeTreeIntegrityProblem, Path.GetFileNameWithoutExtension(this.MergeDataService.FileName)),
+              GlobalStrings.CannotMergeTrees, MessageBoxButtons.OK);
           }
           progressDlg2.TopIncrementPosition();
           progressDlg2.TopIncrementPosition();
           Thread.Sleep(500);
-          progressDlg2.CloseDialog(true);
+          progressDlg2.CloseDialog(completed);
         }
 
         public void AddRelationships(Dictionary<PersonID, MatchScore> matches)

@@ -834,74 +834,89 @@ namespace FTM.Research
         /// <summary>
         /// Worker for quick matching. The host NextDB's QuickFindDuplicates reports candidate pairs
         /// to a callback that scores each pair and stores it by merge person ID. Rows are then
-        /// built per selected person as in the full path. Unlike the full path, exceptions here are
-        /// not caught, and the dialog is always closed as completed.
+        /// built per selected person as in the full path. An exception shows the tree integrity
+        /// message, and the dialog is then closed as not completed.
         /// </summary>
         private void GetQuickMatchedListThreaded(object objArgs)
         {
             GetMatchedListArgs wa = objArgs as GetMatchedListArgs;
                 
-            IDbPersonManager mdm = ((DataManager)_ftmDataService).NextDB.DbPersonManager;
-
-            if (mdm == null)
+            bool ProgressDlgResult = false;
+            try
             {
-                throw new ApplicationException("IExtendedDbPersonManager is not implemented");
-            }
+                IDbPersonManager mdm = ((DataManager)_ftmDataService).NextDB.DbPersonManager;
 
-            progressDlg2.BottomSetText(GlobalStrings.LoadingPeople, ProgressBarStyle.Marquee);
-
-            Dictionary<PersonID, MatchScore> matchScore = new Dictionary<PersonID, MatchScore>();
-            QuickSearchDuplicatesComparisonScore scoreCalc = new QuickSearchDuplicatesComparisonScore(_ftmDataService, _mergeDataService);
-            int cnt = 0;
-            QuickSearchParameters parameters = new QuickSearchParameters();
-
-            // The callback returns false once the user cancels, which is how the search is told to
-            // stop; Dictionary.Add throws if the same merge person is reported twice.
-            Task mergeTask = mdm.QuickFindDuplicates(parameters,
-                (Person1ID, Person2ID) => 
+                if (mdm == null)
                 {
-                    MatchScore ms = scoreCalc.CreateQuickScore(Person1ID, Person2ID);
-                    matchScore.Add(ms.MergePerson.ID, ms);
-                    return ! progressDlg2.IsCancelled;
-                }, _mergeDataService.FileName, NextDbUtil.GetB(7)); 
-
-            // The returned task has not been started, so it is started here and then waited on
-            // synchronously within this worker thread.
-            mergeTask.Start();
-            mergeTask.Wait();
-
-            progressDlg2.BottomSetText(GlobalStrings.MatchingPeople, ProgressBarStyle.Blocks);
-            progressDlg2.BottomSetRange(0, matchScore.Count);
-            progressDlg2.BottomSetPosition(matchScore.Count);
-
-            _matcher.PeopleToMatch = wa.SelectedPeople;
-
-            if (!progressDlg2.IsCancelled)
-            {
-                progressDlg2.BottomSetText(GlobalStrings.Matching);
-                int max = wa.SelectedPeople.Count;
-                progressDlg2.BottomSetRange(0, max);
-                cnt = 0;
-
-                foreach (IPerson hostP in wa.SelectedPeople)
-                {
-                    if (progressDlg2.IsCancelled)
-                    {
-                        break;
-                    }
-                    
-                    progressDlg2.BottomSetPosition(cnt++);
-                    progressDlg2.TopSetPosition(Convert.ToInt32(75 + (Convert.ToDecimal(cnt) / Convert.ToDecimal(max) * 25)));
-                    MatchScore msBestMatch = new MatchScore();
-                    matchScore.TryGetValue(hostP.ID, out msBestMatch);
-                    if (msBestMatch.MergePerson == null)
-                    {
-                        msBestMatch = new MatchScore(hostP, null, 0);
-                    }
-
-                    View.SetupPersonListViewItem(msBestMatch);
-                    wa.MatchScores.Add(msBestMatch);
+                    throw new ApplicationException("IExtendedDbPersonManager is not implemented");
                 }
+
+                progressDlg2.BottomSetText(GlobalStrings.LoadingPeople, ProgressBarStyle.Marquee);
+
+                Dictionary<PersonID, MatchScore> matchScore = new Dictionary<PersonID, MatchScore>();
+                QuickSearchDuplicatesComparisonScore scoreCalc = new QuickSearchDuplicatesComparisonScore(_ftmDataService, _mergeDataService);
+                int cnt = 0;
+                QuickSearchParameters parameters = new QuickSearchParameters();
+
+                // The callback returns false once the user cancels, which is how the search is told to
+                // stop. A merge person reported with several tree people keeps the best-scoring pair.
+                Task mergeTask = mdm.QuickFindDuplicates(parameters,
+                    (Person1ID, Person2ID) => 
+                    {
+                        MatchScore ms = scoreCalc.CreateQuickScore(Person1ID, Person2ID);
+                        MatchScore kept;
+                        if (!matchScore.TryGetValue(ms.MergePerson.ID, out kept) || kept.Score < ms.Score)
+                        {
+                            matchScore[ms.MergePerson.ID] = ms;
+                        }
+                        return ! progressDlg2.IsCancelled;
+                    }, _mergeDataService.FileName, NextDbUtil.GetB(7)); 
+
+                // The returned task has not been started, so it is started here and then waited on
+                // synchronously within this worker thread.
+                mergeTask.Start();
+                mergeTask.Wait();
+
+                progressDlg2.BottomSetText(GlobalStrings.MatchingPeople, ProgressBarStyle.Blocks);
+                progressDlg2.BottomSetRange(0, matchScore.Count);
+                progressDlg2.BottomSetPosition(matchScore.Count);
+
+                _matcher.PeopleToMatch = wa.SelectedPeople;
+
+                if (!progressDlg2.IsCancelled)
+                {
+                    progressDlg2.BottomSetText(GlobalStrings.Matching);
+                    int max = wa.SelectedPeople.Count;
+                    progressDlg2.BottomSetRange(0, max);
+                    cnt = 0;
+
+                    foreach (IPerson hostP in wa.SelectedPeople)
+                    {
+                        if (progressDlg2.IsCancelled)
+                        {
+                            break;
+                        }
+
+                        progressDlg2.BottomSetPosition(cnt++);
+                        progressDlg2.TopSetPosition(Convert.ToInt32(75 + (Convert.ToDecimal(cnt) / Convert.ToDecimal(max) * 25)));
+                        MatchScore msBestMatch = new MatchScore();
+                        matchScore.TryGetValue(hostP.ID, out msBestMatch);
+                        if (msBestMatch.MergePerson == null)
+                        {
+                            msBestMatch = new MatchScore(hostP, null, 0);
+                        }
+
+                        View.SetupPersonListViewItem(msBestMatch);
+                        wa.MatchScores.Add(msBestMatch);
+                    }
+                }
+
+                ProgressDlgResult = true;
+            }
+            catch (Exception)
+            {
+                MessageBox.Show(string.Format(GlobalStrings.MergeTreeIntegrityProblem, Path.GetFileNameWithoutExtension(MergeDataService.FileName)),
+                    GlobalStrings.CannotMergeTrees, MessageBoxButtons.OK);
             }
 
             // Two increments stand in for the top-bar steps that the full path's phases would
@@ -909,7 +924,7 @@ namespace FTM.Research
             progressDlg2.TopIncrementPosition();
             progressDlg2.TopIncrementPosition();
             Thread.Sleep(500);
-            progressDlg2.CloseDialog(true);
+            progressDlg2.CloseDialog(ProgressDlgResult);
         }
 
         /// <summary>

@@ -119,7 +119,8 @@ namespace FTM.Research.Tests
         {
             var ged = TempFile(".ged");
             File.WriteAllLines(ged, new[] { "0 HEAD", "0 @I1@ INDI", "1 NAME William /Harlow/", "1 SEX M", "1 BIRT", "2 DATE 14 Mar 1820", "2 PLAC Boston, Suffolk, Massachusetts, USA",
-                "0 @I2@ INDI", "1 NAME Ruth /Harlow/", "1 SEX F", "1 BIRT", "2 DATE 1851", "0 @F1@ FAM", "1 CHIL @I2@", "0 TRLR" });
+                "0 @I2@ INDI", "1 NAME Ruth /Harlow/", "1 SEX F", "1 BIRT", "2 DATE 1851", "0 @F1@ FAM", "1 CHIL @I2@",
+                "0 @I3@ INDI", "1 NAME Thomas /Harlow/", "1 SEX M", "0 TRLR" });   // the tree holds two Thomas Harlows
             using (var run = new ShellRun())
             using (var user = new User())
             {
@@ -134,8 +135,8 @@ namespace FTM.Research.Tests
                 try { run.Form.FileMenu.DropDownItems[item].PerformClick(); }
                 finally { foreach (var s in user.Seen.Concat(rows)) _out.WriteLine(s); }
 
-                Assert.Equal(new[] { "2", "1" }, counts);
-                Assert.Equal(new[] { "William Harlow -> William Harlow", "Ruth Harlow -> new" }, rows);
+                Assert.Equal(new[] { "3", "1" }, counts);
+                Assert.Equal(new[] { "Thomas Harlow -> Thomas Harlow", "William Harlow -> William Harlow", "Ruth Harlow -> new" }, rows);
                 Shell.Program.CloseTree(run.Root);
                 Assert.Equal(9, Shell.Program.OpenTree(run.Root, run.TreeFile).People.Count);
             }

@@ -220,7 +220,7 @@ namespace FTM.Research.Views
 
         /// <summary>
         /// Builds a new object on every read, carrying the current flag and the same host and
-        /// import media.
+        /// import media and crop rectangles.
         /// </summary>
         public IMergeImage ResultImage
         {
@@ -230,6 +230,8 @@ namespace FTM.Research.Views
                 resultImage.Flag = this.ResultFlag;
                 resultImage.HostMedia = _mergeImage.HostMedia;
                 resultImage.ImportMedia = _mergeImage.ImportMedia;
+                resultImage.HostCropRect = _mergeImage.HostCropRect;
+                resultImage.ImportCropRect = _mergeImage.ImportCropRect;
 
                 return resultImage;
             }

@@ -220,6 +220,7 @@ namespace FTM.Research.BusinessEntities.ContactMatch
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -368,9 +369,9 @@ namespace FTM.Research.BusinessEntities.ContactMatch
                 return MatchScoreType.NoMatch;
             }
 
-            if (string.Equals(person.Name.GivenName, contact.Name.GivenName, StringComparison.InvariantCultureIgnoreCase) &&
-                string.Equals(person.Name.FamilyName, contact.Name.FamilyName, StringComparison.InvariantCultureIgnoreCase) &&
-                string.Equals(person.Name.NameSuffix, contact.Name.Suffix, StringComparison.InvariantCultureIgnoreCase))
+            if (string.Equals(person.Name.GivenName, contact.Name?.GivenName, StringComparison.InvariantCultureIgnoreCase) &&
+                string.Equals(person.Name.FamilyName, contact.Name?.FamilyName, StringComparison.InvariantCultureIgnoreCase) &&
+                string.Equals(person.Name.NameSuffix, contact.Name?.Suffix, StringComparison.InvariantCultureIgnoreCase))
             {
                 return MatchScoreType.FullMatch;
             }
@@ -380,8 +381,8 @@ namespace FTM.Research.BusinessEntities.ContactMatch
             string[] personGivenNameComponents = GetNameComponents(person.Name.GivenName);
             string[] personFamilyNameComponents = GetNameComponents(person.Name.FamilyName);
 
-            string[] contactGivenNameComponents = GetNameComponents(contact.Name.GivenName);
-            string[] contactFamilyNameComponents = GetNameComponents(contact.Name.FamilyName);
+            string[] contactGivenNameComponents = GetNameComponents(contact.Name?.GivenName);
+            string[] contactFamilyNameComponents = GetNameComponents(contact.Name?.FamilyName);
 
             string[] personNameComponents = personGivenNameComponents.Concat(personFamilyNameComponents).ToArray();
             string[] contactNameComponents = contactGivenNameComponents.Concat(contactFamilyNameComponents).ToArray();

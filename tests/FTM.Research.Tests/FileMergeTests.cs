@@ -377,7 +377,8 @@ namespace FTM.Research.Tests
 
             public User Then(Func<Form, bool> ready, Action<Form> act) { _steps.Enqueue((ready, act)); return this; }
 
-            public User() { _timer.Tick += Tick; _timer.Start(); }
+            // The toolkit's file dialog opens on the Desktop folder and stops on a message when it is missing.
+            public User() { System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory)); _timer.Tick += Tick; _timer.Start(); }
 
             void Tick(object sender, EventArgs e)
             {
